@@ -1,0 +1,6 @@
+namespace Celeste.Mod.BelveRel
+{
+    class DebugController
+    {
+    }
+}
