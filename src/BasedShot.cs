@@ -40,14 +40,14 @@ namespace Celeste.Mod.BelveRel {
             is_destroys_after_block = true;
             is_check_level_bounds = true;
             alpha = 1.0f;
-            // A null collider from the base means only subclasses that provide a shape can hit the
-            // player.
-            Add(new PlayerCollider(OnPlayer, CreatePlayerCollider()));
         }
 
         public override void Added(Scene scene) {
             base.Added(scene);
             level = SceneAs<Level>();
+            // Built here, after the subclass constructor has set its size. A null collider from
+            // the base means only subclasses that provide a shape can hit the player.
+            Add(new PlayerCollider(OnPlayer, CreatePlayerCollider()));
             if (is_damage_player) {
                 // Each harmful shot is counted as avoided when spawned. A later hit does not
                 // subtract it.

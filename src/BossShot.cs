@@ -24,7 +24,8 @@ namespace Celeste.Mod.BelveRel {
         DDRArrowBlue, DDRArrowCyan, DDRArrowGreen, DDRArrowOrange, DDRArrowRed,
         DDRArrowViolet, DDRArrowWhite, DDRArrowYellow,
         DDRBlue, DDRCyan, DDRGreen, DDROrange, DDRRed,
-        DDRViolet, DDRWhite, DDRYellow }
+        DDRViolet, DDRWhite, DDRYellow,
+        Green, MarisaMagic, MarisaHeart, MarisaStar, MarisaStarDark }
 
     /// <summary>
     /// RotateSpeed turns the sprite to face its velocity, RotateConst spins it at 8 rad/s, and
@@ -156,8 +157,8 @@ namespace Celeste.Mod.BelveRel {
         }
 
         protected override Collider CreateWallCollider() {
-            // Overrides the base even with no wall behaviour, so every BossShot can collide with
-            // walls. With an empty behaviour the collision is ignored.
+            // BasedShot.Added builds this only when a wall behaviour is set; with none the shot
+            // has no wall collider and passes through walls.
             return new Hitbox(hitbox_size, hitbox_size, -hitbox_size / 2, -hitbox_size / 2);
         }
 

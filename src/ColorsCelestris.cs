@@ -41,6 +41,8 @@ namespace Celeste.Mod.BelveRel
         BoosterBlue, BoosterRed, Kevin, Bumper, BadelineBoss, BadelineChaser, BadelineBoost,
         Jelly, Fish, Lightbox, Lightwall, Cube, Turret, PortalDoor, Cat
     }
+    // Duplicates of BulletTypeEnum and BulletBehaviourEnum: the BossShot.cs copies are the ones built.
+#if BELVEREL_DUPLICATE_ENUMS
     enum BulletTypeEnum
     {
         Red, Violet, Blue, Yellow, Green, White,
@@ -53,8 +55,9 @@ namespace Celeste.Mod.BelveRel
         DoubleWhite, DoubleTWhite, DoubleBlue
     }
     enum BulletBehaviourEnum { Nothing, RotateConst, RotateSpeed }
+#endif
     enum DirectionEnum { Left, Right, Up, Down }
-    enum BlockVisual { Normal, Alien }
+    enum BlockVisual { Normal, Alien, None, Borders, Default }
     enum BadelinePowersEnum { Nothing, Shoot, ShootMassive, BreakFigures, Aim }
     /// <summary>
     /// Colour choices for puzzle figures.

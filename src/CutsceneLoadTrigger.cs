@@ -65,7 +65,7 @@ namespace Celeste.Mod.BelveRel
                         CelestrisFigureGenerator generator = level.Entities.FindFirst<CelestrisFigureGenerator>();
                         // Part 2 only starts after exactly three figures exist, the game is idle
                         // and no figure is still falling.
-                        if (generator != null && generator.GetCountCreatedFigures == 3 && GameController.GetGameState() == GameState.Idle)
+                        if (generator != null && generator.GetCountCreatedFigures == 3 && GameController.GetGameState() == GameStateEnum.Normal)
                         {
                             if (generator.GetCurrentFigure == null || generator.GetCurrentFigure.isFixed)
                             {

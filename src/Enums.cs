@@ -28,6 +28,7 @@ internal enum FigureMoveAction {
   Move,
   Ignore,
   Stop,
+  SpawnNext,
 }
 
 /// <summary>
@@ -97,7 +98,8 @@ internal enum HoldableState {
   Normal,
   Holding,
   Attached,
-  Dead
+  Dead,
+  GoesToPlayer
 }
 
 /// <summary>

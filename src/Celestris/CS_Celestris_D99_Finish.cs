@@ -92,7 +92,7 @@ namespace Celeste.Mod.BelveRel.Celestris
             ///give achievement
             level.Add(new ChallengePopupUI(Color.RoyalBlue,
                 "CC_EVIDENCE02_CELESTRIS_ACH_D99",
-                "challengeTrophyBased"));
+                "challengeTrophyBased", 0));
 
             ///Raise some hell
             yield return 1.8f;

@@ -132,7 +132,7 @@ namespace Celeste.Mod.BelveRel.Celestris
 
             level.Add(new ChallengePopupUI(Color.Red,
                 "CC_EVIDENCE02_CELESTRIS_ACH_KEY1",
-                "challengeTrophyBased"));
+                "challengeTrophyBased", 0));
 
             // The wait leaves time for the popup to show before the last line of dialogue.
             yield return 2.4f;

@@ -82,6 +82,6 @@ internal class CS_Celestris_SuicideRoom_Finish : CutsceneEntity
     public override void OnEnd(Level level)
     {
         player.PlayerLock(false);
-        level.Add(new ChallengePopupUI(Color.Yellow, "CC_EVIDENCE02_CELESTRIS_ACH_D99Z", "room12a"));
+        level.Add(new ChallengePopupUI(Color.Yellow, "CC_EVIDENCE02_CELESTRIS_ACH_D99Z", "room12a", 0));
     }
 }

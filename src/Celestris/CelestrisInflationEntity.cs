@@ -54,7 +54,7 @@ internal class CelestrisInflationEntity : Entity
         if (!is_active && SceneAs<Level>().Session.GetFlag(flag_activate)) {
             is_active = true;
         }
-        if (is_active && GameController.GetGameState() == GameState.IN_GAME) {
+        if (is_active && GameController.GetGameState() == GameStateEnum.Normal) {
             // Start points are granted only once, on the first in-game frame after activation,
             // unless DeactivateStartPoints ran first.
             if (is_add_start_points) {

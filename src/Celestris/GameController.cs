@@ -223,7 +223,7 @@ internal class GameController {
             foreach(var item in level.Entities.FindAll<BossShot>().FindAll(t => t.isCanDamagePlayer)) item.RemoveSelf();
         }
         if(event_finish == FinishEventEnum.GoToNextLevel)
-            level.Add(new ChangeLevelCutscene(player, grid.GetNextLevelID));
+            level.Add(new ChangeLevelCutscene(player, grid.GetNextLevelID, Vector2.Zero, false, true));
         else if(event_finish_cutscene == "Intro01")
             level.Add(new ChangeLevelCutscene(player, grid.GetNextLevelID, Vector2.Zero, false, true, "CC_EVIDENCE02_CELESTRIS_DIALOGUE_INTRO_PART3A"));
         else if(event_finish_cutscene == "Intro02")

@@ -191,7 +191,7 @@ namespace Celeste.Mod.BelveRel.Celestris
 			}
 		}
 
-		public override void DebugRender(Camera camera)
+		public override void DebugRender(Monocle.Camera camera)
 		{
 			base.DebugRender(camera);
             Methods.DrawText(Position + new Microsoft.Xna.Framework.Vector2(-16, -32), $"{(int)Center.X},{(int)Center.Y}", Microsoft.Xna.Framework.Color.White);

@@ -104,15 +104,15 @@ namespace Celeste.Mod.BelveRel.Portaline
             switch (gen_type)
             {
                 case "TurretCompanion":
-                    cube = new TurretCompanion(center);
+                    cube = new TurretCompanion(center, true, true);
                     break;
                 case "Turret":
                     // "Turret" spawns a companion turret, the same as "TurretCompanion". Only
                     // "TurretNormal" makes a plain Turret.
-                    cube = new TurretCompanion(center);
+                    cube = new TurretCompanion(center, true, true);
                     break;
                 case "TurretNormal":
-                    cube = new Turret(center);
+                    cube = new Turret(center, true);
                     break;
                 case "CubeHeavy":
                     cube = new Cube(center, color_cube, "heavy");

@@ -5,6 +5,7 @@ using System;
 
 namespace Celeste.Mod.BelveRel.Portaline
 {
+    [CustomEntity("Portal/FieldAntiExpropriation_new = Load")]
     class FieldAntiExpropriation_new : IField
     {
         private Player player;

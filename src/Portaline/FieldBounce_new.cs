@@ -6,6 +6,7 @@ using System.Reflection;
 
 namespace Celeste.Mod.BelveRel.Portaline
 {
+    [CustomEntity("Portal/FieldBounce_new")]
     class FieldBounce_new : IField
     {
         /// <summary>

@@ -64,7 +64,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             }
         }
 
-        public override void DebugRender(Camera camera)
+        public override void DebugRender(Monocle.Camera camera)
         {
             base.DebugRender(camera);
             if (npc != null)

@@ -1,0 +1,222 @@
+// Stand-in for the game's Player: moves by input with plain gravity, run, jump, wall jump and dash,
+// collides with solids, enters triggers, and runs the dash and death through the hooked methods.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Monocle;
+using Celeste.Mod.Host;
+
+namespace Celeste
+{
+    [Tracked]
+    public partial class Player : Actor
+    {
+        public enum IntroTypes { Transition, Respawn, WalkInRight, WalkInLeft, Jump, WakeUp, Fall, TempleMirrorVoid, None, ThinkForABit }
+
+        public const int StNormal = 0, StClimb = 1, StDash = 2, StSwim = 3, StBoost = 4, StRedDash = 5, StHitSquash = 6,
+            StLaunch = 7, StPickup = 8, StDreamDash = 9, StSummitLaunch = 10, StDummy = 11, StIntroWalk = 12, StIntroJump = 13,
+            StIntroRespawn = 14, StIntroWakeUp = 15, StBirdDashTutorial = 16, StFrozen = 17, StReflectionFall = 18,
+            StStarFly = 19, StTempleFall = 20, StCassetteFly = 21, StAttract = 22;
+
+        public const float MaxFall = 160f, Gravity = 900f, MaxRun = 90f, RunAccel = 1000f, JumpSpeed = -105f,
+            WallJumpHSpeed = 130f, DashSpeed = 240f, DashTime = 0.15f, ClimbMaxStamina = 110f;
+
+        public Vector2 Speed;
+        public StateMachine StateMachine;
+        public Facings Facing = Facings.Right;
+        public bool Dead { get; private set; }
+        public int Dashes;
+        public int MaxDashes = 1;
+        public float Stamina = ClimbMaxStamina;
+        public Vector2 DashDir;
+        public IntroTypes IntroType;
+        public bool DummyAutoAnimate = true;
+        public bool DummyGravity = true;
+        public bool DummyFriction = true;
+        public bool DummyMoving;
+        public bool ForceCameraUpdate;
+        public bool JustRespawned;
+        public Vector2 CameraAnchor;
+        public float JumpGraceTimer;
+        public Collider hurtbox = new Hitbox(8, 9, -4, -11);
+        public PlayerSpriteMode DefaultSpriteMode;
+        private Vector2 lastAim = Vector2.UnitX;
+        private bool dashDone = true;
+        private readonly HashSet<Trigger> triggersInside = new HashSet<Trigger>();
+
+        public Player(Vector2 position, PlayerSpriteMode spriteMode) : base(position)
+        {
+            DefaultSpriteMode = spriteMode;
+            Collider = new Hitbox(8, 11, -4, -11);
+            Depth = 0;
+            Add(StateMachine = new StateMachine(23));
+            StateMachine.SetCallbacks(StNormal, NormalUpdate);
+            StateMachine.SetCallbacks(StClimb, NormalUpdate);
+            StateMachine.SetCallbacks(StDash, DashUpdate, DashCoroutine, DashBegin, DashEnd);
+            StateMachine.SetCallbacks(StDummy, DummyUpdate);
+            for (int s = 0; s < 23; s++)
+                if (s != StNormal && s != StClimb && s != StDash && s != StDummy) StateMachine.SetCallbacks(s, NormalUpdate);
+            Dashes = MaxDashes;
+        }
+
+        public Level Level => Scene as Level;
+        public bool InControl => StateMachine.State != StDummy && !Dead;
+        public bool CanDash => Input.Dash.Pressed && Dashes > 0;
+        public bool OnSafeGround_ => OnGround();
+        public Vector2 CameraTarget => new Vector2(X - 160, Y - 90);
+
+        public override void Update() => On.Celeste.Player.Update_Invoke(this);
+
+        internal void orig_Update()
+        {
+            base.Update();
+            if (OnGround() && StateMachine.State != StDash) { Dashes = Math.Max(Dashes, MaxDashes); Stamina = ClimbMaxStamina; }
+            if (Scene == null || Dead) return;
+            MoveH(Speed.X * Engine.DeltaTime, OnCollideH);
+            MoveV(Speed.Y * Engine.DeltaTime, OnCollideV);
+            UpdateTriggers();
+        }
+
+        private void UpdateTriggers()
+        {
+            foreach (Trigger t in Scene.Tracker.GetEntitiesOf<Trigger>().ToList())
+            {
+                bool inside = t.Collidable && CollideCheck(t);
+                if (inside && triggersInside.Add(t)) { t.OnEnter(this); t.Triggered = true; }
+                else if (inside) t.OnStay(this);
+                else if (triggersInside.Remove(t)) t.OnLeave(this);
+            }
+            triggersInside.RemoveWhere(t => t.Scene == null);
+        }
+
+        private void OnCollideH(CollisionData data) { Speed.X = 0; }
+        private void OnCollideV(CollisionData data) { Speed.Y = 0; }
+
+        private int NormalUpdate()
+        {
+            int moveX = Input.MoveX.Value;
+            if (moveX != 0) Facing = (Facings)moveX;
+            Speed.X = Calc.Approach(Speed.X, MaxRun * moveX, RunAccel * Engine.DeltaTime);
+            bool onGround = OnGround();
+            if (!onGround) Speed.Y = Calc.Approach(Speed.Y, MaxFall, Gravity * Engine.DeltaTime);
+            if (Input.Jump.Pressed)
+            {
+                if (onGround) Jump();
+                else if (WallJumpCheck(1)) { Input.Jump.ConsumePress(); Speed = new Vector2(-WallJumpHSpeed, JumpSpeed); Facing = Facings.Left; }
+                else if (WallJumpCheck(-1)) { Input.Jump.ConsumePress(); Speed = new Vector2(WallJumpHSpeed, JumpSpeed); Facing = Facings.Right; }
+            }
+            if (CanDash)
+            {
+                Input.Dash.ConsumePress();
+                return StDash;
+            }
+            return StateMachine.State;
+        }
+
+        public void Jump(bool particles = true, bool playSfx = true)
+        {
+            Input.Jump.ConsumePress();
+            Speed.Y = JumpSpeed;
+            Speed.X += 40 * Input.MoveX.Value;
+        }
+
+        private int DummyUpdate()
+        {
+            if (DummyGravity && !OnGround()) Speed.Y = Calc.Approach(Speed.Y, MaxFall, Gravity * Engine.DeltaTime);
+            if (DummyFriction && !DummyMoving) Speed.X = Calc.Approach(Speed.X, 0, RunAccel * Engine.DeltaTime);
+            return StDummy;
+        }
+
+        private int DashUpdate() => dashDone ? StNormal : StDash;
+
+        public void DashBegin() => On.Celeste.Player.DashBegin_Invoke(this);
+
+        internal void orig_DashBegin()
+        {
+            Dashes = Math.Max(0, Dashes - 1);
+            dashDone = false;
+            lastAim = Input.GetAimVector(Facing);
+            Speed = Vector2.Zero;
+        }
+
+        public void DashEnd() => On.Celeste.Player.DashEnd_Invoke(this);
+
+        internal void orig_DashEnd() { }
+
+        public IEnumerator DashCoroutine() => On.Celeste.Player.DashCoroutine_Invoke(this);
+
+        internal IEnumerator orig_DashCoroutine()
+        {
+            yield return null;
+            DashDir = lastAim;
+            Speed = lastAim * DashSpeed;
+            yield return DashTime;
+            Speed *= 0.5f;
+            dashDone = true;
+        }
+
+        public bool WallJumpCheck(int dir) => On.Celeste.Player.WallJumpCheck_Invoke(this, dir);
+
+        internal bool orig_WallJumpCheck(int dir) => CollideCheck<Solid>(Position + Vector2.UnitX * dir * 3);
+
+        public PlayerDeadBody Die(Vector2 direction, bool evenIfInvincible = false, bool registerDeathInStats = true) =>
+            On.Celeste.Player.Die_Invoke(this, direction, evenIfInvincible, registerDeathInStats);
+
+        internal PlayerDeadBody orig_Die(Vector2 direction, bool evenIfInvincible, bool registerDeathInStats)
+        {
+            if (Dead || Scene == null) return null;
+            Level level = Level;
+            Dead = true;
+            HostLog.Print("death", "Player " + HostLog.Pos(Position) + " in " + level?.Session.Level);
+            var body = new PlayerDeadBody(this, direction);
+            Scene.Add(body);
+            RemoveSelf();
+            return body;
+        }
+
+        public bool RefillDash()
+        {
+            if (Dashes >= MaxDashes) return false;
+            Dashes = MaxDashes;
+            return true;
+        }
+
+        public bool RefillStamina()
+        {
+            bool refilled = Stamina < 20;
+            Stamina = ClimbMaxStamina;
+            return refilled;
+        }
+
+        public override bool IsRiding(Solid solid) => StateMachine.State == StClimb
+            ? CollideCheck(solid, Position + Vector2.UnitX * (int)Facing) : base.IsRiding(solid);
+    }
+
+    /// <summary>What is left of the player for a moment after a death; then the room restarts.</summary>
+    public class PlayerDeadBody : Entity
+    {
+        public Action DeathAction;
+        public bool HasGolden;
+        private readonly Player player;
+        private float timer = 0.5f;
+
+        public PlayerDeadBody(Player player, Vector2 direction) : base(player.Position)
+        {
+            this.player = player;
+        }
+
+        public override void Update()
+        {
+            base.Update();
+            if ((timer -= Engine.DeltaTime) > 0) return;
+            Level level = Scene as Level;
+            RemoveSelf();
+            if (DeathAction != null) DeathAction();
+            else level?.Reload();
+        }
+    }
+
+    public enum PlayerSpriteMode { Madeline, MadelineNoBackpack, Badeline, MadelineAsBadeline, Playback }
+}
