@@ -120,6 +120,91 @@ namespace Celeste.Mod.BelveRel
         }
     }
 
+    /// <summary>
+    /// Rectangles like CalmRects, but each one drifts at its own speed in the direction the level's
+    /// wind blows, and stands still while there is no wind.
+    /// </summary>
+    class WindRects : Backdrop
+    {
+        private List<WindRect> list_rects;
+
+        private class WindRect
+        {
+            private Vector2 position;
+            private float speed;
+            private Color color;
+            private int width;
+            private int height;
+
+            public WindRect(Vector2 position, float speed, Color color, int width, int height)
+            {
+                this.position = position;
+                this.speed = speed;
+                this.color = color;
+                this.width = width;
+                this.height = height;
+            }
+
+            public void Update(Vector2 wind)
+            {
+                position += wind.SafeNormalize() * speed * Engine.DeltaTime;
+
+                // Same wrap as CalmRects: leaving one edge fully brings the rectangle back just
+                // off the opposite edge.
+                if (position.X < -width / 2) position.X += 320 + width;
+                if (position.X > 320 + width / 2) position.X -= 320 + width;
+                if (position.Y < -height / 2) position.Y += 240 + height;
+                if (position.Y > 240 + height / 2) position.Y -= 240 + height;
+            }
+
+            public void Render()
+            {
+                Draw.Rect(position - new Vector2(width, height) / 2f, width, height, color);
+            }
+        }
+
+        public WindRects(MapData map, BinaryPacker.Element data, BinaryPacker.Element super)
+        {
+            int count = data.AttrInt("rectsCount", 10);
+            Color color = Methods.GetColorFromString(data.Attr("rectsColor", "White")) * data.AttrFloat("opacity", 0.3f);
+            int minWidth = data.AttrInt("minSize", 8);
+            int maxWidth = data.AttrInt("maxSize", 64);
+            int minSpeed = data.AttrInt("minSpeed", 3);
+            int maxSpeed = data.AttrInt("maxSpeed", 8);
+
+            list_rects = new List<WindRect>();
+
+            for (int j = 0; j < count; j++)
+            {
+                list_rects.Add(new WindRect(
+                    new Vector2(Methods.GetRandomizer().Next(10, 320 - 10), Methods.GetRandomizer().Next(10, 240 - 10)),
+                    (float)Methods.GetRandomizer().Next(minSpeed, maxSpeed),
+                    color,
+                    Methods.GetRandomizer().Next(minWidth, maxWidth),
+                    Methods.GetRandomizer().Next(minWidth, maxWidth)));
+            }
+        }
+
+        public override void Update(Scene scene)
+        {
+            base.Update(scene);
+            // Outside a Level there is no wind, so the rectangles stay where they are.
+            Vector2 wind = (scene as Level)?.Wind ?? Vector2.Zero;
+            foreach (var item in list_rects)
+            {
+                item.Update(wind);
+            }
+        }
+
+        public override void Render(Scene scene)
+        {
+            foreach (var item in list_rects)
+            {
+                item.Render();
+            }
+        }
+    }
+
     class FlamingRectsEffect : Backdrop
     {
         private FlamingRect[] list_rects;

@@ -355,12 +355,12 @@ namespace Celeste.Mod.BelveRel
         }
 
         /// <summary>
-        /// The NoPrediction setting uses this class's own unseeded Random instead of the shared
+        /// The CSharp setting (no prediction) uses this class's own unseeded Random instead of the shared
         /// Calc.Random.
         /// </summary>
         public static Random GetRandomizer()
         {
-            return BelveRelModule.Settings.Randomizer == BelveRelModuleSettings.RandomizerType.NoPrediction ? rand : Calc.Random;
+            return BelveRelModule.Settings.Randomizer == RandomizerEnum.CSharp ? rand : Calc.Random;
         }
         /// <summary>
         /// Assumes 6 window pixels per game pixel at zoom 1. For example, mouse (960, 540) at zoom

@@ -24,8 +24,10 @@ class WeaponSetTrigger : Trigger
     public override void OnEnter(Player player)
     {
         base.OnEnter(player);
+		// SetWeapon already adds the aim entity when no weapon was loaded; a second one would fire twice.
+		bool was_loaded = BelveRelModule.Instance.SaveData.WeaponLoaded;
 		WeaponController.SetWeapon(mouseActionLeft, mouseActionRight);
-		WeaponController.CreateAimEntity(player.SceneAs<Level>());
+		if (was_loaded) WeaponController.CreateAimEntity(player.SceneAs<Level>());
 		// Stored in the module session, so it outlasts this trigger's removal.
 		BelveRelModule.Instance.Session.mouseActionDisableGrabbing = is_disable_grabbing;
         RemoveSelf();
