@@ -46,7 +46,8 @@ namespace Celeste.Mod.BelveRel {
 			Audio.SetAmbience(null);
 			#pragma warning restore CS0618
 			list_snapshots = new List<CustomVideoSnapshot>();
-			var stream = new System.IO.StreamReader(@"D:\games\Celeste\Mods\BadApple\Code\output.txt");
+			// The frames ship with the mod, in BadApple/frames.txt under its folder.
+			var stream = new System.IO.StreamReader(System.IO.Path.Combine(BelveRelModule.Instance.Metadata.PathDirectory, "BadApple", "frames.txt"));
 			float time = 0;
 			int number;
 			int row_number = 0;

@@ -12,8 +12,8 @@ namespace Celeste.Mod.BelveRel
     {
         MoveCU, MoveCD, MoveCL, MoveCR,
         MoveGU, MoveGD, MoveGL, MoveGR,
-        StartMusic, TextboxCurly, TextboxGuy, TextboxDisable,
-        CameraLocked, CameraLeft, CameraRight,
+        StartMusic, TextboxCurly, TextboxGuy, TextboxGold, TextboxDisable,
+        CameraLocked, CameraLeft, CameraRight, CameraCurly, CameraGold,
         CurlyChaotic, BackgroundSpeed, DiscoBallRotateSpeed,
         Background, Foreground, StarGenerator, Projector,
         Flashbang, PlatformFigures, EnableAll,

@@ -1,4 +1,5 @@
 using System.Globalization;
+using Microsoft.Xna.Framework;
 
 namespace Celeste.Mod.BelveRel
 {
@@ -65,6 +66,26 @@ namespace Celeste.Mod.BelveRel
             if (string.IsNullOrEmpty(text)) return text;
             return char.ToUpperInvariant(text[0]) + text.Substring(1).ToLowerInvariant();
         }
+
+        /// <summary>
+        /// Methods.GetColorFromString in extension form: "Red".GetColorFromString().
+        /// </summary>
+        public static Color GetColorFromString(this string color) => Methods.GetColorFromString(color);
+
+        /// <summary>
+        /// Methods.PlayerLock in extension form: player.PlayerLock(true).
+        /// </summary>
+        public static void PlayerLock(this Player player, bool value = true) => Methods.PlayerLock(player, value);
+
+        /// <summary>
+        /// Methods.PlayerCanMove in extension form.
+        /// </summary>
+        public static bool PlayerCanMove(this Player player) => Methods.PlayerCanMove(player);
+
+        /// <summary>
+        /// Methods.isKeyCollected in extension form: level.isKeyCollected(id).
+        /// </summary>
+        public static bool isKeyCollected(this Level level, int key_id) => Methods.isKeyCollected(level, key_id);
 
         /// <summary>
         /// Formats with a dot as the decimal mark whatever the system culture: 1.5f with "0.00"

@@ -266,7 +266,26 @@ namespace Celeste.Mod.BelveRel
         {
             field[cx, cy] = false;
             field_old[cx, cy] = false;
-            Remove(mass_colliders[cx, cy]);
+            // Colliders exist only on a field that damages the player.
+            if (is_damage_player) Remove(mass_colliders[cx, cy]);
+        }
+
+        /// <summary>
+        /// Puts a glider (heading down and right) around the cell under center, wrapping at the
+        /// edges like the rules do. Cells already alive stay alive.
+        /// </summary>
+        public void AddGlider(Vector2 center)
+        {
+            int cx = (int)((center.X - Position.X) / cell);
+            int cy = (int)((center.Y - Position.Y) / cell);
+            foreach (Point p in new Point[] { new Point(0, -1), new Point(1, 0), new Point(-1, 1), new Point(0, 1), new Point(1, 1) })
+            {
+                int ncx = (cx + p.X + size_w) % size_w;
+                int ncy = (cy + p.Y + size_h) % size_h;
+                if (field[ncx, ncy]) continue;
+                field[ncx, ncy] = true;
+                if (is_damage_player) Add(mass_colliders[ncx, ncy]);
+            }
         }
 
         public void Activate()

@@ -87,7 +87,7 @@ class HKBossMarmu : Actor
                 // The swing angle is brought near the reversed-motion angle before mixing, so the
                 // 60/40 blend does not average across the wrap point.
                 if (angle_player < angle_marmu - Math.PI) angle_player += 2 * (float)Math.PI;
-                if (angle_player > angle_marmu + Math.PI) angle_player += 2 * (float)Math.PI;
+                if (angle_player > angle_marmu + Math.PI) angle_player -= 2 * (float)Math.PI;
 
                 float angle_final = 0.6f * angle_player + 0.4f * angle_marmu;
 

@@ -117,7 +117,7 @@ namespace Celeste.Mod.BelveRel
                             // or minus pi before the two are mixed. Without this, angles on either
                             // side of the wrap point would average toward the opposite direction.
                             if (dir_angle1 < dir_angle2 - Math.PI) dir_angle1 += 2 * (float)Math.PI;
-                            if (dir_angle1 > dir_angle2 + Math.PI) dir_angle1 += 2 * (float)Math.PI;
+                            if (dir_angle1 > dir_angle2 + Math.PI) dir_angle1 -= 2 * (float)Math.PI;
 
                             // The new heading is 60% swing direction and 40% reversed travel. The
                             // speed keeps a share of the old speed and adds 80. For example, with

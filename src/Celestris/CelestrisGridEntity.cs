@@ -280,8 +280,8 @@ internal class CelestrisGridEntity : Entity
         {
             foreach (TetrisBlock block in list_blocks)
             {
-                RemoveBlock(block);
                 block.ActualDestroy();
+                if (block.isDestroyed) RemoveBlock(block);
             }
             CreateTilegrid();
             is_gameover = false;

@@ -6,7 +6,7 @@ namespace Celeste.Mod.BelveRel.Portaline
 {
     /// <summary>
     /// Binds to the first GameOfLife field that contains its center, and removes itself when none
-    /// does.
+    /// does. Every period it puts a glider into that field.
     /// </summary>
     [CustomEntity("BelveRel/GameOfLifeGliderGenerator")]
     internal class GameOfLifeGliderGenerator : Entity
@@ -46,6 +46,8 @@ namespace Celeste.Mod.BelveRel.Portaline
             if (timer >= period)
             {
                 timer = 0f;
+                // Each period puts a new glider into the field at the generator.
+                field.AddGlider(Center);
             }
         }
     }

@@ -58,7 +58,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             // This is the camera's top-left corner, not its centre; camera_disp below is the real
             // view centre.
             Vector2 camera_center = (this.Scene as Level).Camera.Position;
-            Vector2 camera_disp = camera_center + new Vector2(Celeste.GameWidth, Celeste.GameHeight) / 2;
+            Vector2 camera_disp = camera_center + new Vector2(Engine.Width, Engine.Height) / 2;
             // World offset from the camera plus a parallax term, scaled by 6 to go from game
             // pixels to GUI pixels (the game view is a sixth of the 1920x1080 GUI). With a koef of
             // 0.2, a hint 10 px right of the view centre lands 12 game px, or 72 GUI px, right of

@@ -8,7 +8,7 @@ internal class CurlyDanceEvent
     private bool is_move;
     private string param;
 
-    public CurlyDanceEvent(DanceEventsEnum ev, float time, bool enable = true, string param = "") { this.ev = ev; ttl = time; is_enabled = enable; this.param = param; }
+    public CurlyDanceEvent(DanceEventsEnum ev, float time, bool enable = true, string add_param = "") { this.ev = ev; ttl = time; is_enabled = enable; this.param = add_param; }
 
     /// <summary>
     /// ttl here is an absolute time in the dance, not a countdown.

@@ -234,7 +234,7 @@ class UbuntuTerminalInteractiveUI : UbuntuTerminalUI
                         PrintError(Dialog.Get("BELVEREL_UBUNTU_TERMINAL_ERROR_LEVELNOTEXISTS").Replace("{arg0}", args[0]));
                         return;
                     }
-                    level.Add(new ChangeLevelCutscene(player, args[0], Vector2.Zero));
+                    level.Add(new ChangeLevelCutscene(player, args[0], Vector2.Zero, false, false));
                     Hide();
                 }
                 break;

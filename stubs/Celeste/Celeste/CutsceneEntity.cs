@@ -16,8 +16,13 @@ namespace Celeste
         public bool Running { get; private set; }
         public bool FadeInOnSkip = true;
 
-        public CutsceneEntity(bool fadeInOnSkip = true, bool endingChapterAfter = false)
+        public bool ContinueOneFrame;
+        public bool RestoreTime = true;
+
+        public CutsceneEntity(bool fadeInOnSkip = true, bool endingChapterAfter = false, bool continueOneFrame = false, bool restoreTime = true)
         {
+            ContinueOneFrame = continueOneFrame;
+            RestoreTime = restoreTime;
             FadeInOnSkip = fadeInOnSkip;
             EndingChapterAfter = endingChapterAfter;
         }

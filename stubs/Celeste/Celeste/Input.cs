@@ -1,5 +1,8 @@
-// Stand-in for the game's input: the virtual buttons and axes the host's input script drives.
+// Stand-in for the game's input: the virtual buttons and axes the host's input script drives, and the
+// prompt pictures of bindings.
 using System;
+using System.Linq;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
 using Monocle;
 
@@ -36,6 +39,30 @@ namespace Celeste
             if (value == Vector2.Zero) return Vector2.UnitX * (int)defaultFacing;
             return LastAim = Vector2.Normalize(new Vector2(Math.Sign(value.X), Math.Sign(value.Y)));
         }
+
+        /// <summary>0 plays on the keyboard; above 0 the gamepad with that number (the host plays on the keyboard).</summary>
+        public static int Gamepad;
+
+        public enum PrefixMode { Latest, Attached }
+
+        public static bool GuiInputController(PrefixMode prefix = PrefixMode.Latest) => Gamepad > 0;
+
+        public static Keys FirstKey(VirtualButton button) => button.Binding.Keyboard.FirstOrDefault();
+        public static Buttons FirstButton(VirtualButton button) => button.Binding.Controller.FirstOrDefault();
+
+        /// <summary>The prompt picture of a button's first key or pad button; the fallback where it has none.</summary>
+        public static MTexture GuiButton(VirtualButton button, PrefixMode prefix = PrefixMode.Latest, string fallback = "controls/keyboard/oemquestion")
+        {
+            if (GuiInputController(prefix))
+                return button.Binding.Controller.Count > 0 ? GFX.Gui["controls/xb1/" + FirstButton(button).ToString().ToLowerInvariant()] : GFX.Gui[fallback];
+            return button.Binding.Keyboard.Count > 0 ? GuiKey(FirstKey(button), fallback) : GFX.Gui[fallback];
+        }
+
+        public static MTexture GuiKey(Keys key, string fallback = "controls/keyboard/oemquestion") =>
+            key == Keys.None ? GFX.Gui[fallback] : GFX.Gui["controls/keyboard/" + key.ToString().ToLowerInvariant()];
+
+        public static MTexture GuiMouseButton(MInput.MouseData.MouseButtons button) =>
+            GFX.Gui["controls/mouse/" + button.ToString().ToLowerInvariant()];
 
         public static void Rumble(RumbleStrength strength, RumbleLength length) { }
         public static void RumbleSpecific(float strength, float time) { }

@@ -102,6 +102,7 @@ namespace Celeste
         {
             base.Begin();
             HostLog.Print("room", Session.Level);
+            AddLevelParts();
             LoadLevel(Player.IntroTypes.WakeUp, true);
         }
 
@@ -123,20 +124,21 @@ namespace Celeste
                     LoadLevel(Player.IntroTypes.Transition);
                 }
             }
-            if (player != null)
-                Camera.Position = new Vector2(
-                    Math.Clamp(player.X - 160, Bounds.Left, Math.Max(Bounds.Left, Bounds.Right - 320)),
-                    Math.Clamp(player.Y - 90, Bounds.Top, Math.Max(Bounds.Top, Bounds.Bottom - 180)));
+            if (player != null) Camera.Position = CameraFollow(player);
+            UpdateCutsceneSkip();
+            ApplyTimeRate();
         }
 
         public void StartCutscene(Action<Level> onSkip, bool fadeInOnSkip = true, bool endingChapterAfterCutscene = false, bool resetZoomOnSkip = true)
         {
             InCutscene = true;
+            skipCutscene = onSkip;
         }
 
         public void EndCutscene()
         {
             InCutscene = false;
+            skipCutscene = null;
         }
     }
 

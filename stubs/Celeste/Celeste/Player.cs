@@ -59,11 +59,12 @@ namespace Celeste
             for (int s = 0; s < 23; s++)
                 if (s != StNormal && s != StClimb && s != StDash && s != StDummy) StateMachine.SetCallbacks(s, NormalUpdate);
             Dashes = MaxDashes;
+            AddGameplayParts(spriteMode);
         }
 
         public Level Level => Scene as Level;
         public bool InControl => StateMachine.State != StDummy && !Dead;
-        public bool CanDash => Input.Dash.Pressed && Dashes > 0;
+        public bool CanDash => Input.Dash.Pressed && Dashes > 0 && dashCooldownTimer <= 0;
         public bool OnSafeGround_ => OnGround();
         public Vector2 CameraTarget => new Vector2(X - 160, Y - 90);
 
@@ -77,6 +78,7 @@ namespace Celeste
             MoveH(Speed.X * Engine.DeltaTime, OnCollideH);
             MoveV(Speed.Y * Engine.DeltaTime, OnCollideV);
             UpdateTriggers();
+            if (Scene != null && !Dead) UpdateGameplayParts();
         }
 
         private void UpdateTriggers()
@@ -150,8 +152,8 @@ namespace Celeste
         internal IEnumerator orig_DashCoroutine()
         {
             yield return null;
-            DashDir = lastAim;
-            Speed = lastAim * DashSpeed;
+            DashDir = OverrideDashDirection ?? lastAim;
+            Speed = DashDir * DashSpeed;
             yield return DashTime;
             Speed *= 0.5f;
             dashDone = true;
@@ -166,7 +168,7 @@ namespace Celeste
 
         internal PlayerDeadBody orig_Die(Vector2 direction, bool evenIfInvincible, bool registerDeathInStats)
         {
-            if (Dead || Scene == null) return null;
+            if (Dead || Scene == null || !evenIfInvincible && SaveData.Instance.Assists.Invincible) return null;
             Level level = Level;
             Dead = true;
             HostLog.Print("death", "Player " + HostLog.Pos(Position) + " in " + level?.Session.Level);
@@ -218,5 +220,5 @@ namespace Celeste
         }
     }
 
-    public enum PlayerSpriteMode { Madeline, MadelineNoBackpack, Badeline, MadelineAsBadeline, Playback }
+    public enum PlayerSpriteMode { Madeline, MadelineNoBackpack, Badeline, MadelineSoul, MadelineAsBadeline, Playback }
 }

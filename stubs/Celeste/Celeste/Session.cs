@@ -18,6 +18,7 @@ namespace Celeste
         public long Time;
         public int Dashes;
         public bool Dreaming;
+        public bool FirstLevel = true;
         public HashSet<EntityID> DoNotLoad = new HashSet<EntityID>();
         public HashSet<EntityID> Keys = new HashSet<EntityID>();
         public HashSet<EntityID> Strawberries = new HashSet<EntityID>();

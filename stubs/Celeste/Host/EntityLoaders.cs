@@ -63,7 +63,10 @@ namespace Celeste.Mod.Host
             Entity entity;
             try { entity = loader(level, levelData, new Vector2(levelData.Bounds.Left, levelData.Bounds.Top), data); }
             catch (TargetInvocationException e) { throw e.InnerException ?? e; }
-            if (entity != null) level.Add(entity);
+            if (entity == null) return;
+            entity.SourceId = new EntityID(levelData.Name, data.ID);
+            entity.SourceData = data;
+            level.Add(entity);
         }
     }
 }

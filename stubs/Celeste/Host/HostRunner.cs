@@ -115,17 +115,16 @@ namespace Celeste.Mod.Host
         {
             var meta = new EverestModuleMetadata { Name = assembly.GetName().Name, PathDirectory = ModContent.Directory };
             if (!File.Exists(yaml)) return meta;
+            // The mod's own entry: the top-level keys of the first list item, not those of its dependencies.
             foreach (string line in File.ReadAllLines(yaml))
             {
+                if (line.Length - line.TrimStart().Length > 2) continue;
                 string[] kv = line.Trim().TrimStart('-').Trim().Split(':', 2);
-                if (kv.Length < 2) continue;
-                string v = kv[1].Trim();
-                if (kv[0] == "Name" && meta.Name == assembly.GetName().Name) meta.Name = v;
-                else if (kv[0] == "Version" && meta.Dependencies.Count == 0) meta.VersionString = v;
-                else if (kv[0] == "DLL") meta.DLL = v;
-                else if (kv[0] == "Dependencies") meta.Dependencies.Add(new EverestModuleMetadata());
+                if (kv.Length < 2 || kv[1].Trim().Length == 0) continue;
+                if (kv[0] == "Name") meta.Name = kv[1].Trim();
+                else if (kv[0] == "Version") meta.VersionString = kv[1].Trim();
+                else if (kv[0] == "DLL") meta.DLL = kv[1].Trim();
             }
-            meta.Dependencies.Clear();
             return meta;
         }
 

@@ -20,6 +20,7 @@ namespace Celeste.Mod
         }
 
         public static void Log(string tag, string message) => Log(LogLevel.Verbose, tag, message);
+        public static void Info(string tag, string message) => Log(LogLevel.Info, tag, message);
         public static void LogDetailed(Exception e, string tag = null) => Log(LogLevel.Error, tag ?? "host", e.ToString());
     }
 }

@@ -56,7 +56,7 @@ namespace Monocle
         public abstract bool Collide(Hitbox hitbox);
         public abstract bool Collide(Circle circle);
         public abstract bool Collide(ColliderList list);
-        public virtual bool Collide(Grid grid) => grid.Collide(this);
+        public virtual bool Collide(Grid grid) => grid.CollideWith(this);
     }
 
     public class Hitbox : Collider
@@ -235,7 +235,7 @@ namespace Monocle
         public override bool Collide(Circle circle) => Collide(circle.AbsoluteLeft, circle.AbsoluteTop, circle.Width, circle.Height);
         public override bool Collide(ColliderList list) => list.Collide(this);
         public override bool Collide(Grid grid) => false;
-        internal bool Collide(Collider other) => other switch
+        internal bool CollideWith(Collider other) => other switch
         {
             Hitbox h => Collide(h),
             Circle c => Collide(c),
@@ -289,6 +289,11 @@ namespace Monocle
             EmptyValue = emptyValue;
             data = new T[columns, rows];
             for (int x = 0; x < columns; x++) for (int y = 0; y < rows; y++) data[x, y] = emptyValue;
+        }
+
+        public VirtualMap(T[,] data, T emptyValue = default) : this(data.GetLength(0), data.GetLength(1), emptyValue)
+        {
+            for (int x = 0; x < Columns; x++) for (int y = 0; y < Rows; y++) this.data[x, y] = data[x, y];
         }
 
         public T this[int x, int y]

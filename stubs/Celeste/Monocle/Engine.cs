@@ -12,6 +12,7 @@ namespace Monocle
         public static float RawDeltaTime { get; internal set; } = 1f / 60f;
         public static float TimeRate = 1f;
         public static float TimeRateB = 1f;
+        public static float EffectiveTimeRate => TimeRate * TimeRateB;
         public static float FreezeTimer;
         public static ulong FrameCounter { get; internal set; }
         public static int Width { get; } = 320;
@@ -27,6 +28,7 @@ namespace Monocle
             RawDeltaTime = 1f / 60f;
             DeltaTime = RawDeltaTime * TimeRate * TimeRateB;
             FrameCounter++;
+            MInput.Update();
             Scene scene = Scene;
             if (scene == null) return;
             if (FreezeTimer > 0) { FreezeTimer = Math.Max(FreezeTimer - RawDeltaTime, 0); return; }

@@ -16,6 +16,9 @@ namespace Monocle
         public Scene Scene { get; private set; }
         public ComponentList Components { get; private set; }
         public int Tag;
+        /// <summary>The map entry the entity was loaded from, set by the loader.</summary>
+        public Celeste.EntityID SourceId;
+        public Celeste.EntityData SourceData;
         private int depth;
         private Collider collider;
         internal bool addedToScene;

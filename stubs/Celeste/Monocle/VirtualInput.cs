@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 
 namespace Monocle
 {
@@ -13,9 +14,17 @@ namespace Monocle
         public void Deregister() { lock (All) All.Remove(this); }
     }
 
+    /// <summary>The keys and pad buttons bound to a virtual button.</summary>
+    public class Binding
+    {
+        public List<Keys> Keyboard = new List<Keys>();
+        public List<Buttons> Controller = new List<Buttons>();
+    }
+
     public class VirtualButton : VirtualInput
     {
         public string Name;
+        public Binding Binding = new Binding();
         public float BufferTime;
         private bool down, wasDown, consumed;
 
