@@ -41,7 +41,8 @@ namespace Celeste
             LevelData data = Session.LevelData;
             lastIntro = playerIntro;
             Camera.Position = new Vector2(data.Bounds.Left, data.Bounds.Top);
-            if (Session.RespawnPoint == null || playerIntro != Player.IntroTypes.Respawn && playerIntro != Player.IntroTypes.Transition)
+            // A respawn point already set in this room (by a death, a teleport or the mod) is kept.
+            if (Session.RespawnPoint == null || !IsInBounds(Session.RespawnPoint.Value, 1))
                 Session.RespawnPoint = GetSpawnPoint(data.Spawns.Count > 0 ? data.Spawns[0] : new Vector2(data.Bounds.Left, data.Bounds.Bottom));
             Add(SolidTiles = new SolidTiles(data));
             Player player = Tracker.GetEntity<Player>() ?? Entities.ToAdd.OfType<Player>().FirstOrDefault();
@@ -120,6 +121,7 @@ namespace Celeste
                 {
                     UnloadLevel();
                     Session.Level = next.Name;
+                    Session.RespawnPoint = GetSpawnPoint(player.Position);
                     HostLog.Print("room", next.Name);
                     LoadLevel(Player.IntroTypes.Transition);
                 }

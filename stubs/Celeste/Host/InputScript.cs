@@ -25,8 +25,12 @@ namespace Celeste.Mod.Host
             {
                 string line = raw.Split('#')[0].Trim();
                 if (line.Length == 0) continue;
-                string[] parts = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                steps.Add(new Step { Frames = int.Parse(parts[0], CultureInfo.InvariantCulture), Names = parts.Skip(1).ToList() });
+                // type=TEXT takes the rest of the line, spaces included.
+                int typed = line.IndexOf("type=", StringComparison.Ordinal);
+                string[] parts = (typed < 0 ? line : line.Substring(0, typed)).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                var step = new Step { Frames = int.Parse(parts[0], CultureInfo.InvariantCulture), Names = parts.Skip(1).ToList() };
+                if (typed >= 0) step.Names.Add(line.Substring(typed));
+                steps.Add(step);
             }
             return steps;
         }

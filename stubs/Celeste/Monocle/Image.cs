@@ -23,18 +23,6 @@ namespace Monocle
             get => (Entity?.Position ?? Vector2.Zero) + Position;
             set => Position = value - (Entity?.Position ?? Vector2.Zero);
         }
-
-        public bool FlipX
-        {
-            get => (Effects & SpriteEffects.FlipHorizontally) != 0;
-            set => Effects = value ? Effects | SpriteEffects.FlipHorizontally : Effects & ~SpriteEffects.FlipHorizontally;
-        }
-        public bool FlipY
-        {
-            get => (Effects & SpriteEffects.FlipVertically) != 0;
-            set => Effects = value ? Effects | SpriteEffects.FlipVertically : Effects & ~SpriteEffects.FlipVertically;
-        }
-
     }
 
     public class Image : GraphicsComponent
@@ -44,8 +32,8 @@ namespace Monocle
         public Image(MTexture texture) : base(false) { Texture = texture; }
         internal Image(MTexture texture, bool active) : base(active) { Texture = texture; }
 
-        public virtual float Width => Texture?.Width ?? 0;
-        public virtual float Height => Texture?.Height ?? 0;
+        public float Width => Texture?.Width ?? 0;
+        public float Height => Texture?.Height ?? 0;
 
         public Image SetOrigin(float x, float y) { Origin = new Vector2(x, y); return this; }
         public Image CenterOrigin() { Origin = new Vector2(Width / 2f, Height / 2f); return this; }
@@ -64,8 +52,6 @@ namespace Monocle
         }
 
         public Dictionary<string, Animation> Animations = new Dictionary<string, Animation>(StringComparer.OrdinalIgnoreCase);
-        public float Rate = 1f;
-        public bool UseRawDeltaTime;
         public Action<string> OnFinish;
         /// <summary>Called when an animation has shown its last frame (looping or not).</summary>
         public Action<string> OnLastFrame;
@@ -80,28 +66,23 @@ namespace Monocle
             Path = path;
         }
 
-        public Sprite() : this(null, "") { }
-
         public bool Animating { get; private set; }
         public string CurrentAnimationID { get; private set; } = "";
         public int CurrentAnimationFrame { get; private set; }
-        public override float Width => Texture?.Width ?? 0;
-        public override float Height => Texture?.Height ?? 0;
 
+        /// <summary>The frames path00, path01...: the listed ones, or four when none are listed.</summary>
         private MTexture[] Frames(string path, int[] frames)
         {
-            var all = (atlas ?? new Atlas()).GetAtlasSubtextures(Path + path);
-            if (frames == null) return all.ToArray();
-            var picked = new MTexture[frames.Length];
-            for (int i = 0; i < frames.Length; i++) picked[i] = all[Math.Min(frames[i], all.Count - 1)];
-            return picked;
+            Atlas from = atlas ?? new Atlas();
+            if (frames.Length == 0) return from.GetAtlasSubtextures(Path + path).ToArray();
+            return Array.ConvertAll(frames, i => from[Path + path + i.ToString("00")]);
         }
 
         public void Add(string id, string path, float delay = 1 / 15f, string into = null, params int[] frames) =>
-            Animations[id] = new Animation { Delay = delay, Frames = Frames(path, frames.Length == 0 ? null : frames), Goto = into == null ? null : new Chooser<string>(into, 1f) };
+            Animations[id] = new Animation { Delay = delay, Frames = Frames(path, frames), Goto = into == null ? null : new Chooser<string>(into, 1f) };
 
         public void AddLoop(string id, string path, float delay = 1 / 15f, params int[] frames) =>
-            Animations[id] = new Animation { Delay = delay, Frames = Frames(path, frames.Length == 0 ? null : frames), Goto = new Chooser<string>(id, 1f) };
+            Animations[id] = new Animation { Delay = delay, Frames = Frames(path, frames), Goto = new Chooser<string>(id, 1f) };
 
         public bool Has(string id) => id != null && Animations.ContainsKey(id);
 
@@ -118,13 +99,6 @@ namespace Monocle
             SetFrame();
         }
 
-        public void Stop()
-        {
-            Animating = false;
-            currentAnimation = null;
-            CurrentAnimationID = "";
-        }
-
         private void SetFrame()
         {
             if (currentAnimation.Frames.Length > 0) Texture = currentAnimation.Frames[CurrentAnimationFrame];
@@ -133,11 +107,11 @@ namespace Monocle
         public override void Update()
         {
             if (!Animating || currentAnimation == null) return;
-            animationTimer += (UseRawDeltaTime ? Engine.RawDeltaTime : Engine.DeltaTime) * Rate;
-            while (Animating && Math.Abs(animationTimer) >= currentAnimation.Delay)
+            animationTimer += Engine.DeltaTime;
+            while (Animating && animationTimer >= currentAnimation.Delay)
             {
-                animationTimer -= Math.Sign(animationTimer) * currentAnimation.Delay;
-                CurrentAnimationFrame += Math.Sign(Rate);
+                animationTimer -= currentAnimation.Delay;
+                CurrentAnimationFrame++;
                 if (CurrentAnimationFrame >= 0 && CurrentAnimationFrame < currentAnimation.Frames.Length)
                 {
                     SetFrame();
@@ -148,7 +122,7 @@ namespace Monocle
                 if (currentAnimation.Goto != null)
                 {
                     string next = currentAnimation.Goto.Choose();
-                    if (next == id) { CurrentAnimationFrame = Rate < 0 ? currentAnimation.Frames.Length - 1 : 0; SetFrame(); }
+                    if (next == id) { CurrentAnimationFrame = 0; SetFrame(); }
                     else Play(next, true);
                 }
                 else

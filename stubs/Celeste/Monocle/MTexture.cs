@@ -60,6 +60,5 @@ namespace Monocle
             for (int i = 0; i < 4; i++) list.Add(this[key + i.ToString("00")]);
             return list;
         }
-
     }
 }

@@ -8,13 +8,10 @@ namespace Monocle
     {
         public Vector2 Position;
         public Color Color = Color.White;
-        public int TileWidth, TileHeight;
         public VirtualMap<MTexture> Tiles;
 
-        public TileGrid(int tileWidth, int tileHeight, int tilesX, int tilesY) : base(false, true)
+        public TileGrid(int tilesX, int tilesY) : base(false, true)
         {
-            TileWidth = tileWidth;
-            TileHeight = tileHeight;
             Tiles = new VirtualMap<MTexture>(tilesX, tilesY);
         }
 

@@ -5,8 +5,6 @@ namespace Celeste
 {
     public static class ActiveFont
     {
-        public static float LineHeight => 38f;
-
         public static void Draw(string text, Vector2 position, Color color) { }
         public static void Draw(string text, Vector2 position, Vector2 justify, Vector2 scale, Color color) { }
         public static void DrawOutline(string text, Vector2 position, Vector2 justify, Vector2 scale, Color color, float stroke, Color strokeColor) { }

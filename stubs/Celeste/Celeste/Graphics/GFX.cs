@@ -1,5 +1,5 @@
 // Stand-in for the game's graphics registry: atlases that answer any path with a blank texture, the
-// sprite bank read from the mod's Graphics/Sprites.xml, and the autotilers.
+// sprite bank read from the mod's Graphics/Sprites.xml, and the autotiler.
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Monocle;
@@ -8,8 +8,8 @@ namespace Celeste
 {
     public static class GFX
     {
-        public static Atlas Game = new Atlas(), Gui = new Atlas(), Misc = new Atlas(), Portraits = new Atlas(), Opening = new Atlas();
-        public static Autotiler FGAutotiler = new Autotiler(), BGAutotiler = new Autotiler();
+        public static Atlas Game = new Atlas(), Gui = new Atlas(), Portraits = new Atlas();
+        public static Autotiler FGAutotiler = new Autotiler();
         private static SpriteBank spriteBank;
 
         /// <summary>Read on first use, from the mod's folder once the host has loaded the mod.</summary>
@@ -28,17 +28,11 @@ namespace Celeste
 
         public Generated GenerateMap(VirtualMap<char> mapData, bool paddingIgnoreOutOfLevel)
         {
-            var grid = new TileGrid(8, 8, mapData.Columns, mapData.Rows);
+            var grid = new TileGrid(mapData.Columns, mapData.Rows);
             for (int x = 0; x < mapData.Columns; x++)
                 for (int y = 0; y < mapData.Rows; y++)
                     if (mapData[x, y] != '0' && mapData[x, y] != mapData.EmptyValue) grid.Tiles[x, y] = GFX.Game["tilesets/" + mapData[x, y]];
             return new Generated { TileGrid = grid };
-        }
-
-        public Generated GenerateBox(char id, int tilesX, int tilesY)
-        {
-            var map = new VirtualMap<char>(tilesX, tilesY, id);
-            return GenerateMap(map, true);
         }
     }
 }

@@ -4,7 +4,6 @@ using Monocle;
 
 namespace Celeste
 {
-    [Tracked]
     public class VertexLight : Component
     {
         public Vector2 Position;
@@ -23,21 +22,16 @@ namespace Celeste
             StartRadius = startFade;
             EndRadius = endFade;
         }
-
     }
 
-    [Tracked]
     public class BloomPoint : Component
     {
         public Vector2 Position;
         public float Alpha;
         public float Radius;
 
-        public BloomPoint(float alpha, float radius) : this(Vector2.Zero, alpha, radius) { }
-
-        public BloomPoint(Vector2 position, float alpha, float radius) : base(false, true)
+        public BloomPoint(float alpha, float radius) : base(false, true)
         {
-            Position = position;
             Alpha = alpha;
             Radius = radius;
         }

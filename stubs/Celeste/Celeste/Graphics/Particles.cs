@@ -1,5 +1,5 @@
-// Stand-in for the game's particles: particle types hold their settings; a particle system keeps the
-// emitted particles for their life time and moves them, drawing nothing.
+// Stand-in for the game's particles: a particle system keeps each emitted particle (place, colour) for
+// its life time, drawing nothing.
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Monocle;
@@ -9,10 +9,7 @@ namespace Celeste
     public class ParticleType
     {
         public Color Color = Color.White;
-        public float LifeMin = 0.5f, LifeMax = 1f;
-        public float SpeedMin = 0, SpeedMax = 20;
-        public float Direction, DirectionRange = 6.2831855f;
-        public Vector2 Acceleration;
+        public float Life = 1f;
     }
 
     public static class ParticleTypes
@@ -23,7 +20,7 @@ namespace Celeste
 
     public class ParticleSystem : Entity
     {
-        private class Particle { public Vector2 Position, Speed, Acceleration; public Color Color; public float Life; }
+        private class Particle { public Vector2 Position; public Color Color; public float Life; }
         private readonly List<Particle> particles = new List<Particle>();
         private readonly int max;
 
@@ -33,31 +30,18 @@ namespace Celeste
             max = maxParticles;
         }
 
-
         public void Emit(ParticleType type, Vector2 position) => Emit(type, position, type.Color);
 
         public void Emit(ParticleType type, Vector2 position, Color color)
         {
             if (particles.Count >= max) particles.RemoveAt(0);
-            float speed = type.SpeedMin + Calc.NextFloat(Calc.Random, type.SpeedMax - type.SpeedMin);
-            float angle = type.Direction - type.DirectionRange / 2 + Calc.NextFloat(Calc.Random, type.DirectionRange);
-            particles.Add(new Particle
-            {
-                Position = position, Color = color, Acceleration = type.Acceleration, Speed = Calc.AngleToVector(angle, speed),
-                Life = type.LifeMin + Calc.NextFloat(Calc.Random, type.LifeMax - type.LifeMin)
-            });
+            particles.Add(new Particle { Position = position, Color = color, Life = type.Life });
         }
 
         public override void Update()
         {
-            foreach (Particle p in particles)
-            {
-                p.Life -= Engine.DeltaTime;
-                p.Speed += p.Acceleration * Engine.DeltaTime;
-                p.Position += p.Speed * Engine.DeltaTime;
-            }
+            foreach (Particle p in particles) p.Life -= Engine.DeltaTime;
             particles.RemoveAll(p => p.Life <= 0);
         }
-
     }
 }

@@ -11,7 +11,8 @@ namespace Celeste
         public static void Add(Entity entity, Color color, float duration = 1f, bool frozenUpdate = false, bool useRawDeltaTime = false) { }
     }
 
-    public class LightningRenderer : Entity { }
+    /// <summary>Draws the lightning fields; the mod only imports it with `using static`.</summary>
+    public static class LightningRenderer { }
 
     /// <summary>Strength of the screen glitch effect (0 = none).</summary>
     public static class Glitch
@@ -25,7 +26,7 @@ namespace Celeste
         public static float Anxiety;
     }
 
-    public class GameplayRenderer
+    public static class GameplayRenderer
     {
         public static void Begin() { }
         public static void End() { }

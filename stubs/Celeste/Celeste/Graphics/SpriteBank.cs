@@ -13,20 +13,20 @@ namespace Celeste
 {
     public class SpriteBank
     {
-        public Atlas Atlas;
-        public Dictionary<string, SpriteData> SpriteData = new Dictionary<string, SpriteData>(StringComparer.OrdinalIgnoreCase);
+        private readonly Atlas atlas;
+        private readonly Dictionary<string, SpriteData> sprites = new Dictionary<string, SpriteData>(StringComparer.OrdinalIgnoreCase);
 
         public SpriteBank(Atlas atlas, string xmlPath)
         {
-            Atlas = atlas;
+            this.atlas = atlas;
             if (xmlPath == null) return;
-            foreach (XElement e in XDocument.Load(xmlPath).Root.Elements()) SpriteData[e.Name.LocalName] = new SpriteData(atlas, e);
+            foreach (XElement e in XDocument.Load(xmlPath).Root.Elements()) sprites[e.Name.LocalName] = new SpriteData(atlas, e);
         }
 
-        public bool Has(string id) => SpriteData.ContainsKey(id);
+        public bool Has(string id) => sprites.ContainsKey(id);
 
         /// <summary>A sprite with the id's animations; an unknown id gives a sprite with none.</summary>
-        public Sprite Create(string id) => SpriteData.TryGetValue(id, out SpriteData data) ? data.Create() : new Sprite(Atlas, "");
+        public Sprite Create(string id) => sprites.TryGetValue(id, out SpriteData data) ? data.Create() : new Sprite(atlas, "");
     }
 
     public class SpriteData
