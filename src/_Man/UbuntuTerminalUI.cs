@@ -75,10 +75,12 @@ namespace Celeste.Mod.BelveRel
         public void SetHeight(int height) { this.height = height; }
 
         /// <summary>
-        /// Adds an output line (is_user_input false) or a prompt line with starting text.
+        /// Adds an output line (is_user_input false) or a prompt line with starting text. The line
+        /// above is finished then, and goes to the log as the terminal shows it.
         /// </summary>
         public void GotoNewLine(Color color, bool is_user_input, string text)
         {
+            if (lines.Count > 0) Logger.Log("BelveRel/Terminal", Shown(GetCurrentLine));
             lines.Add(new UbuntuTerminalLine(color, is_user_input, text));
         }
 
@@ -89,6 +91,11 @@ namespace Celeste.Mod.BelveRel
         {
             GotoNewLine(Color.White, true, "");
         }
+
+        /// <summary>
+        /// A line's text as the terminal shows it: a prompt line after the prompt.
+        /// </summary>
+        static string Shown(UbuntuTerminalLine line) => line.is_user_input ? PROMPT + line.text : line.text;
 
         /// <summary>
         /// The last line; null while the terminal is empty.
@@ -136,8 +143,7 @@ namespace Celeste.Mod.BelveRel
             for (int i = first; i < lines.Count; i++)
             {
                 UbuntuTerminalLine line = lines[i];
-                string text = line.is_user_input ? PROMPT + line.text : line.text;
-                ActiveFont.Draw(text, pos + new Vector2(16f, TITLE_HEIGHT + 10 + (i - first) * LINE_HEIGHT), Vector2.Zero, Vector2.One * TEXT_SCALE, line.color);
+                ActiveFont.Draw(Shown(line), pos + new Vector2(16f, TITLE_HEIGHT + 10 + (i - first) * LINE_HEIGHT), Vector2.Zero, Vector2.One * TEXT_SCALE, line.color);
             }
         }
     }

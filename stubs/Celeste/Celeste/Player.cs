@@ -93,8 +93,17 @@ namespace Celeste
             triggersInside.RemoveWhere(t => t.Scene == null);
         }
 
-        private void OnCollideH(CollisionData data) { Speed.X = 0; }
-        private void OnCollideV(CollisionData data) { Speed.Y = 0; }
+        private void OnCollideH(CollisionData data) { if (!DashCollide(data)) Speed.X = 0; }
+        private void OnCollideV(CollisionData data) { if (!DashCollide(data)) Speed.Y = 0; }
+
+        /// <summary>A dash into a platform asks its OnDashCollide (with the side hit); Rebound throws the player back, Ignore keeps the speed.</summary>
+        private bool DashCollide(CollisionData data)
+        {
+            if (StateMachine.State != StDash || data.Hit?.OnDashCollide == null) return false;
+            DashCollisionResults result = data.Hit.OnDashCollide(this, data.Direction);
+            if (result == DashCollisionResults.Rebound) { Speed = -data.Direction * 120f; StateMachine.State = StNormal; return true; }
+            return result == DashCollisionResults.Ignore;
+        }
 
         private int NormalUpdate()
         {

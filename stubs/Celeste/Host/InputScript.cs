@@ -38,7 +38,7 @@ namespace Celeste.Mod.Host
         private static readonly Dictionary<string, VirtualButton> buttons = new Dictionary<string, VirtualButton>
         {
             ["jump"] = Input.Jump, ["dash"] = Input.Dash, ["grab"] = Input.Grab, ["talk"] = Input.Talk,
-            ["pause"] = Input.Pause, ["confirm"] = Input.MenuConfirm, ["cancel"] = Input.MenuCancel,
+            ["pause"] = Input.Pause, ["confirm"] = Input.MenuConfirm, ["cancel"] = Input.MenuCancel, ["esc"] = Input.ESC,
             ["up"] = Input.MenuUp, ["down"] = Input.MenuDown, ["left"] = Input.MenuLeft, ["right"] = Input.MenuRight
         };
 

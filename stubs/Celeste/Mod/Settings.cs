@@ -34,6 +34,9 @@ namespace Celeste.Mod
             Buttons.Add(button);
             Keys.Add(key);
             Button = new VirtualButton(key.ToString());
+            // The button's binding shows the same lists, as the game's bound buttons do.
+            Button.Binding.Keyboard = Keys;
+            Button.Binding.Controller = Buttons;
         }
 
         public ButtonBinding() : this(default, Microsoft.Xna.Framework.Input.Keys.None) { Buttons.Clear(); Keys.Clear(); }

@@ -24,7 +24,8 @@ namespace Monocle
             internal void Update()
             {
                 previousPosition = Position;
-                Position = HostInput.MousePosition;
+                // The script gives game pixels; the mouse reports window pixels, six to a game pixel.
+                Position = HostInput.MousePosition * 6f;
                 wasLeft = left;
                 wasRight = right;
                 left = HostInput.LeftButton;
