@@ -28,18 +28,24 @@ namespace BelveRel.Tests
             throw new MissingMemberException(o.GetType().Name, member);
         }
 
+        private void Dump(Host host) { foreach (var l in host.Lines.Where(l => !l.StartsWith("[dump] Belve"))) output.WriteLine(l); }
+
         [Fact]
-        public void Explore()
+        public void J1()
         {
             using var host = new Host().Start(Host.Room("a-00",
-                E("Portal/Cube", 1, 40, 168) + E("Portal/ButtonNormal", 2, 100, 156, "signalSend=\"d1\"") + E("Portal/Door", 3, 200, 156, "signalsGet=\"d1\"")));
-            foreach (var step in new[] { "10", "10 grab", "30 grab right", "20", "60 right" })
+                E("Portal/Cube", 1, 40, 168) + E("Portal/CubeGenerator", 2, 240, 40, "genID=\"g1\"") + E("Portal/Cube", 3, 240, 60, "generatorID=\"g1\"") +
+                E("Portal/FieldAntiExpropriation_new", 4, 224, 150, "width=\"32\" height=\"8\" active=\"true\"") +
+                E("Portal/PortalGenerator", 5, 100, 160, "direction=\"Left\" signalsGet=\"pg\"") +
+                E("Portal/PortalGenerator", 6, 180, 100, "direction=\"Down\" orangePortal=\"true\" signalsGet=\"pg\""),
+                E("Portal/SignalSendTrigger", 9, 0, 0, "width=\"8\" height=\"184\" signalSend=\"pg\"")));
+            foreach (var step in new[] { "10", "10 grab", "25 grab right", "20 grab right", "1", "20" })
             {
                 host.Run(step);
                 var cube = Find(host, "Cube"); var p = Find(host, "Player");
-                output.WriteLine($"{step}: cube {cube?.Position} {Get(cube, "state")} player {p?.Position} door {Get(Find(host, "Door"), "is_opened")}");
+                output.WriteLine($"{step}: cube {cube?.Position} {Get(cube, "state")} player {p?.Position}");
             }
-            foreach (var l in host.Lines.Where(l => !l.StartsWith("[dump]"))) output.WriteLine(l);
+            Dump(host);
         }
     }
 }

@@ -39,6 +39,7 @@ namespace Celeste
         internal void orig_LoadLevel(Player.IntroTypes playerIntro, bool isFromLoader)
         {
             LevelData data = Session.LevelData;
+            ShowRoom();
             lastIntro = playerIntro;
             Camera.Position = new Vector2(data.Bounds.Left, data.Bounds.Top);
             // A respawn point already set in this room (by a death, a teleport or the mod) is kept.
@@ -55,6 +56,10 @@ namespace Celeste
             foreach (EntityData e in data.Triggers) EntityLoaders.Load(this, data, e);
             Entities.UpdateLists();
         }
+
+        private string shownRoom;
+        /// <summary>Prints the room once each time it changes (also when the mod sets Session.Level and loads).</summary>
+        private void ShowRoom() { if (Session.Level != shownRoom) HostLog.Print("room", shownRoom = Session.Level); }
 
         /// <summary>Removes the room's entities, keeping the player and persistent or global ones.</summary>
         public void UnloadLevel()
@@ -84,7 +89,7 @@ namespace Celeste
             Session.Level = nextLevel;
             Session.RespawnPoint = GetSpawnPoint(nearestSpawn ?? new Vector2(Bounds.Left, Bounds.Bottom));
             if (player != null) player.Position = Session.RespawnPoint.Value;
-            HostLog.Print("room", nextLevel);
+            ShowRoom();
             LoadLevel(introType);
         }
 
@@ -102,7 +107,7 @@ namespace Celeste
         public override void Begin()
         {
             base.Begin();
-            HostLog.Print("room", Session.Level);
+            ShowRoom();
             AddLevelParts();
             LoadLevel(Player.IntroTypes.WakeUp, true);
         }
@@ -122,9 +127,11 @@ namespace Celeste
                     UnloadLevel();
                     Session.Level = next.Name;
                     Session.RespawnPoint = GetSpawnPoint(player.Position);
-                    HostLog.Print("room", next.Name);
+                    ShowRoom();
                     LoadLevel(Player.IntroTypes.Transition);
                 }
+                // Falling out of the bottom of a room with no room below is a death.
+                else if (next == null && player.Top > Bounds.Bottom) player.Die(Vector2.Zero);
             }
             if (player != null) Camera.Position = CameraFollow(player);
             UpdateCutsceneSkip();

@@ -101,30 +101,14 @@ namespace Celeste
 
         private List<Actor> Riders() => Scene == null ? new List<Actor>() : Scene.Tracker.GetEntitiesOf<Actor>().Where(a => a.IsRiding(this)).ToList();
 
-        public override void MoveHExact(int move)
-        {
-            List<Actor> riders = Riders();
-            X += move;
-            if (!Collidable) return;
-            Collidable = false;
-            foreach (Actor a in Scene?.Tracker.GetEntitiesOf<Actor>().ToList() ?? new List<Actor>())
-            {
-                if (!a.AllowPushing) continue;
-                Collidable = true;
-                bool overlap = a.Collidable && CollideCheck(a);
-                Collidable = false;
-                if (overlap)
-                    a.MoveHExact(move > 0 ? (int)(Right - a.Left) : (int)(Left - a.Right), a.SquishCallback, this);
-                else if (riders.Contains(a))
-                    a.MoveHExact(move, null, null);
-            }
-            Collidable = true;
-        }
+        public override void MoveHExact(int move) => MoveExact(move, true);
+        public override void MoveVExact(int move) => MoveExact(move, false);
 
-        public override void MoveVExact(int move)
+        /// <summary>Moves along one axis: actors it now overlaps are pushed out (squished when blocked), riders carried.</summary>
+        private void MoveExact(int move, bool horizontal)
         {
             List<Actor> riders = Riders();
-            Y += move;
+            if (horizontal) X += move; else Y += move;
             if (!Collidable) return;
             Collidable = false;
             foreach (Actor a in Scene?.Tracker.GetEntitiesOf<Actor>().ToList() ?? new List<Actor>())
@@ -133,8 +117,12 @@ namespace Celeste
                 Collidable = true;
                 bool overlap = a.Collidable && CollideCheck(a);
                 Collidable = false;
-                if (overlap)
+                if (overlap && horizontal)
+                    a.MoveHExact(move > 0 ? (int)(Right - a.Left) : (int)(Left - a.Right), a.SquishCallback, this);
+                else if (overlap)
                     a.MoveVExact(move > 0 ? (int)(Bottom - a.Top) : (int)(Top - a.Bottom), a.SquishCallback, this);
+                else if (riders.Contains(a) && horizontal)
+                    a.MoveHExact(move, null, null);
                 else if (riders.Contains(a))
                     a.MoveVExact(move, null, null);
             }

@@ -21,7 +21,7 @@ namespace Celeste.Mod.Host
 
         public static void Type(string text)
         {
-            foreach (char c in text.Replace("\\n", "\r")) OnTextInput?.Invoke(c);
+            foreach (char c in text.Replace("\\n", "\r").Replace("\\b", "\b")) OnTextInput?.Invoke(c);
         }
     }
 }
