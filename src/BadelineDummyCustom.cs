@@ -34,6 +34,8 @@ namespace Celeste.Mod.BelveRel {
             is_silent = data.Bool("silentAppear", true);
             flag_appear = data.Attr("appearOnFlag", "");
             facing = data.Attr("facing", "auto").ToLower();
+            // Moves as the code constructor's defaults do, so behaviour, dx and dy take effect.
+            is_moving = true; radius = 27;
 
             Depth = data.Int("depth", -20000);
             AddTag((int)Tags.Persistent);

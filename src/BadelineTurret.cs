@@ -110,9 +110,6 @@ namespace Celeste.Mod.BelveRel
                         // While the player is dead or missing, is_active keeps its last value.
                         is_active = Vector2.Distance(Center, player.Center) <= activate_distance;
                     }
-                    // Together with the increment below, the timer runs at double speed in this
-                    // mode whenever the turret is active.
-                    timer += Engine.DeltaTime;
                     break;
             }
 

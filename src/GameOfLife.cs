@@ -134,10 +134,14 @@ namespace Celeste.Mod.BelveRel
             {
                 for (int cy = 0; cy < size_h; cy++)
                 {
+                    bool was_alive = field[cx, cy];
                     field[cx, cy] = r.Next(0, 2) == 0;
-                    if (field[cx, cy] && is_damage_player)
+                    // As in GotoNextState, a collider is added or removed only when its cell
+                    // changes, so a cell that dies here does not keep killing.
+                    if (field[cx, cy] != was_alive && is_damage_player)
                     {
-                        Add(mass_colliders[cx, cy]);
+                        if (field[cx, cy]) Add(mass_colliders[cx, cy]);
+                        else Remove(mass_colliders[cx, cy]);
                     }
                 }
             }

@@ -545,9 +545,9 @@ namespace Celeste.Mod.BelveRel
             this.music = data.Attr("startMusic", "event:/mitaro/radiance_music");
         }
 
-        public override void Added(Scene scene)
+        public override void Awake(Scene scene)
         {
-            base.Added(scene);
+            base.Awake(scene);
 
             Level level = scene as Level;
             boss = level.Entities.FindFirst<HKRadianceBoss>();

@@ -151,8 +151,8 @@ namespace Celeste.Mod.BelveRel.Celestris
 				this.generator.CreateFigure(0, 0);
 			}
 
-			level.Session.SetFlag("CS_Celestris_Intro2_ArrowsSides", false);
-			level.Session.SetFlag("CS_Celestris_Intro2_ArrowsTop", false);
+			level.Session.SetFlag("CS_Fusion_Intro2_ArrowsBottom", false);
+			level.Session.SetFlag("CS_Fusion_Intro2_ArrowsTop", false);
 
 			GameController.SetGameState(GameStateEnum.Normal);
 			// Refills are forced visible and collidable even if skipped before the reveal loop.

@@ -43,6 +43,9 @@ namespace Celeste.Mod.BelveRel.Celestris
 		public override void OnEnd(Level level)
 		{
 			Audio.Play("event:/mitaro/arkanoid_start");
+			// As in the other rounds, the brick-breaker state is set up before the ball can break
+			// the floor.
+			ArkanoidController.Initialize(0.2f, 0.02f);
 			// The ball starts 16 px above the player's center.
 			level.Add(new ArkanoidBall(player.Center + new Vector2(0, -16), 150, 16, false, true));
 			if (this.count_figures == 0)

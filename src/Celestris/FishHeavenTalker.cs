@@ -228,7 +228,7 @@ namespace Celeste.Mod.BelveRel.Celestris
                     // 100 pixels of vertical jitter, before it explodes. The explosion therefore
                     // goes off off-screen, and the UI has already been deactivated, so it scores
                     // nothing.
-                    InteractionController.PufferSetPosition(puffer, new Vector2(is_left ? -48 : level.Bounds.Right + 48, pos.Y + shift_y));
+                    InteractionController.PufferSetPosition(puffer, new Vector2(is_left ? level.Bounds.Left - 48 : level.Bounds.Right + 48, pos.Y + shift_y));
                     InteractionController.PufferExplode(puffer);
                     // Puffers are removed only after the 4 second wait at the end, so their
                     // explosions can finish. Other entities go at once.
@@ -688,8 +688,8 @@ namespace Celeste.Mod.BelveRel.Celestris
                 generator.CreateFigure(0, 0);
                 figure = generator.GetCurrentFigure;
             }
-            level.Session.SetFlag("CS_Celestris_Intro1_ArrowsSides", false);
-            level.Session.SetFlag("CS_Celestris_Intro1_ArrowsTop", false);
+            level.Session.SetFlag("CS_Fusion_LemonEducation_ArrowsBottom", false);
+            level.Session.SetFlag("CS_Fusion_LemonEducation_ArrowsTop", false);
 
             CelestrisGridEntity.Instance.ShowBorder(true);
             GameController.SetGameState(GameStateEnum.Normal);

@@ -46,7 +46,6 @@ internal class GameController {
         is_show_shadows          = data.Bool("showShadows", true);
         is_add_points_to_score   = data.Bool("addPointsToScore", false);
         is_save_record_for_level = data.Bool("saveLevelRecord", false);
-        dont_add_points_to_total_statistic = goal_type == GoalEnum.Endless && CelestrisGridEntity.Instance != null && CelestrisGridEntity.Instance.GetFieldWidth == 1;
         goal_type                = GoalEnum.DestroyLines;
         switch(data.Attr("gameType", "")) {
             case "DestroyLines":       goal_type = GoalEnum.DestroyLines;        break;
@@ -74,6 +73,7 @@ internal class GameController {
                 break;
             case "Nothing":            goal_type = GoalEnum.Nothing;             break;
         }
+        dont_add_points_to_total_statistic = goal_type == GoalEnum.Endless && CelestrisGridEntity.Instance != null && CelestrisGridEntity.Instance.GetFieldWidth == 1;
 
         event_finish = FinishEventEnum.GoToNextLevel;
         event_finish_cutscene = "";

@@ -147,9 +147,8 @@ namespace Celeste.Mod.BelveRel.Celestris
 			talk_component.Active = value;
             if (!is_active)
             {
-                // Assumes a window exists. Activate(false) on a teleporter built without
-                // showWindow would dereference null.
-                window_component.SetActive(false);
+                // A teleporter built without showWindow has no window to close.
+                window_component?.SetActive(false);
             }
         }
 		/// <summary>

@@ -66,6 +66,10 @@ class BirdCatchTrigger : Trigger
                 {
                     item.Activate();
                 }
+                foreach (BirdSignFinal item in level.Entities.FindAll<BirdSignFinal>().FindAll(t => t.GetBirdIndex == id))
+                {
+                    item.Activate();
+                }
                 level.Session.SetFlag("belverelCatchBird" + id.ToString("0000"), true);
 
                 if (!BelveRelModule.Instance.SaveData.PortalCollectedBirdIndexes.Contains(id))

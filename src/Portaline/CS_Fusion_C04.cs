@@ -40,8 +40,8 @@ namespace Celeste.Mod.BelveRel.Portaline
             }
             yield return 0.2f;
             this.player.Facing = Facings.Right;
-            // Not awaited, so the 40-pixel walk runs while the first dialogue is shown.
-            this.player.DummyWalkTo(this.player.Center.X + 40f, false, 1f, false);
+            // Run beside the scene, so the 40-pixel walk goes on while the first dialogue is shown.
+            base.Add(new Coroutine(this.player.DummyWalkTo(this.player.Center.X + 40f, false, 1f, false), true));
             this.dummy = level.Entities.FindFirst<BadelineDummy>();
             yield return Textbox.Say("CC_EVIDENCE02_FUSION_DIALOGUE_C04A", new Func<IEnumerator>[0]);
             Audio.SetMusic(null, true, true);

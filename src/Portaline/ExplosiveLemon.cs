@@ -136,7 +136,8 @@ class ExplosiveLemon : Actor
         // excluded from, or scaled in, the blast.
         LemonExplodePreventTrigger? trigger = level.Entities.FindAll<LemonExplodePreventTrigger>().FirstOrDefault(t => t.GetRect.Contains(new Point((int)Center.X, (int)Center.Y)));
 
-        // The list is matched by substring, so "cube" also matches inside "cubeOnButton".
+        // The list is matched by substring; "cube" is matched as a whole name, apart from
+        // "cubeOnButton".
         string list = trigger == null ? "" : trigger.GetListObjects;
 
         if (!list.Contains("player"))
@@ -183,7 +184,7 @@ class ExplosiveLemon : Actor
         foreach (IHoldable holdable in mass)
         {
             float count = 1f;
-            if (((list.Contains("cube") && holdable is Cube) ||
+            if ((((list + ";").Contains(";cube;") && holdable is Cube) ||
                 (list.Contains("turret") && holdable is Turret) ||                                     //тоже самое с компанионом
                 (list.Contains("turret") && holdable is TurretCompanion) ||
                 list.Contains("cubeOnButton") && holdable is Cube && level.Entities.FindAll<Button>().Exists(t => t.GetCollider.Collide((holdable as Entity)!)))
@@ -212,7 +213,7 @@ class ExplosiveLemon : Actor
 
         foreach (PelletShot shot in mass_pellets)
         {
-            float count = list.Contains("pelletShot") && trigger != null ? trigger.GetExplodePowerKoef : 1f;
+            float count = list.Contains("pellet") && trigger != null ? trigger.GetExplodePowerKoef : 1f;
             shot.GetSpeed += power * count * Vector2.Normalize(shot.Center - Center);
         }
 

@@ -37,6 +37,20 @@ namespace Celeste.Mod.BelveRel.Portaline
             this.is_visible = true;
         }
 
+        /// <summary>
+        /// The first portal-shot hint of a session hides itself and starts the control chooser,
+        /// which sets wasHelpChooseControls and shows the hints again when it ends.
+        /// </summary>
+        public override void Awake(Scene scene)
+        {
+            base.Awake(scene);
+            if (message_type == "" && !BelveRelModule.Instance.Session.wasHelpChooseControls && scene.Tracker.GetEntity<Player>() is Player player)
+            {
+                SetVisible(false);
+                scene.Add(new CS_A00_ChooseControls(player));
+            }
+        }
+
         public override void Update()
         {
             base.Update();

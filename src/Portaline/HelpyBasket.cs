@@ -19,30 +19,30 @@ namespace Celeste.Mod.BelveRel.Portaline
     {
         private List<HelpyShot> shots = new List<HelpyShot>();
         private Rectangle rect;
-        private bool is_recheck;
+        private int recheck_frames;
 
         public HelpyBasket(EntityData data, Vector2 offset) : base(data, offset)
         {
             rect = new Rectangle((int)Position.X, (int)Position.Y, data.Width, data.Height);
-            is_recheck = true;
+            recheck_frames = 1;
         }
 
         /// <summary>
         /// Called after a shot is spawned. A shot added this frame is not in the entity list yet,
-        /// so the list is read again on the next Update.
+        /// so the list is read on this Update and again on the next one.
         /// </summary>
         public void RecheckShots()
         {
-            is_recheck = true;
+            recheck_frames = 2;
         }
 
         public override void Update()
         {
             base.Update();
-            if (is_recheck)
+            if (recheck_frames > 0)
             {
                 shots = level.Entities.FindAll<HelpyShot>();
-                is_recheck = false;
+                recheck_frames--;
             }
 
             foreach (HelpyShot shot in shots.FindAll(t => t.Scene != null && rect.Contains((int)t.CenterX, (int)t.CenterY)))

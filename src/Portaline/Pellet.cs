@@ -225,6 +225,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             if (!this.is_multiply)
             {
                 this.state = (this.is_auto ? PelletState.Waiting : PelletState.NoSignal);
+                this.timer_shoot = this.delay;
             }
         }
 

@@ -37,7 +37,7 @@ class PortalMatrixPanel : Entity
     private float state_timer;
     private float spin_period;
 
-    private int current_letter_id;
+    private int current_letter_id = -1;
 
     private int state_counter;
     private int spin_counter;

@@ -41,7 +41,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             Add(image_base = new Image(GFX.Game[path_base]));
             Add(image_alt = new Image(GFX.Game[path_alt]));
             // Images named "marker..." start in the activated state, showing the alternate image.
-            is_activated = path_base.StartsWith("marker");
+            is_activated = data.Attr("image", "close").StartsWith("marker");
 
             if (is_activated)
                 image_base.Visible = false;

@@ -19,7 +19,7 @@ namespace Celeste.Mod.BelveRel.Portaline
         private string filepath1;
         private string filepath2;
         private string text;
-        private string text_on_activate;
+        private string text_on_activate = "";
         private float angle_pointer;
         private bool is_key_button;
         private bool is_player_collide;

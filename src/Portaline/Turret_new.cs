@@ -9,6 +9,7 @@ namespace Celeste.Mod.BelveRel.Portaline {
     /// Hostile carryable turret: shoots bursts at the player in its cone; when thrown and landing
     /// tilted more than 30 degrees it fires one last burst and shuts down.
     /// </summary>
+    [CustomEntity("Portal/Turret_new")]
     class Turret_new : IHoldable {
         
         Player player;

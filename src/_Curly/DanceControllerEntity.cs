@@ -9,7 +9,8 @@ namespace Celeste.Mod.BelveRel._Curly;
 /// <summary>
 /// The dance-battle sequencer. Activate (from DanceStartTrigger) loads DancePackets' events and
 /// plays them in time: Curly's moves on the CurlyBraceDanceDummy, Gold's moves as presses the
-/// player must answer with the same direction within pressWindow seconds, the textboxes, the
+/// player must answer with the same direction within pressWindow seconds (or that answer by
+/// themselves with the setting CurlyBraceDanceBattle_PlayerImitateDash), the textboxes, the
 /// camera and the flash. Scenery events (Background, Projector, ...) set the session flag
 /// "curlyDance_" + event + parameter to their enabled state, for map entities to follow.
 /// </summary>
@@ -132,7 +133,10 @@ internal class DanceControllerEntity : Entity
         Player player = level.Tracker.GetEntity<Player>();
         foreach (CurlyPressEvent press in list_presses) press.Update();
 
-        DirectionEnum? pressed = Input.MenuUp.Pressed ? DirectionEnum.Up :
+        // With the hidden setting CurlyBraceDanceBattle_PlayerImitateDash the player answers each
+        // move by itself.
+        DirectionEnum? pressed = BelveRelModule.Settings.CurlyBraceDanceBattle_PlayerImitateDash && list_presses.Count > 0 ? list_presses[0].GetDirection :
+                                 Input.MenuUp.Pressed ? DirectionEnum.Up :
                                  Input.MenuDown.Pressed ? DirectionEnum.Down :
                                  Input.MenuLeft.Pressed ? DirectionEnum.Left :
                                  Input.MenuRight.Pressed ? DirectionEnum.Right : null;

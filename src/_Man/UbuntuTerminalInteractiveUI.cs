@@ -46,6 +46,7 @@ class UbuntuTerminalInteractiveUI : UbuntuTerminalUI
         // Mouse state is sampled every frame while active; a drag mode is chosen on hover and kept
         // until the left button is released.
         base.Update();
+        if (delay_backspace > 0) delay_backspace -= Engine.DeltaTime;
         if (!is_cursor_captured)
         {
             if (MInput.Mouse.WasMoved)
@@ -445,6 +446,9 @@ class UbuntuTerminalInteractiveUI : UbuntuTerminalUI
 
         TextInput.OnInput -= OnTextInput;
     }
+    // A window that leaves the scene while open stops taking typed text.
+    public override void Removed(Scene scene) { Hide(); base.Removed(scene); }
+    public override void SceneEnd(Scene scene) { Hide(); base.SceneEnd(scene); }
     public void OnTextInput(char c)
     {
         // Typing must not trigger the game's quick-restart binding.
@@ -468,13 +472,9 @@ class UbuntuTerminalInteractiveUI : UbuntuTerminalUI
                 }
             case '\b':
                 {
-                    // Backspace is throttled to one deletion per 0.06 seconds, measured by frame
-                    // time between repeated key events.
-                    if (delay_backspace > 0)
-                    {
-                        delay_backspace -= Engine.DeltaTime;
-                    }
-                    else
+                    // Backspace is throttled to one deletion per 0.06 seconds; Update counts the
+                    // time down.
+                    if (delay_backspace <= 0)
                     {
                         if (cline.text.Length > 0)
                             cline.SetText(cline.text.Substring(0, cline.text.Length - 1));

@@ -71,6 +71,13 @@ namespace Celeste.Mod.BelveRel
             if (Instance == this) Instance = null;
         }
 
+        /// <summary>A window left open when its level ends is no longer the terminal of any level.</summary>
+        public override void SceneEnd(Scene scene)
+        {
+            base.SceneEnd(scene);
+            if (Instance == this) Instance = null;
+        }
+
         public void SetWidth(int width) { this.width = width; }
         public void SetHeight(int height) { this.height = height; }
 

@@ -41,9 +41,9 @@ namespace Celeste.Mod.BelveRel._based
 
         private bool one_use, is_sound, is_flashbang, is_activated;
 
-        public HKParticleExplosionOnFlag(EntityData data, Vector2 offset)
+        public HKParticleExplosionOnFlag(EntityData data, Vector2 offset) : base(data.Position + offset)
         {
-            this.attach_type      = data.Attr("location", "Entity Name");
+            this.attach_type      = data.Attr("location", "Find Entity By Name");
             this.attach_context   = data.Attr("locationContext", "");
             this.type             = data.Attr("explosionType", "Explosion");
             this.flag             = data.Attr("flagActivate", "");

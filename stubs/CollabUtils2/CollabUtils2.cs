@@ -19,10 +19,13 @@ namespace Celeste.Mod.CollabUtils2
 
 namespace Celeste.Mod.CollabUtils2.Entities
 {
-    /// <summary>A berry that follows the player like a strawberry does.</summary>
+    /// <summary>A berry that follows the player like a strawberry does; maps place it as CollabUtils2/SilverBerry.</summary>
+    [Celeste.Mod.Entities.CustomEntity("CollabUtils2/SilverBerry")]
     public class SilverBerry : Entity
     {
         public Follower Follower;
+
+        public SilverBerry(Celeste.EntityData data, Vector2 offset) : this(data.Position + offset) { }
 
         public SilverBerry(Vector2 position) : base(position)
         {

@@ -9,7 +9,7 @@ namespace Celeste.Mod.Kelper
 {
     public static class KelperModule
     {
-        /// <summary>Pressed by the host's input script as "nail".</summary>
+        /// <summary>Pressed by the host's input script as "SwingButton".</summary>
         public static VirtualButton SwingButton => Settings.NailBinding.Button;
         public static KelperSettings Settings { get; } = new KelperSettings();
     }

@@ -133,7 +133,9 @@ namespace Celeste
                 // Falling out of the bottom of a room with no room below is a death.
                 else if (next == null && player.Top > Bounds.Bottom) player.Die(Vector2.Zero);
             }
-            if (player != null) Camera.Position = CameraFollow(player);
+            // The camera eases after the player only while the player is in control or ForceCameraUpdate is set, so
+            // cutscenes that move it and the mod's camera easing keep their effect.
+            if (player != null && (player.InControl || player.ForceCameraUpdate)) Camera.Position += (CameraFollow(player) - Camera.Position) * 0.2f;
             UpdateCutsceneSkip();
             ApplyTimeRate();
         }

@@ -64,7 +64,15 @@ namespace Celeste
 
         public Level Level => Scene as Level;
         public bool InControl => StateMachine.State != StDummy && !Dead;
-        public bool CanDash => Input.Dash.Pressed && Dashes > 0 && dashCooldownTimer <= 0;
+        public bool CanDash => Seen(Input.Dash, ref dashFrame) && Dashes > 0 && dashCooldownTimer <= 0;
+
+        /// <summary>A press one player takes is still seen by the other players of that frame (the mod's AdditionalPlayer answers the same input).</summary>
+        private static ulong dashFrame, jumpFrame;
+        private static bool Seen(VirtualButton button, ref ulong frame)
+        {
+            if (button.Pressed) frame = Engine.FrameCounter;
+            return button.Check && frame == Engine.FrameCounter;
+        }
         public bool OnSafeGround_ => OnGround();
         public Vector2 CameraTarget => new Vector2(X - 160, Y - 90);
 
@@ -112,7 +120,7 @@ namespace Celeste
             Speed.X = Calc.Approach(Speed.X, MaxRun * moveX, RunAccel * Engine.DeltaTime);
             bool onGround = OnGround();
             if (!onGround) Speed.Y = Calc.Approach(Speed.Y, MaxFall, Gravity * Engine.DeltaTime);
-            if (Input.Jump.Pressed)
+            if (Seen(Input.Jump, ref jumpFrame))
             {
                 if (onGround) Jump();
                 else if (WallJumpCheck(1)) { Input.Jump.ConsumePress(); Speed = new Vector2(-WallJumpHSpeed, JumpSpeed); Facing = Facings.Left; }

@@ -179,6 +179,8 @@ namespace Celeste.Mod.Host
             if (Module.SessionType != null) Module._Session = (EverestModuleSession)Activator.CreateInstance(Module.SessionType, true);
             var session = new Session(map);
             if (room != null) session.Level = room;
+            // Each run starts from the same random seed, so a map and a script always play the same.
+            Calc.Random = new Random(0);
             Level = new Level(session);
             Engine.Scene = Level;
             LoadBackdrops(map, map.Background);

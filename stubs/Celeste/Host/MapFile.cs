@@ -16,7 +16,8 @@ namespace Celeste.Mod.Host
         public static MapData Load(string path)
         {
             XElement root = XDocument.Load(path).Root;
-            var map = new MapData { Filename = path, Area = new AreaKey(0) };
+            // Each map file is its own area, named after the file.
+            var map = new MapData { Filename = path, Area = new AreaKey(0) { SID = "BelveRel/" + System.IO.Path.GetFileNameWithoutExtension(path) } };
             foreach (XElement level in root.Elements("level"))
             {
                 var data = new LevelData
@@ -57,6 +58,8 @@ namespace Celeste.Mod.Host
             };
             foreach (XAttribute a in e.Attributes())
                 if (!placement.Contains(a.Name.LocalName)) data.Values[a.Name.LocalName] = a.Value;
+            // A <values .../> child gives keys the placement attributes take, e.g. an entity's own "name".
+            foreach (XAttribute a in e.Elements("values").Attributes()) data.Values[a.Name.LocalName] = a.Value;
             return data;
         }
 

@@ -28,7 +28,7 @@ namespace Celeste.Mod.Host
             l["spring"] = (level, ld, offset, data) => new Spring(data, offset, Spring.Orientations.Floor);
             l["wallSpringLeft"] = (level, ld, offset, data) => new Spring(data, offset, Spring.Orientations.WallLeft);
             l["wallSpringRight"] = (level, ld, offset, data) => new Spring(data, offset, Spring.Orientations.WallRight);
-            l["spinner"] = (level, ld, offset, data) => new CrystalStaticSpinner(data, offset);
+            l["spinner"] = (level, ld, offset, data) => data.Bool("dust") ? new DustStaticSpinner(data, offset) : new CrystalStaticSpinner(data, offset);
             l["bumper"] = (level, ld, offset, data) => new Bumper(data, offset);
             l["booster"] = (level, ld, offset, data) => new Booster(data, offset);
             l["theoCrystal"] = (level, ld, offset, data) => new TheoCrystal(data, offset);

@@ -222,7 +222,8 @@ namespace Monocle
             return false;
         }
 
-        public override bool Collide(Vector2 point) => Collide(point.X, point.Y, 0.001f, 0.001f);
+        public override bool Collide(Vector2 point) =>
+            this[(int)Math.Floor((point.X - AbsoluteLeft) / CellWidth), (int)Math.Floor((point.Y - AbsoluteTop) / CellHeight)];
         public override bool Collide(Rectangle rect) => Collide(rect.X, rect.Y, rect.Width, rect.Height);
         public override bool Collide(Vector2 from, Vector2 to)
         {

@@ -26,7 +26,7 @@ namespace Celeste
         {
             base.Update();
             Player player = Scene.Tracker.GetEntity<Player>();
-            if (player == null) return;
+            if (player == null || (time == 0 && player.Speed == Vector2.Zero)) return;
             time += Engine.DeltaTime;
             path.Enqueue((time, player.Position));
             float delay = followBehindTime + index * 0.4f;
