@@ -40,6 +40,7 @@ namespace Celeste.Mod.BelveRel
             FigureController.Initialize();
             PortalController.Load();
             WallController.Load();
+            MitaroController.Load();
             // Unload removes this same handler, so a reload does not register it twice.
             Everest.Events.Level.OnLoadBackdrop += OnLoadBackdrop;
 
@@ -59,6 +60,7 @@ namespace Celeste.Mod.BelveRel
         {
             Everest.Events.Level.OnLoadBackdrop -= OnLoadBackdrop;
             // Tears down in the reverse of the Load order, wall before portal.
+            MitaroController.Unload();
             WallController.Unload();
             PortalController.Unload();
         }

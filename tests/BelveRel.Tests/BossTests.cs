@@ -137,7 +137,7 @@ namespace BelveRel.Tests
             // halfway between the boss and the player's place 48 px left of it, 20 px lower.
             var camera = host.Runner.Level.Camera;
             host.Run("390");
-            var ca = Find(host, "CameraAttacher"); var c0 = camera.Position; ca.Update(); var c1 = camera.Position; var lvl = host.Runner.Level; Assert.True(c0 != c0 && camera.Y > 12f && camera.X > 1f, c0 + " " + c1 + " " + lvl.Paused + " " + lvl.Entities.Contains(ca) + " " + (ca == null ? "none" : Get<object>(ca, "dest") + " " + Get<bool>(ca, "is_active") + " " + ca.Active + " " + (Get<object>(ca, "camera") == camera) + " " + host.Runner.Level.Tracker.GetEntity<Player>().ForceCameraUpdate + string.Join("|", host.Lines.Where(x=>!x.Contains("Particle")).TakeLast(30))));
+            Assert.True(camera.Y > 12f && camera.X > 1f, camera.Position.ToString());
             var player = host.Runner.Level.Tracker.GetEntity<Player>();
             Assert.True(Vector2.Distance(new Vector2(0f, 150f), player.Center) < 2f, player.Center.ToString());
             Assert.Equal(214f, Get<float>(Find(host, "HKShadowLineEffect"), "border_dest"));

@@ -293,5 +293,15 @@ namespace BelveRel.Tests
             Assert.Contains("[added] PlayerAttacher (0,0)", host.Lines);
             Assert.Equal(new V(14, 130), Find(host, "Player").Center);
         }
-    }
+    
+        [Fact]
+        public void TheModuleTellsTheHubTalkersOfACollectedBerry()
+        {
+            using var host = new Host().Start(Host.Room("a-00", E("strawberry", 5, 40, 160) +
+                E("BelveRel/TeleportTalker", 6, 200, 160, "berryID='5' roomID='b-00'")));
+            Assert.False((bool)Get(Find(host, "TeleportTalker"), "is_collected"));
+            host.Run("40 right\n30");
+            Assert.True((bool)Get(Find(host, "TeleportTalker"), "is_collected"));
+        }
+}
 }
