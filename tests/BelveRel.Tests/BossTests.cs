@@ -7,6 +7,8 @@ using Microsoft.Xna.Framework;
 using Monocle;
 using Xunit;
 
+using static BelveRel.Tests.Probe;
+
 namespace BelveRel.Tests
 {
     /// <summary>The boss fights: Marmu in its two forms, the Radiance with its cutscenes and spikes, the shadow line.</summary>
@@ -21,8 +23,7 @@ namespace BelveRel.Tests
                 $"</solids><entities><entity name=\"player\" id=\"0\" x=\"16\" y=\"168\"/>{entities}</entities><triggers>{triggers}</triggers></level>";
         }
 
-        private static T Get<T>(object o, string field) => (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-        private static Entity Find(Host host, string type) => host.Runner.Level.Entities.FirstOrDefault(e => e.GetType().Name == type);
+        private static T Get<T>(object o, string field) => (T)Probe.Get(o, field);
         private static Vector2 Pos(string line)
         {
             float[] xy = line.Substring(line.LastIndexOf('(') + 1).TrimEnd(')').Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();

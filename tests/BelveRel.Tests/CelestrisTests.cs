@@ -4,6 +4,8 @@ using System.Reflection;
 using Monocle;
 using Xunit;
 
+using static BelveRel.Tests.Probe;
+
 namespace BelveRel.Tests
 {
     /// <summary>Celestris: the falling-block game on its grid, its displays, blocks, rules, rooms, records and cutscenes.</summary>
@@ -25,8 +27,6 @@ namespace BelveRel.Tests
             host.Runner.Level = null;
             return host.Lines;
         }
-        private static IEnumerable<Entity> All(Host host, string type) => host.Runner.Level.Entities.Where(e => e.GetType().Name == type);
-        private static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
         private static List<string> Story(Host host) => host.Lines.Where(l => l.StartsWith("[cutscene]") || l.StartsWith("[textbox]") || l.StartsWith("[room]")).ToList();
 
         [Fact]
@@ -97,8 +97,8 @@ namespace BelveRel.Tests
             host.Run("60");
             var labels = All(host, "CelestrisParamLabel").ToList();
             // The bar lands (40), the square lands on it (40) and clears two rows (400).
-            Assert.Equal(new[] { "480", "480 / 1000", "300.0", "" }, labels.Select(l => (string)Field(l, "text")));
-            Assert.Equal(new[] { "Points", "Score points", "Speed", "Next" }, labels.Select(l => (string)Field(l, "label")));
+            Assert.Equal(new[] { "480", "480 / 1000", "300.0", "" }, labels.Select(l => (string)Get(l, "text")));
+            Assert.Equal(new[] { "Points", "Score points", "Speed", "Next" }, labels.Select(l => (string)Get(l, "label")));
         }
 
         [Fact]
@@ -143,7 +143,7 @@ namespace BelveRel.Tests
                 Assert.False(berry.Visible);
                 host.Run("100");
                 Assert.True(berry.Visible && berry.Collidable && berry.Y == 100);
-                Assert.Equal("30.0", Field(All(host, "CelestrisParamLabel").Single(), "text"));
+                Assert.Equal("30.0", Get(All(host, "CelestrisParamLabel").Single(), "text"));
                 Assert.Contains("[dump] BelveRelSaveData.CelestrisCompletionFlags = [TwoLines]", Dump(host));
             }
             using (var host = Start(Grid + "gameType='Points' goal='1000'/>" + E("CelestrisInflationEntity", "x='200' y='40' gameStartPoints='20'")))
@@ -176,7 +176,7 @@ namespace BelveRel.Tests
             host.Start(Host.Room("b-00", E("TeleportTalker", "x='20' y='160' roomID='a-00' showWindow='true' windowText='W' windowWidth='300'") +
                 E("HallOfFameBird", "x='200' y='160' massRooms='a-00,a-01'")) + Host.Room("a-00", E("TeleportQuick", "x='0' y='0' roomID='b-00'"), x: 400));
             Assert.Equal(new[] { "[CC_EVIDENCE02_CELESTRIS_ROOM_A00]", "500", "[CC_EVIDENCE02_CELESTRIS_ROOM_A01]", "-" },
-                ((string[,])Field(All(host, "HallOfFameUI").Single(), "mass_rows")).Cast<string>());
+                ((string[,])Get(All(host, "HallOfFameUI").Single(), "mass_rows")).Cast<string>());
             host.Run("10\n1 talk\n300\n30 talk\n300");
             Assert.Equal(new[] { "[room] b-00", "[cutscene] start ChangeLevelCutscene", "[cutscene] end ChangeLevelCutscene", "[room] a-00",
                 "[cutscene] start ChangeLevelCutscene", "[cutscene] end ChangeLevelCutscene", "[room] b-00" }, Story(host));

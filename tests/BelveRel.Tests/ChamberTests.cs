@@ -4,6 +4,8 @@ using System.Reflection;
 using Monocle;
 using Xunit;
 
+using static BelveRel.Tests.Probe;
+
 namespace BelveRel.Tests
 {
     /// <summary>Test-chamber elements: holdables, buttons, doors, fields, signals, platforms, turrets, pellets, lemons, Helpy.</summary>
@@ -16,18 +18,7 @@ namespace BelveRel.Tests
             $"<entity name=\"{(char.IsUpper(name[0]) && !name.Contains('/') ? "Portal/" : "")}{name}\" id=\"{++id}\" x=\"{x}\" y=\"{y}\" {attrs.Replace('\'', '"')}/>";
         /// <summary>A trigger 8 px wide over the room's height.</summary>
         private static string T(string name, int x, string attrs = "") => E(name, x, 0, "width='8' height='184' " + attrs);
-        private static Entity Find(Host host, string type) => host.Runner.Level.Entities.FirstOrDefault(e => e.GetType().Name == type);
         private static int Lines(Host host, string start) => host.Lines.Count(l => l.StartsWith(start));
-        private static object Get(object o, string member)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                const BindingFlags f = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-                if (t.GetField(member, f) is FieldInfo fi) return fi.GetValue(o);
-                if (t.GetProperty(member, f) is PropertyInfo pi) return pi.GetValue(o);
-            }
-            throw new MissingMemberException(o.GetType().Name, member);
-        }
         private static Host Start(string entities, string triggers = "") => new Host().Start(Host.Room("a-00", entities, triggers));
         private static Celeste.Player Player(Host host) => (Celeste.Player)Find(host, "Player");
         private static bool Has(Host host, string start) => host.Lines.Any(l => l.StartsWith(start));

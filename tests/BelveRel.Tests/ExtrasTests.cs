@@ -7,6 +7,8 @@ using Monocle;
 using Xunit;
 using V = Microsoft.Xna.Framework.Vector2;
 
+using static BelveRel.Tests.Probe;
+
 namespace BelveRel.Tests
 {
     /// <summary>Puzzles and extras: Game of Life, Langton's ant, the dance battle, extra players, Bad Apple, small entities.</summary>
@@ -14,19 +16,7 @@ namespace BelveRel.Tests
     {
         private static string E(string name, int id, int x, int y, string attrs = "") =>
             $"<entity name=\"{name}\" id=\"{id}\" x=\"{x}\" y=\"{y}\" {attrs.Replace('\'', '"')}/>";
-        private static Entity Find(Host host, string type) => host.Runner.Level.Entities.FirstOrDefault(e => e.GetType().Name == type);
         private static int Count(Host host, string type) => host.Runner.Level.Entities.Count(e => e.GetType().Name == type);
-        private static object Get(object o, string member)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(o);
-                var p = t.GetProperty(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (p != null) return p.GetValue(o);
-            }
-            throw new MissingMemberException(o.GetType().Name, member);
-        }
         private static bool[,] Field(Entity gol) => (bool[,])Get(gol, "field");
         private static int Live(Entity gol) => Field(gol).Cast<bool>().Count(b => b);
         private static bool Stopped(Entity gol) => (bool)Get(gol, "is_stopped");

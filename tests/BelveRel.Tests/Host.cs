@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Celeste.Mod.Host;
+using Monocle;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -51,5 +53,24 @@ namespace BelveRel.Tests
             $"<level name=\"{name}\" x=\"{x}\" y=\"0\" width=\"320\" height=\"184\"><solids>" +
             string.Concat(Enumerable.Repeat(new string('0', 40) + "\n", 21)) + new string('1', 40) + "\n" + new string('1', 40) +
             $"</solids><entities><entity name=\"player\" id=\"0\" x=\"16\" y=\"160\"/>{entities}</entities><triggers>{triggers}</triggers></level>";
+    }
+
+    /// <summary>What the tests read of the running level and of the mod's objects.</summary>
+    public static class Probe
+    {
+        public static List<Entity> All(Host host, string type) => host.Runner.Level.Entities.Where(e => e.GetType().Name == type).ToList();
+        public static Entity Find(Host host, string type) => All(host, type).FirstOrDefault();
+
+        /// <summary>A field or property of the object or of its base types, private ones included.</summary>
+        public static object Get(object o, string member)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                const BindingFlags f = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+                if (t.GetField(member, f) is FieldInfo fi) return fi.GetValue(o);
+                if (t.GetProperty(member, f) is PropertyInfo pi) return pi.GetValue(o);
+            }
+            throw new MissingMemberException(o.GetType().Name, member);
+        }
     }
 }

@@ -6,6 +6,8 @@ using Microsoft.Xna.Framework;
 using Monocle;
 using Xunit;
 
+using static BelveRel.Tests.Probe;
+
 namespace BelveRel.Tests
 {
     /// <summary>Portal gun, portals, signal dispatch and the portal statistics.</summary>
@@ -19,19 +21,6 @@ namespace BelveRel.Tests
             string.Concat(Enumerable.Range(0, 23).Select(r => (r < 2 || r > 20 ? new string('1', 40) : "11" + new string('0', 36) + "11") + "\n")) +
             $"</solids><entities><entity name=\"player\" id=\"0\" x=\"40\" y=\"168\"/>{entities}</entities><triggers>{triggers}</triggers></level>";
         private static readonly string Weapon = E("Portal/WeaponSetTrigger", 50, 24, 120, "width=\"48\" height=\"48\" leftClick=\"PortalBlue\" rightClick=\"PortalRed\"");
-        private static Entity Find(Host host, string type) => host.Runner.Level.Entities.FirstOrDefault(e => e.GetType().Name == type);
-        private static List<Entity> All(Host host, string type) => host.Runner.Level.Entities.Where(e => e.GetType().Name == type).ToList();
-        private static object Get(object o, string member)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(o);
-                var p = t.GetProperty(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (p != null) return p.GetValue(o);
-            }
-            throw new MissingMemberException(o.GetType().Name, member);
-        }
         private static object Session(Host host, string member) => Get(host.Runner.Module._Session, member);
         private static object Call(Host host, string type, string method, params object[] args) =>
             host.Runner.ModAssembly.GetType("Celeste.Mod.BelveRel.Portaline." + type).GetMethods()
