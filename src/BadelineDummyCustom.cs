@@ -101,10 +101,13 @@ namespace Celeste.Mod.BelveRel {
             // On losing the parent or flag, a new hidden copy with the same settings replaces this
             // one so it can reappear when the flag is set again.
             if (parent == null || !level.Entities.Contains(parent) || (flag_appear != "" && !level.Session.GetFlag(flag_appear))) {
+                // While no player is there (after a death) the copy would find no one either.
+                if (level.Tracker.GetEntity<Player>() == null) return;
                 is_appeared = false;
                 // The copy is built with the parent constructor, so map dx, dy, facing and depth
-                // go back to their defaults.
-                level.Add(new BadelineDummyCustom(parent, Position, move_behaviour, radius, is_moving, is_silent, flag_appear));
+                // go back to their defaults. A parent that has left is not handed on: the copy then
+                // takes the current player in Awake, instead of being replaced again every frame.
+                level.Add(new BadelineDummyCustom(level.Entities.Contains(parent) ? parent : null, Position, move_behaviour, radius, is_moving, is_silent, flag_appear));
                 Vanish();
                 return;
             }

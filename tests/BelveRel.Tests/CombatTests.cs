@@ -260,5 +260,17 @@ namespace BelveRel.Tests
                 Saw(host, "[textbox] CC_EVIDENCE02_CELESTRIS_DIALOGUE_SUICIDE_ROOM_KICKOUT", "[room] b-00");
             }
         }
+
+        [Fact]
+        public void FinalBattleEndsHappyOnceMultiplyPlayerHasTeleported()
+        {
+            using var host = Start(Grid("gameType='FinalBattle' goalEvent='SpecialCutscene_FinalBattle' goal='2'") + Box + B("EyeTurret", 40, 20, "tag='a'") +
+                B("MultiplyPlayer", 16, 152, "countPlayers='2' positionList='0,0;0,-60'"), Cutscene("CS_Celestris_FinalBattle"));
+            // The phase-2 flag of an earlier entry makes the trigger start phase 2; one switch counts a teleport.
+            host.Run("1 flag=CS_Celestris_FlagPhase2\n1 at=20,160\n" + Confirms(3) + "1 SwitchCharacters\n60\n" + BreakBox + Confirms(20));
+            Saw(host, "[cutscene] start CS_Celestris_FinalBattlePhase2", "[cutscene] start CS_Celestris_FinalBattleFinish", "[textbox] CC_EVIDENCE02_CELESTRIS_DIALOGUE_FINAL_PART3G", "[room] b-00");
+            Assert.Equal(3, Count(host, "[added] BadelineDummy ("));
+            Assert.DoesNotContain("FinalBattle_NoBaddyHelp", (IEnumerable<string>)Saved(host, "CelestrisCompletionFlags"));
+        }
     }
 }

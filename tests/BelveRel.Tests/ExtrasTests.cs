@@ -293,5 +293,17 @@ namespace BelveRel.Tests
             host.Run("40 right\n30");
             Assert.True((bool)Get(Find(host, "TeleportTalker"), "is_collected"));
         }
+
+        [Fact]
+        public void TheBadelineCompanionFollowsTheNewPlayerAfterADeath()
+        {
+            using var host = new Host().Start(Host.Room("a-00", E("BelveRel/BadelineDummyCustom", 7, 40, 140) +
+                E("spikesUp", 8, 64, 168, "width='8'")));
+            host.Run("60 right\n90");
+            Assert.Contains(host.Lines, l => l.StartsWith("[respawn]"));
+            // One copy replaces the companion whose player died, once the new player is there, and stays with it.
+            Assert.Equal(1, host.Lines.Count(l => l == "[audio] event:/char/badeline/disappear"));
+            Assert.All(All(host, "BadelineDummyCustom"), d => Assert.Same(Find(host, "Player"), Get(d, "parent")));
+        }
 }
 }
