@@ -42,9 +42,15 @@ namespace Celeste.Mod.Host
             ["up"] = Input.MenuUp, ["down"] = Input.MenuDown, ["left"] = Input.MenuLeft, ["right"] = Input.MenuRight
         };
 
-        /// <summary>The mod's bindings by property name, and the other mods' static buttons by property name.</summary>
+        private static Dictionary<string, VirtualButton> bindings;
+        private static object bindingsOf;
+
+        /// <summary>The mod's bindings by property name, and the other mods' static buttons by property name;
+        /// found once for each settings object, not on every frame.</summary>
         private static Dictionary<string, VirtualButton> Bindings(HostRunner runner)
         {
+            if (bindingsOf != null && bindingsOf == runner.Module?._Settings) return bindings;
+            bindingsOf = runner.Module?._Settings;
             var result = new Dictionary<string, VirtualButton>(StringComparer.OrdinalIgnoreCase);
             object settings = runner.Module?._Settings;
             if (settings != null)
@@ -55,7 +61,7 @@ namespace Celeste.Mod.Host
                     foreach (Type t in a.GetTypes())
                         foreach (PropertyInfo p in t.GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.PropertyType == typeof(VirtualButton)))
                             result[p.Name] = (VirtualButton)p.GetValue(null);
-            return result;
+            return bindings = result;
         }
 
         /// <summary>The one-time actions of a step, done on its first frame.</summary>
