@@ -6,6 +6,8 @@ using Celeste;
 using Monocle;
 using Xunit;
 
+using static BelveRel.Tests.Probe;
+
 namespace BelveRel.Tests
 {
     /// <summary>Celestris combat: Arkanoid rounds, Badeline powers, chasers, shots and turrets, the final battle.</summary>
@@ -32,16 +34,6 @@ namespace BelveRel.Tests
         }
         private static void Saw(Host host, params string[] lines) { foreach (string l in lines) Assert.Contains(l, host.Lines); }
         private static int Count(Host host, string line) => host.Lines.Count(l => l.StartsWith(line));
-        private static Entity[] All(Host host, string type) => host.Runner.Level.Entities.Where(e => e.GetType().Name == type).ToArray();
-        private static object Get(object o, string member)
-        {
-            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-                if (t.GetField(member, all) is FieldInfo f) return f.GetValue(o);
-                else if (t.GetProperty(member, all) is PropertyInfo p) return p.GetValue(o);
-            throw new MissingMemberException(member);
-        }
-        private static object Session(Host host, string name) => Get(host.Runner.Module._Session, name);
         private static object Saved(Host host, string name) => Get(host.Runner.Module._SaveData, name);
         private static Type ModType(Host host, string name) => host.Runner.ModAssembly.GetTypes().Single(t => t.Name == name);
 
@@ -91,7 +83,7 @@ namespace BelveRel.Tests
                 host.Run(frames.ToString());
             }
             Catch("Triple");
-            Assert.Equal(3, All(host, "ArkanoidBall").Length);
+            Assert.Equal(3, All(host, "ArkanoidBall").Count);
             Catch("Restore");
             Assert.Equal(2, Count(host, "[added] TempleCrackedBlock"));
             Catch("Trace");
@@ -207,7 +199,7 @@ namespace BelveRel.Tests
             Assert.Single(host.Lines, l => l.StartsWith("[death] Player (16,"));
             Saw(host, "[audio] event:/game/06_reflection/fall_spike_smash", "[audio] event:/game/05_mirror_temple/seeker_booped", "[audio] event:/mitaro/arkanoid_block2");
             host.Run("100");
-            Entity[] shots = All(host, "BossShot");
+            var shots = All(host, "BossShot");
             Assert.NotEmpty(shots);
             host.Run("1 at=290,160\n1");
             Assert.All(shots, s => Assert.Null(s.Scene));
@@ -227,7 +219,7 @@ namespace BelveRel.Tests
             for (int i = 0; i < 40 && !host.Lines.Contains("[cutscene] start CS_Celestris_FinalBattlePhase2"); i++) host.Run("1 at=160,160\n29");
             host.Run(Confirms(2));
             Saw(host, "[flag] set CS_Celestris_FlagPhase2");
-            Entity[] turrets = All(host, "EyeTurret");
+            var turrets = All(host, "EyeTurret");
             Assert.All(turrets, t => Assert.True((bool)Get(t, "isActive")));
             host.Run("120\n" + BreakBox);
             Assert.False((bool)Get(turrets[0], "isActive"));

@@ -72,5 +72,8 @@ namespace BelveRel.Tests
             }
             throw new MissingMemberException(o.GetType().Name, member);
         }
+
+        /// <summary>A member of the mod's session.</summary>
+        public static object Session(Host host, string member) => Get(host.Runner.Module._Session, member);
     }
 }

@@ -21,7 +21,6 @@ namespace BelveRel.Tests
             string.Concat(Enumerable.Range(0, 23).Select(r => (r < 2 || r > 20 ? new string('1', 40) : "11" + new string('0', 36) + "11") + "\n")) +
             $"</solids><entities><entity name=\"player\" id=\"0\" x=\"40\" y=\"168\"/>{entities}</entities><triggers>{triggers}</triggers></level>";
         private static readonly string Weapon = E("Portal/WeaponSetTrigger", 50, 24, 120, "width=\"48\" height=\"48\" leftClick=\"PortalBlue\" rightClick=\"PortalRed\"");
-        private static object Session(Host host, string member) => Get(host.Runner.Module._Session, member);
         private static object Call(Host host, string type, string method, params object[] args) =>
             host.Runner.ModAssembly.GetType("Celeste.Mod.BelveRel.Portaline." + type).GetMethods()
                 .First(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(null, args);
