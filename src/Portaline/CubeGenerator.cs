@@ -73,8 +73,9 @@ namespace Celeste.Mod.BelveRel.Portaline
             if (is_active && is_autogenerate)
             {
                 // Respawns when the cube is missing, dead or removed from the scene. A cube that
-                // fell more than 32 px below the level also counts, unless it is being held.
-                if (cube == null || cube.GetState == HoldableState.Dead || !level.Contains(cube))
+                // fell more than 32 px below the level also counts, unless it is being held. A cube
+                // still being added counts as there.
+                if (cube == null || cube.GetState == HoldableState.Dead || !level.Entities.Contains(cube))
                 {
                     GenerateCube();
                 }

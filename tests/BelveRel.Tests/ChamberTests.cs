@@ -35,7 +35,9 @@ namespace BelveRel.Tests
                 E("PortalGenerator", 100, 160, "direction='Left' signalsGet='pg'") +
                 E("PortalGenerator", 180, 100, "direction='Down' orangePortal='true' signalsGet='pg'"),
                 E("SignalSendTrigger", 0, 0, "width='32' height='184' signalSend='pg'"));
-            host.Run("10\n25 grab right");
+            host.Run("2");
+            Assert.Equal(1, Lines(host, "[added] Cube (240,46)"));
+            host.Run("8\n25 grab right");
             var cube = Find(host, "Cube");
             Assert.Equal("Holding", Get(cube, "state").ToString());
             host.Run("40 grab right");
