@@ -11,10 +11,10 @@ namespace Celeste.Mod.BelveRel.Portaline;
 [CustomEntity("Portal/SignalSendDelayedTrigger")]
 class SignalSendDelayedTrigger : SignalSendTrigger
 {
-    private float delay;
+    private float delay, delay_base;
     public SignalSendDelayedTrigger(EntityData data, Vector2 offset) : base(data, offset)
     {
-		delay = data.Float("delay", 0f);
+		delay = delay_base = data.Float("delay", 0f);
         Active = false;
     }
     public override void OnEnter(Player player)
@@ -31,8 +31,10 @@ class SignalSendDelayedTrigger : SignalSendTrigger
 			if (delay <= 0f)
 			{
 				// Runs the base entry logic, including its flagOnly check and oneUse removal;
-				// without oneUse it repeats every frame after the delay.
+				// without oneUse it then waits, with its delay restored, for the next entry.
 				base.OnEnter(null);
+				Active = false;
+				delay = delay_base;
 			}
 		}
 	}

@@ -60,7 +60,7 @@ namespace BelveRel.Tests
                 E("PushButton", 20, 160, "signalSend='p1'") + E("ButtonOneUse", 60, 156, "signalSend='o1'") +
                 E("ButtonTimer", 80, 156, "signalSend='t1' period='0.3'") +
                 E("Door", 300, 156, "signalsGet='p1;o1' activations='2'") + E("DoorDisplay", 290, 120),
-                E("SignalSendDelayedTrigger", 180, 0, "width='16' height='184' signalSend='dl' delay='0.5'") +
+                E("SignalSendDelayedTrigger", 180, 0, "width='16' height='184' signalSend='dl' delay='0.5' oneUse='false'") +
                 E("SignalSendMovingTrigger", 210, 0, "width='16' height='184' signalSend='mv' dx='-30'"));
             host.Run("10\n3 talk\n5");
             var door2 = (Entity)Get(Find(host, "DoorDisplay"), "door");
@@ -71,6 +71,11 @@ namespace BelveRel.Tests
             Assert.True(Open(door2) && Open(Find(host, "Door")));
             Assert.Equal(new object[] { true, true, false }, new[] { "SignalLine", "SignalPoint", "SignalDetector" }.Select(t => Get(Find(host, t), "is_activated")));
             Assert.Equal(180f, Find(host, "SignalSendMovingTrigger").X);
+            // Entered again, the delayed trigger waits its delay once more and sends once.
+            host.Run("1 at=150,160\n1 at=188,160\n20");
+            Assert.Equal(1, Sent(host).Count(s => s.StartsWith("dl")));
+            host.Run("40");
+            Assert.Equal(2, Sent(host).Count(s => s.StartsWith("dl")));
         }
 
         [Fact]
