@@ -101,17 +101,17 @@ namespace Celeste.Mod.BelveRel.Portaline
             tick_border = period;
             if(tick_border > 5)
             {
-                // The first tick border lines up with the step grid. For period 7.5 it is 0.5,
-                // which already sits below the timer.
-                tick_border %= 1;
+                // The first tick border is the last step-grid value below the period, e.g. 7 for
+                // period 7.5, 9 for 10 and 2.25 for 3.
+                tick_border = MathF.Ceiling(tick_border) - 1;
             }
             else if(tick_border > 2)
             {
-                tick_border %= 0.75f;
+                tick_border = (MathF.Ceiling(tick_border / 0.75f) - 1) * 0.75f;
             }
             else
             {
-                tick_border %= 0.5f;
+                tick_border = (MathF.Ceiling(tick_border / 0.5f) - 1) * 0.5f;
             }
         }
 

@@ -99,13 +99,14 @@ namespace BelveRel.Tests
         [Fact]
         public void ATimerPushButtonSendsItsSignalForItsPeriod()
         {
-            using var host = Start(E("PushButtonTimer", 20, 160, "signalSend='pt' period='0.7'") +
+            using var host = Start(E("PushButtonTimer", 20, 160, "signalSend='pt' period='3'") +
                 E("SignalPoint", 60, 120, "signalsGet='pt'"));
-            host.Run("5\n3 talk\n30");
+            host.Run("5\n3 talk\n150");
             Assert.True((bool)Get(Find(host, "SignalPoint"), "is_activated"));
-            Assert.Contains("[audio] event:/portal/Button TickTock", host.Lines);
-            host.Run("15");
+            host.Run("45");
             Assert.Equal(new[] { "pt (on) reached 1", "pt (off) reached 1" }, Sent(host));
+            // Ticks at 2.25, 1.5, 1 and 0.5 s left.
+            Assert.Equal(4, Lines(host, "[audio] event:/portal/Button TickTock"));
         }
 
         [Fact]
