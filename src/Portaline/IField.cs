@@ -40,10 +40,11 @@ namespace Celeste.Mod.BelveRel.Portaline
             level = scene as Level;
 
 
-            // Active false stops Update, so an inactive field also skips its collisions and
-            // effects.
+            // Active false stops Update and Collidable false its player and holdable colliders,
+            // so an inactive field also skips its collisions and effects.
             Visible = is_active;
             Active = is_active;
+            Collidable = is_active;
         }
 
         public virtual void Activate()
@@ -54,6 +55,7 @@ namespace Celeste.Mod.BelveRel.Portaline
 
             Visible = is_active;
             Active = is_active;
+            Collidable = is_active;
         }
 
 

@@ -116,12 +116,13 @@ namespace BelveRel.Tests
                 E("PortalGenerator", 200, 100, "direction='Left' signalsGet='pg'") +
                 E("PortalGenerator", 280, 100, "direction='Down' orangePortal='true' signalsGet='pg'") +
                 E("FieldAntiExpropriation_new", 60, 100, "width='8' height='68' active='true'") +
-                E("FieldBounce_new", 120, 100, "width='8' height='68' active='true'"),
+                E("FieldBounce_new", 90, 100, "width='8' height='68'") + E("FieldBounce_new", 120, 100, "width='8' height='68' signalsGet='pg'"),
                 E("SignalSendTrigger", 0, 0, "width='32' height='184' signalSend='pg'")))
             {
                 host.Run("5\n72 right");
                 Assert.Contains("[removed] PortalCustom (280,100)", host.Lines);
-                Assert.True(Player(host).StateMachine.State == 7 && Player(host).Speed.X < -100 && Player(host).Speed.Y < 0);
+                // The inactive field at 90 lets the player pass; the one at 120, activated by the signal, launches.
+                Assert.True(Player(host).StateMachine.State == 7 && Player(host).Speed.X < -100 && Player(host).Speed.Y < 0 && Player(host).X > 100);
             }
             using (var host = Start(
                 E("FieldLaser", 60, 100, "width='8' height='68' signalDeactivate='off'") + E("FieldGlass", 150, 100, "width='8' height='68' glassID='g'"),
