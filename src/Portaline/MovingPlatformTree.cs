@@ -123,8 +123,9 @@ namespace Celeste.Mod.BelveRel.Portaline
         public override void SetPath(float value)
         {
             base.SetPath(value);
-            // Reaching the end cascades activation to every direct child, one step at a time.
-            if (isEndOfPath())
+            // Reaching the end once activated cascades activation to every direct child, one step
+            // at a time.
+            if (is_active && isEndOfPath())
             {
                 List<MovingPlatformTree> maybe_childs = level.Entities.FindAll<MovingPlatformTree>().FindAll(t => t.group == group && t.parent == this);
                 foreach (var platform in maybe_childs)

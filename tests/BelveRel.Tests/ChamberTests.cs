@@ -145,8 +145,8 @@ namespace BelveRel.Tests
             string room = Host.Room("a-00",
                 E("MovingPlatform", 10, 120, "width='32' height='8' dx='64' dy='0' speed='60' signalsGet='m1'") +
                 E("MovingPlatform_old", 200, 40, "width='16' height='8' dy='32' speed='60' type='Infinite Move' signalsGet='m1'") +
-                E("MovingPlatformTree", 150, 60, "width='16' height='8' group='t' step='0' direction='Left' distance='16' speed='60' signalsGet='m1'") +
                 E("MovingPlatformTree", 166, 60, "width='16' height='8' group='t' step='1' direction='Left'") +
+                E("MovingPlatformTree", 150, 60, "width='16' height='8' group='t' step='0' direction='Left' distance='16' speed='60' signalsGet='m1'") +
                 E("MovingPlatformTree", 150, 20, "width='16' height='8' group='u' step='0' direction='Up' distance='16'") +
                 E("TrackPlatform", 250, 140, "width='16' height='8' dy='-40' speed='30' type='EndPoint' signalsGet='m1'"),
                 E("SignalSendTrigger", 0, 0, "width='60' height='184' signalSend='m1'") +
@@ -155,13 +155,14 @@ namespace BelveRel.Tests
             using var host = new Host().Start(room.Replace("x=\"16\" y=\"160\"", "x=\"24\" y=\"112\""));
             host.Run("1");
             var trees = host.Runner.Level.Entities.Where(e => e.GetType().Name == "MovingPlatformTree").ToList();
-            Assert.Equal(new[] { true, false, true }, trees.Select(t => t.Collidable));
+            // The child, listed before its root, waits for the root to slide out.
+            Assert.Equal(new[] { false, true, true }, trees.Select(t => t.Collidable));
             Assert.Equal(20f, trees[2].Y);
             float oldY = Find(host, "MovingPlatform_old").Y;
             host.Run("90");
-            Assert.Equal(new[] { 74f, 81f, 166f, 100f, 120f }, new[] { Find(host, "MovingPlatform").X, Player(host).X, trees[1].X,
+            Assert.Equal(new[] { 74f, 81f, 166f, 100f, 120f }, new[] { Find(host, "MovingPlatform").X, Player(host).X, trees[0].X,
                 Find(host, "TrackPlatform").Y, (float)Get(Find(host, "TrackPlatform"), "speed") });
-            Assert.True(trees[1].Collidable && oldY != Find(host, "MovingPlatform_old").Y);
+            Assert.True(trees[0].Collidable && oldY != Find(host, "MovingPlatform_old").Y);
         }
 
         [Fact]
