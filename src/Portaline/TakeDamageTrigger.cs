@@ -25,9 +25,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             base.OnStay(player);
             if (!is_only_on_ground || player.OnGround())
             {
-                // The damage is scaled by frame time, so with the default 0.8 at 60 fps one hit
-                // deals about 0.013.
-                LifeUI.GetOrCreateInstance(player.SceneAs<Level>()).TakeDamage(player, Center, damage * Engine.DeltaTime);
+                LifeUI.GetOrCreateInstance(player.SceneAs<Level>()).TakeDamage(player, Center, damage);
                 RemoveSelf();
             }
         }

@@ -277,7 +277,7 @@ namespace BelveRel.Tests
                     Assert.Equal(cancel, Player(host).Speed.X >= 0);
                 }
             using (var host = Start(E("theoCrystal", 30, 168) + E("theoCrystal", 200, 168),
-                T("BelveRel/KillTheoIfLeftTrigger", 100) + T("BelveRel/TakeDamageTrigger", 140, "damage='60'")))
+                T("BelveRel/KillTheoIfLeftTrigger", 100) + T("BelveRel/TakeDamageTrigger", 140, "damage='1'")))
             {
                 host.Run("100 right");
                 Assert.Equal(new[] { "[removed] TheoCrystal (30,168)", "[removed] KillTheoIfLeftTrigger (100,0)" }, host.Lines.Where(l => l.StartsWith("[removed]")).Take(2));
