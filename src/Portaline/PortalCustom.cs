@@ -66,7 +66,8 @@ namespace Celeste.Mod.BelveRel.Portaline
             foreach (Entity entity in ignored.Keys.ToList())
             {
                 ignored[entity] -= Engine.DeltaTime;
-                if (ignored[entity] <= 0) ignored.Remove(entity);
+                // Kept while the entity is still in the box, so one that just came out is not taken back.
+                if (ignored[entity] <= 0 && !isInside(entity.Center, 2)) ignored.Remove(entity);
             }
 
             // Rides along with its wall; a moving platform set to destroyPortalOnMove closes it.
@@ -125,19 +126,23 @@ namespace Celeste.Mod.BelveRel.Portaline
 
         /// <summary>
         /// True when the entity's centre lies in this portal's box (grown by margin px), the entity
-        /// is not moving out of the face, is not ignored, and the other portal is open.
+        /// is moving into the face, is not ignored, and the other portal is open.
         /// </summary>
         public bool isCollideEntity(Entity entity, Vector2 center, Vector2 speed, int margin)
         {
             if (!is_active || ignored.ContainsKey(entity) || GetOtherPortal == this)
                 return false;
-            if (Vector2.Dot(speed, PortalController.GetVectorFromDirection(direction)) > 0)
+            if (Vector2.Dot(speed, PortalController.GetVectorFromDirection(direction)) >= 0)
                 return false;
-            return center.X >= Left - margin && center.X <= Right + margin && center.Y >= Top - margin && center.Y <= Bottom + margin;
+            return isInside(center, margin);
         }
 
+        private bool isInside(Vector2 center, int margin) =>
+            center.X >= Left - margin && center.X <= Right + margin && center.Y >= Top - margin && center.Y <= Bottom + margin;
+
         /// <summary>
-        /// The portal will not take this entity for the given time, e.g. right after it came out.
+        /// The portal will not take this entity for the given time, and after it only once the
+        /// entity has left the box, e.g. right after it came out.
         /// </summary>
         public void IgnoreEntity(Entity entity, float seconds)
         {

@@ -86,10 +86,15 @@ namespace BelveRel.Tests
         public void WalkingIntoOnePortalLeavesTheOtherMovingOutOfItsFace()
         {
             using var host = new Host().Start(Walled(triggers: Weapon));
-            host.Run("1 menu=PortalControls,Mouse\n2\n1 mouse=5,159\n1 lclick\n20\n1 mouse=315,159\n1 rclick\n60\n30 left");
+            host.Run("1 menu=PortalControls,Mouse\n2\n1 mouse=5,159\n1 lclick\n20\n1 mouse=315,159\n1 rclick\n60");
+            for (int i = 0; i < 30 && !host.Lines.Any(l => l.Contains("player left")); i++) host.Run("1 left");
             Assert.Contains("[log] Verbose PortalCustom: player left the red portal at 300,160", host.Lines);
             var player = Find(host, "Player");
-            Assert.True(player.X < 296 && (float)((Vector2)Get(player, "Speed")).X < 0);
+            Assert.True(player.X <= 296 && (float)((Vector2)Get(player, "Speed")).X < 0);
+            // Turning back at once into the exit, or standing still at a portal, takes her nowhere.
+            host.Run("30 right");
+            Assert.True(player.X > 290);
+            host.Run("1 at=24,168\n60");
             Assert.Equal(1, Session(host, "MoveThroughPortalsCurrent"));
             Assert.Equal(1, Session(host, "MoveThroughPortalsTotal"));
         }
