@@ -60,6 +60,16 @@ namespace Celeste.Mod.BelveRel.Portaline
             return true;
         }
 
+        /// <summary>
+        /// A removed shot (a clear trigger, a grill) stays in the level until the frame ends; it
+        /// stops at once, so it opens nothing.
+        /// </summary>
+        public new void RemoveSelf()
+        {
+            Active = false;
+            base.RemoveSelf();
+        }
+
         public override void Render()
         {
             Draw.Rect(X - 2f, Y - 2f, 4f, 4f, is_blue ? Color.RoyalBlue : Color.OrangeRed);

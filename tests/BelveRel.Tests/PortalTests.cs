@@ -71,10 +71,12 @@ namespace BelveRel.Tests
             host.Run("1 menu=PortalControls,Mouse\n2\n1 at=88,168\n2");
             Assert.Contains("[added] PortalCustom (150,80)", host.Lines);
             Assert.Equal(0, Session(host, "PortalsCountRoom"));
-            host.Run("1 mouse=315,100\n1 lclick\n3\n1 at=128,168\n2");
+            // She enters the clear trigger in the frame the shot reaches the right wall: it opens nothing.
+            host.Run("1 mouse=315,100\n1 lclick\n37\n1 at=128,168\n2");
             Assert.Contains("[removed] PortalCustom (150,80)", host.Lines);
             Assert.Contains("[audio] event:/portal/portals/dissect", host.Lines);
             Assert.Empty(All(host, "PortalBullet"));
+            Assert.Empty(All(host, "PortalCustom"));
             host.Run("1 at=168,168\n2");
             Assert.Null(Find(host, "PortalMouseAimEntity"));
             Assert.Contains("[dump] BelveRelSaveData.WeaponLoaded = False", EndLines(host));
