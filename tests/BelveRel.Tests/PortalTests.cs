@@ -180,11 +180,11 @@ namespace BelveRel.Tests
             var counts = (Dictionary<string, int>)Get(host.Runner.Module._SaveData, "PortalsRoomsPortalCount");
             counts["R01"] = 1;
             counts["R02"] = 5;
-            string Medal(string id, string tiers, string more = "") =>
-                E("Portal/ChallengeLeastPortalsStartTrigger", 20, 0, 0, $"width=\"8\" height=\"8\" roomID=\"{id}\" {tiers} {more}", $"<values name=\"{id}\"/>");
+            string Medal(string id, string tiers, string more = "", int x = 0) =>
+                E("Portal/ChallengeLeastPortalsStartTrigger", 20, x, 120, $"width=\"8\" height=\"48\" roomID=\"{id}\" {tiers} {more}", $"<values name=\"{id}\"/>");
             host.Start(Walled(E("Portal/ChallengeGoblet", 9, 200, 150, "roomID=\"R02\"") + E("Portal/StatisticLoader", 7, 0, 0),
                 Medal("R01", "bronze=\"6\" silver=\"4\" golden=\"2\" platinum=\"1\" havePlatinum=\"true\"") +
-                Medal("R02", "bronze=\"6\" silver=\"4\" golden=\"2\"") + Medal("R03", "bronze=\"6\"", "visibleBeforeHallOfFame=\"false\"")));
+                Medal("R02", "bronze=\"6\" silver=\"4\" golden=\"2\"", x: 100) + Medal("R03", "bronze=\"6\"", "visibleBeforeHallOfFame=\"false\"")));
             host.Run("2\n1 at=200,168\n20");
             var goblet = Find(host, "ChallengeGoblet");
             var stat = Get(goblet, "stat");
@@ -197,6 +197,13 @@ namespace BelveRel.Tests
             Assert.Equal(2, all.Cast<object>().Count(s => (bool)Get(s, "isVisible")));
             host.Run("1 flag=PortalHallOfFameVisited\n1");
             Assert.Equal(3, all.Cast<object>().Count(s => (bool)Get(s, "isVisible")));
+            // Entering a start trigger starts its chamber: the room's counts from 0, the total kept.
+            var session = host.Runner.Module._Session;
+            foreach (string count in new[] { "PortalsCountRoom", "PortalsCountRoomSaved", "PortalsCountTotal" })
+                session.GetType().GetProperty(count).SetValue(session, 3);
+            host.Run("1 at=104,168\n2");
+            Assert.Equal(new object[] { "R02", "started", 0, 0, 3 },
+                new[] { "PortalsCurrentRoomID", "PortalsCurrentRoomState", "PortalsCountRoom", "PortalsCountRoomSaved", "PortalsCountTotal" }.Select(m => Session(host, m)));
         }
 
         [Fact]
