@@ -39,13 +39,15 @@ namespace Celeste.Mod.BelveRel.Portaline
 
         /// <summary>
         /// The first portal-shot hint of a session hides itself and starts the control chooser,
-        /// which sets wasHelpChooseControls and shows the hints again when it ends.
+        /// which shows the hints again when it ends. wasHelpChooseControls is set here already, so
+        /// another hint awaking in the same frame starts no second chooser.
         /// </summary>
         public override void Awake(Scene scene)
         {
             base.Awake(scene);
             if (message_type == "" && !BelveRelModule.Instance.Session.wasHelpChooseControls && scene.Tracker.GetEntity<Player>() is Player player)
             {
+                BelveRelModule.Instance.Session.wasHelpChooseControls = true;
                 SetVisible(false);
                 scene.Add(new CS_A00_ChooseControls(player));
             }

@@ -66,7 +66,7 @@ namespace BelveRel.Tests
         [Fact]
         public void TheFirstShotHintStartsTheControlChooserOnceAndTheChoiceRebuildsTheAim()
         {
-            string hints = string.Concat(new[] { "", "OrangePortal", "HowToRotate", "ThrowLemons", "ThrowLemonsCelestris", "SwitchCharacter", "NailUse" }
+            string hints = string.Concat(new[] { "", "", "OrangePortal", "HowToRotate", "ThrowLemons", "ThrowLemonsCelestris", "SwitchCharacter", "NailUse" }
                 .Select((t, i) => E("Portal/HelpMessage", i + 1, 20 + 40 * i, 100, $"messageType=\"{t}\"")));
             using var host = new Host().Start(Host.Room("a-00", hints, T("Portal/WeaponSetTrigger", 9, 0, "leftClick=\"PortalBlue\"")) +
                 Host.Room("a-01", E("Portal/HelpMessage", 20, 100, 100), x: 320));
@@ -74,7 +74,7 @@ namespace BelveRel.Tests
             Assert.False((bool)Get(All(host, "HelpMessage")[0], "is_visible"));
             host.Run("60\n5 down\n20\n1 talk\n10");
             Assert.True(All(host, "HelpMessage").All(m => (bool)Get(m, "is_visible")));
-            Assert.Contains("[added] PortalMouseAimEntity (0,0)", host.Lines);
+            Assert.Single(All(host, "PortalMouseAimEntity"));
             Assert.Equal("Mouse", Get(host.Runner.Module._Settings, "PortalControls").ToString());
             Assert.True((bool)Get(host.Runner.Module._Session, "wasHelpChooseControls"));
             host.Run("330 right\n10");
