@@ -8,8 +8,7 @@ using Microsoft.Xna.Framework;
 namespace Celeste.Mod.BelveRel.Portaline
 {
     /// <summary>
-    /// Uses the first MultiplyPlayer in the level. OnBegin and OnEnd dereference it without a null
-    /// check, so the level must contain one.
+    /// Uses the first MultiplyPlayer in the level; without one the scene shows its error line.
     /// </summary>
     internal class CS_Fusion_C03 : CutsceneEntity
     {
@@ -33,8 +32,11 @@ namespace Celeste.Mod.BelveRel.Portaline
             level.Session.SetFlag("c03_nobaddy", false);
             PortalController.SendSignal(level, "c03_doorstart", true);
             this.entity_mult = level.Entities.FindFirst<MultiplyPlayer>();
-            this.entity_mult.Visible = false;
-            this.entity_mult.Activate();
+            if (this.entity_mult != null)
+            {
+                this.entity_mult.Visible = false;
+                this.entity_mult.Activate();
+            }
             Methods.PlayerLock(this.player, true);
             base.Add(new Coroutine(this.Cutscene(level), true));
         }
@@ -94,7 +96,10 @@ namespace Celeste.Mod.BelveRel.Portaline
 
         public override void OnEnd(Level level)
         {
-            this.entity_mult.Visible = true;
+            if (this.entity_mult != null)
+            {
+                this.entity_mult.Visible = true;
+            }
             level.Session.SetFlag("c03_yesbaddy", false);
             level.Session.SetFlag("c03_nobaddy", true);
             if (this.dummy != null)

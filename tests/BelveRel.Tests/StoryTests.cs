@@ -30,15 +30,24 @@ namespace BelveRel.Tests
         [Fact]
         public void ACutsceneRunsFromTheTriggerThroughItsTextboxesToItsEndAndItsWalkGoesOnDuringTheFirstLine()
         {
-            using var host = new Host().Start(Host.Room("a-00", triggers: Cs(9, 40, "Fusion_C04")));
-            host.Run("40 right\n60");
-            Assert.InRange(P(host).X, 76f, 84f);
-            host.Run("1 confirm\n60\n1 confirm\n90\n1 confirm\n30");
-            Assert.Equal(new[] { "[flag] set Fusion_C04", "[cutscene] start CS_Fusion_C04", "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04A",
-                "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04B", "[audio] event:/game/07_summit/checkpoint_confetti", "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04C",
-                "[cutscene] end CS_Fusion_C04" }, host.Lines.Where(l => l.StartsWith("[cutscene]") || l.StartsWith("[textbox]") || l.StartsWith("[flag]") || l.StartsWith("[audio] event:/game/07")));
-            Assert.Empty(All(host, "CutsceneLoadTrigger"));
-            Assert.False(P(host).StateMachine.Locked);
+            using (var host = new Host().Start(Host.Room("a-00", triggers: Cs(9, 40, "Fusion_C04"))))
+            {
+                host.Run("40 right\n60");
+                Assert.InRange(P(host).X, 76f, 84f);
+                host.Run("1 confirm\n60\n1 confirm\n90\n1 confirm\n30");
+                Assert.Equal(new[] { "[flag] set Fusion_C04", "[cutscene] start CS_Fusion_C04", "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04A",
+                    "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04B", "[audio] event:/game/07_summit/checkpoint_confetti", "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04C",
+                    "[cutscene] end CS_Fusion_C04" }, host.Lines.Where(l => l.StartsWith("[cutscene]") || l.StartsWith("[textbox]") || l.StartsWith("[flag]") || l.StartsWith("[audio] event:/game/07")));
+                Assert.Empty(All(host, "CutsceneLoadTrigger"));
+                Assert.False(P(host).StateMachine.Locked);
+            }
+            // Without the MultiplyPlayer it needs, the scene shows its own error line and ends.
+            using (var host = new Host().Start(Host.Room("a-00", triggers: Cs(9, 40, "Fusion_C03"))))
+            {
+                host.Run("20 right\n60" + string.Concat(Enumerable.Repeat("\n1 confirm\n60", 5)));
+                Assert.Equal(new[] { "C03A", "C03B", "C03C", "C03_ERROR00", "C03D" }.Select(k => "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_" + k), host.Lines.Where(l => l.StartsWith("[textbox]")));
+                Assert.Contains("[cutscene] end CS_Fusion_C03", host.Lines);
+            }
         }
 
         [Fact]
