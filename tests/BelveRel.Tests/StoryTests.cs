@@ -177,18 +177,22 @@ namespace BelveRel.Tests
         public void TheSmallTriggersDoTheirOneThing()
         {
             using var host = new Host().Start(Host.Room("a-00", E("Portal/Cube", 4, 250, 160) + E("BelveRel/HideNPConFlag", 5, 250, 150, "flag=\"hide\"") +
-                E("BelveRel/ConfettiExplodeOnFlag", 6, 150, 100, "flag=\"party\"") + E("BelveRel/ClearKeyInfoOnDeath", 7, 10, 10) + E("strawberry", 8, 30, 150),
+                E("BelveRel/ConfettiExplodeOnFlag", 6, 150, 100, "flag=\"party\"") + E("BelveRel/ClearKeyInfoOnDeath", 7, 10, 10) + E("strawberry", 8, 136, 110),
                 T("BelveRel/MusicFlagTrigger", 10, 60, "music=\"event:/music/test\" resetOnLeave=\"true\"") + T("BelveRel/SoundTrigger", 11, 80, "sound=\"event:/test/sound\"") +
                 T("BelveRel/SetCounterTrigger", 12, 90, "counter=\"c1\" value=\"7\"") + T("BelveRel/CelestrisCompletionFlagTrigger", 13, 100, "flag=\"done1\"") +
-                E("Portal/StrawberryCollectTrigger", 14, 120, 0, "width=\"32\" height=\"184\"")) + Host.Room("a-01", x: 320));
+                E("Portal/StrawberryCollectTrigger", 14, 120, 0, "width=\"32\" height=\"184\" checkOnGround=\"false\"")) + Host.Room("a-01", x: 320));
             string music = Audio.CurrentMusic;
-            host.Run("1 flag=hide\n100 right\n1 flag=party\n10");
+            // Put into the berry in mid-air: she has not landed, so it is the trigger that collects it.
+            host.Run("1 flag=hide\n100 right\n1 at=136,120\n3");
+            Assert.Contains("[audio] event:/game/general/strawberry_get", host.Lines);
+            Assert.False(P(host).OnGround());
+            Assert.Empty(All(host, "StrawberryCollectTrigger"));
+            host.Run("1 flag=party\n10");
             Assert.Equal(music, Audio.CurrentMusic);
             Assert.False(All(host, "Cube")[0].Visible);
             Assert.Equal(7, host.Runner.Level.Session.GetCounter("c1"));
             Assert.Equal(new[] { "done1" }, Save<List<string>>(host, "CelestrisCompletionFlags"));
-            foreach (string line in new[] { "[audio] event:/music/test", "[audio] event:/test/sound",
-                "[audio] event:/game/general/strawberry_get", "[added] ConfettiRenderer (150,88)" })
+            foreach (string line in new[] { "[audio] event:/music/test", "[audio] event:/test/sound", "[added] ConfettiRenderer (150,88)" })
                 Assert.Contains(line, host.Lines);
             host.Runner.Level.Session.Keys.Add(new EntityID("a-00", 99));
             host.Run("200 right\n10");
