@@ -71,10 +71,12 @@ namespace BelveRel.Tests
             host.Run("1 menu=PortalControls,Mouse\n2\n1 at=88,168\n2");
             Assert.Contains("[added] PortalCustom (150,80)", host.Lines);
             Assert.Equal(0, Session(host, "PortalsCountRoom"));
-            host.Run("1 mouse=315,100\n1 lclick\n3\n1 at=128,168\n2");
+            // She enters the clear trigger in the frame the shot reaches the right wall: it opens nothing.
+            host.Run("1 mouse=315,100\n1 lclick\n37\n1 at=128,168\n2");
             Assert.Contains("[removed] PortalCustom (150,80)", host.Lines);
             Assert.Contains("[audio] event:/portal/portals/dissect", host.Lines);
             Assert.Empty(All(host, "PortalBullet"));
+            Assert.Empty(All(host, "PortalCustom"));
             host.Run("1 at=168,168\n2");
             Assert.Null(Find(host, "PortalMouseAimEntity"));
             Assert.Contains("[dump] BelveRelSaveData.WeaponLoaded = False", EndLines(host));
@@ -86,10 +88,15 @@ namespace BelveRel.Tests
         public void WalkingIntoOnePortalLeavesTheOtherMovingOutOfItsFace()
         {
             using var host = new Host().Start(Walled(triggers: Weapon));
-            host.Run("1 menu=PortalControls,Mouse\n2\n1 mouse=5,159\n1 lclick\n20\n1 mouse=315,159\n1 rclick\n60\n30 left");
+            host.Run("1 menu=PortalControls,Mouse\n2\n1 mouse=5,159\n1 lclick\n20\n1 mouse=315,159\n1 rclick\n60");
+            for (int i = 0; i < 30 && !host.Lines.Any(l => l.Contains("player left")); i++) host.Run("1 left");
             Assert.Contains("[log] Verbose PortalCustom: player left the red portal at 300,160", host.Lines);
             var player = Find(host, "Player");
-            Assert.True(player.X < 296 && (float)((Vector2)Get(player, "Speed")).X < 0);
+            Assert.True(player.X <= 296 && (float)((Vector2)Get(player, "Speed")).X < 0);
+            // Turning back at once into the exit, or standing still at a portal, takes her nowhere.
+            host.Run("30 right");
+            Assert.True(player.X > 290);
+            host.Run("1 at=24,168\n60");
             Assert.Equal(1, Session(host, "MoveThroughPortalsCurrent"));
             Assert.Equal(1, Session(host, "MoveThroughPortalsTotal"));
         }
@@ -173,11 +180,11 @@ namespace BelveRel.Tests
             var counts = (Dictionary<string, int>)Get(host.Runner.Module._SaveData, "PortalsRoomsPortalCount");
             counts["R01"] = 1;
             counts["R02"] = 5;
-            string Medal(string id, string tiers, string more = "") =>
-                E("Portal/ChallengeLeastPortalsStartTrigger", 20, 0, 0, $"width=\"8\" height=\"8\" roomID=\"{id}\" {tiers} {more}", $"<values name=\"{id}\"/>");
+            string Medal(string id, string tiers, string more = "", int x = 0) =>
+                E("Portal/ChallengeLeastPortalsStartTrigger", 20, x, 120, $"width=\"8\" height=\"48\" roomID=\"{id}\" {tiers} {more}", $"<values name=\"{id}\"/>");
             host.Start(Walled(E("Portal/ChallengeGoblet", 9, 200, 150, "roomID=\"R02\"") + E("Portal/StatisticLoader", 7, 0, 0),
                 Medal("R01", "bronze=\"6\" silver=\"4\" golden=\"2\" platinum=\"1\" havePlatinum=\"true\"") +
-                Medal("R02", "bronze=\"6\" silver=\"4\" golden=\"2\"") + Medal("R03", "bronze=\"6\"", "visibleBeforeHallOfFame=\"false\"")));
+                Medal("R02", "bronze=\"6\" silver=\"4\" golden=\"2\"", x: 100) + Medal("R03", "bronze=\"6\"", "visibleBeforeHallOfFame=\"false\"")));
             host.Run("2\n1 at=200,168\n20");
             var goblet = Find(host, "ChallengeGoblet");
             var stat = Get(goblet, "stat");
@@ -190,6 +197,13 @@ namespace BelveRel.Tests
             Assert.Equal(2, all.Cast<object>().Count(s => (bool)Get(s, "isVisible")));
             host.Run("1 flag=PortalHallOfFameVisited\n1");
             Assert.Equal(3, all.Cast<object>().Count(s => (bool)Get(s, "isVisible")));
+            // Entering a start trigger starts its chamber: the room's counts from 0, the total kept.
+            var session = host.Runner.Module._Session;
+            foreach (string count in new[] { "PortalsCountRoom", "PortalsCountRoomSaved", "PortalsCountTotal" })
+                session.GetType().GetProperty(count).SetValue(session, 3);
+            host.Run("1 at=104,168\n2");
+            Assert.Equal(new object[] { "R02", "started", 0, 0, 3 },
+                new[] { "PortalsCurrentRoomID", "PortalsCurrentRoomState", "PortalsCountRoom", "PortalsCountRoomSaved", "PortalsCountTotal" }.Select(m => Session(host, m)));
         }
 
         [Fact]

@@ -30,15 +30,24 @@ namespace BelveRel.Tests
         [Fact]
         public void ACutsceneRunsFromTheTriggerThroughItsTextboxesToItsEndAndItsWalkGoesOnDuringTheFirstLine()
         {
-            using var host = new Host().Start(Host.Room("a-00", triggers: Cs(9, 40, "Fusion_C04")));
-            host.Run("40 right\n60");
-            Assert.InRange(P(host).X, 76f, 84f);
-            host.Run("1 confirm\n60\n1 confirm\n90\n1 confirm\n30");
-            Assert.Equal(new[] { "[flag] set Fusion_C04", "[cutscene] start CS_Fusion_C04", "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04A",
-                "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04B", "[audio] event:/game/07_summit/checkpoint_confetti", "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04C",
-                "[cutscene] end CS_Fusion_C04" }, host.Lines.Where(l => l.StartsWith("[cutscene]") || l.StartsWith("[textbox]") || l.StartsWith("[flag]") || l.StartsWith("[audio] event:/game/07")));
-            Assert.Empty(All(host, "CutsceneLoadTrigger"));
-            Assert.False(P(host).StateMachine.Locked);
+            using (var host = new Host().Start(Host.Room("a-00", triggers: Cs(9, 40, "Fusion_C04"))))
+            {
+                host.Run("40 right\n60");
+                Assert.InRange(P(host).X, 76f, 84f);
+                host.Run("1 confirm\n60\n1 confirm\n90\n1 confirm\n30");
+                Assert.Equal(new[] { "[flag] set Fusion_C04", "[cutscene] start CS_Fusion_C04", "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04A",
+                    "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04B", "[audio] event:/game/07_summit/checkpoint_confetti", "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_C04C",
+                    "[cutscene] end CS_Fusion_C04" }, host.Lines.Where(l => l.StartsWith("[cutscene]") || l.StartsWith("[textbox]") || l.StartsWith("[flag]") || l.StartsWith("[audio] event:/game/07")));
+                Assert.Empty(All(host, "CutsceneLoadTrigger"));
+                Assert.False(P(host).StateMachine.Locked);
+            }
+            // Without the MultiplyPlayer it needs, the scene shows its own error line and ends.
+            using (var host = new Host().Start(Host.Room("a-00", triggers: Cs(9, 40, "Fusion_C03"))))
+            {
+                host.Run("20 right\n60" + string.Concat(Enumerable.Repeat("\n1 confirm\n60", 5)));
+                Assert.Equal(new[] { "C03A", "C03B", "C03C", "C03_ERROR00", "C03D" }.Select(k => "[textbox] CC_EVIDENCE02_FUSION_DIALOGUE_" + k), host.Lines.Where(l => l.StartsWith("[textbox]")));
+                Assert.Contains("[cutscene] end CS_Fusion_C03", host.Lines);
+            }
         }
 
         [Fact]
@@ -66,7 +75,7 @@ namespace BelveRel.Tests
         [Fact]
         public void TheFirstShotHintStartsTheControlChooserOnceAndTheChoiceRebuildsTheAim()
         {
-            string hints = string.Concat(new[] { "", "OrangePortal", "HowToRotate", "ThrowLemons", "ThrowLemonsCelestris", "SwitchCharacter", "NailUse" }
+            string hints = string.Concat(new[] { "", "", "OrangePortal", "HowToRotate", "ThrowLemons", "ThrowLemonsCelestris", "SwitchCharacter", "NailUse" }
                 .Select((t, i) => E("Portal/HelpMessage", i + 1, 20 + 40 * i, 100, $"messageType=\"{t}\"")));
             using var host = new Host().Start(Host.Room("a-00", hints, T("Portal/WeaponSetTrigger", 9, 0, "leftClick=\"PortalBlue\"")) +
                 Host.Room("a-01", E("Portal/HelpMessage", 20, 100, 100), x: 320));
@@ -74,7 +83,7 @@ namespace BelveRel.Tests
             Assert.False((bool)Get(All(host, "HelpMessage")[0], "is_visible"));
             host.Run("60\n5 down\n20\n1 talk\n10");
             Assert.True(All(host, "HelpMessage").All(m => (bool)Get(m, "is_visible")));
-            Assert.Contains("[added] PortalMouseAimEntity (0,0)", host.Lines);
+            Assert.Single(All(host, "PortalMouseAimEntity"));
             Assert.Equal("Mouse", Get(host.Runner.Module._Settings, "PortalControls").ToString());
             Assert.True((bool)Get(host.Runner.Module._Session, "wasHelpChooseControls"));
             host.Run("330 right\n10");
@@ -168,18 +177,22 @@ namespace BelveRel.Tests
         public void TheSmallTriggersDoTheirOneThing()
         {
             using var host = new Host().Start(Host.Room("a-00", E("Portal/Cube", 4, 250, 160) + E("BelveRel/HideNPConFlag", 5, 250, 150, "flag=\"hide\"") +
-                E("BelveRel/ConfettiExplodeOnFlag", 6, 150, 100, "flag=\"party\"") + E("BelveRel/ClearKeyInfoOnDeath", 7, 10, 10) + E("strawberry", 8, 30, 150),
+                E("BelveRel/ConfettiExplodeOnFlag", 6, 150, 100, "flag=\"party\"") + E("BelveRel/ClearKeyInfoOnDeath", 7, 10, 10) + E("strawberry", 8, 136, 110),
                 T("BelveRel/MusicFlagTrigger", 10, 60, "music=\"event:/music/test\" resetOnLeave=\"true\"") + T("BelveRel/SoundTrigger", 11, 80, "sound=\"event:/test/sound\"") +
                 T("BelveRel/SetCounterTrigger", 12, 90, "counter=\"c1\" value=\"7\"") + T("BelveRel/CelestrisCompletionFlagTrigger", 13, 100, "flag=\"done1\"") +
-                E("Portal/StrawberryCollectTrigger", 14, 120, 0, "width=\"32\" height=\"184\"")) + Host.Room("a-01", x: 320));
+                E("Portal/StrawberryCollectTrigger", 14, 120, 0, "width=\"32\" height=\"184\" checkOnGround=\"false\"")) + Host.Room("a-01", x: 320));
             string music = Audio.CurrentMusic;
-            host.Run("1 flag=hide\n100 right\n1 flag=party\n10");
+            // Put into the berry in mid-air: she has not landed, so it is the trigger that collects it.
+            host.Run("1 flag=hide\n100 right\n1 at=136,120\n3");
+            Assert.Contains("[audio] event:/game/general/strawberry_get", host.Lines);
+            Assert.False(P(host).OnGround());
+            Assert.Empty(All(host, "StrawberryCollectTrigger"));
+            host.Run("1 flag=party\n10");
             Assert.Equal(music, Audio.CurrentMusic);
             Assert.False(All(host, "Cube")[0].Visible);
             Assert.Equal(7, host.Runner.Level.Session.GetCounter("c1"));
             Assert.Equal(new[] { "done1" }, Save<List<string>>(host, "CelestrisCompletionFlags"));
-            foreach (string line in new[] { "[audio] event:/music/test", "[audio] event:/test/sound",
-                "[audio] event:/game/general/strawberry_get", "[added] ConfettiRenderer (150,88)" })
+            foreach (string line in new[] { "[audio] event:/music/test", "[audio] event:/test/sound", "[added] ConfettiRenderer (150,88)" })
                 Assert.Contains(line, host.Lines);
             host.Runner.Level.Session.Keys.Add(new EntityID("a-00", 99));
             host.Run("200 right\n10");
