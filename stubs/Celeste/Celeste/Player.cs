@@ -21,7 +21,7 @@ namespace Celeste
             StStarFly = 19, StTempleFall = 20, StCassetteFly = 21, StAttract = 22;
 
         public const float MaxFall = 160f, Gravity = 900f, MaxRun = 90f, RunAccel = 1000f, JumpSpeed = -105f,
-            WallJumpHSpeed = 130f, DashSpeed = 240f, DashTime = 0.15f, ClimbMaxStamina = 110f;
+            WallJumpHSpeed = 130f, DashSpeed = 240f, DashTime = 0.15f, ClimbMaxStamina = 110f, VarJumpTime = 0.2f;
 
         public Vector2 Speed;
         public StateMachine StateMachine;
@@ -44,6 +44,8 @@ namespace Celeste
         public PlayerSpriteMode DefaultSpriteMode;
         private Vector2 lastAim = Vector2.UnitX;
         private bool dashDone = true;
+        /// <summary>While it runs and Jump is held, the jump keeps its upward speed.</summary>
+        private float varJumpTimer;
         private readonly HashSet<Trigger> triggersInside = new HashSet<Trigger>();
 
         public Player(Vector2 position, PlayerSpriteMode spriteMode) : base(position)
@@ -120,6 +122,8 @@ namespace Celeste
             Speed.X = Calc.Approach(Speed.X, MaxRun * moveX, RunAccel * Engine.DeltaTime);
             bool onGround = OnGround();
             if (!onGround) Speed.Y = Calc.Approach(Speed.Y, MaxFall, Gravity * Engine.DeltaTime);
+            if (varJumpTimer > 0) varJumpTimer = Input.Jump.Check ? varJumpTimer - Engine.DeltaTime : 0;
+            if (varJumpTimer > 0) Speed.Y = Math.Min(Speed.Y, JumpSpeed);
             if (Seen(Input.Jump, ref jumpFrame))
             {
                 if (onGround) Jump();
@@ -138,6 +142,7 @@ namespace Celeste
         {
             Input.Jump.ConsumePress();
             Speed.Y = JumpSpeed;
+            varJumpTimer = VarJumpTime;
             Speed.X += 40 * Input.MoveX.Value;
         }
 
