@@ -17,5 +17,23 @@ namespace BelveRel.Tests
             using (var host = new Host().Start(Host.Room("a-00", ledge)))
                 Assert.Equal(168f, Player(host.Run("50 right\n1 jump right\n49 right")).Y);
         }
+
+        [Fact]
+        public void GrabHoldsThePlayerOnAWallAndUpClimbsUnlessAWeaponIsSetWithGrabbingDisabled()
+        {
+            const string wall = "<entity name=\"dashBlock\" id=\"1\" x=\"160\" y=\"0\" width=\"8\" height=\"168\"/>";
+            string weapon(string disable) => "<entity name=\"Portal/WeaponSetTrigger\" id=\"5\" x=\"0\" y=\"0\" width=\"64\" height=\"184\" leftClick=\"PortalBlue\"" + disable + "/>";
+            using (var host = new Host().Start(Host.Room("a-00", wall, weapon(" disableGrabbing=\"false\""))))
+            {
+                Player player = Player(host.Run("2\n1 at=150,120\n20 grab right"));
+                float held = player.Y;
+                Assert.Equal((Celeste.Player.StClimb, 156f), (player.StateMachine.State, player.X));
+                Assert.Equal(held, Player(host.Run("20 grab")).Y);
+                Assert.True(Player(host.Run("20 grab up")).Y < held - 10);
+                Assert.Equal((Celeste.Player.StNormal, 168f), (Player(host.Run("60")).StateMachine.State, player.Y));
+            }
+            using (var host = new Host().Start(Host.Room("a-00", wall, weapon(""))))
+                Assert.Equal(168f, Player(host.Run("2\n1 at=150,120\n40 grab right")).Y);
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game's Player: moves by input with plain gravity, run, jump, wall jump and dash,
+// Stand-in for the game's Player: moves by input with plain gravity, run, jump, wall jump, climb and dash,
 // collides with solids, enters triggers, and runs the dash and death through the hooked methods.
 using System;
 using System.Collections;
@@ -21,7 +21,7 @@ namespace Celeste
             StStarFly = 19, StTempleFall = 20, StCassetteFly = 21, StAttract = 22;
 
         public const float MaxFall = 160f, Gravity = 900f, MaxRun = 90f, RunAccel = 1000f, JumpSpeed = -105f,
-            WallJumpHSpeed = 130f, DashSpeed = 240f, DashTime = 0.15f, ClimbMaxStamina = 110f, VarJumpTime = 0.2f;
+            WallJumpHSpeed = 130f, DashSpeed = 240f, DashTime = 0.15f, ClimbMaxStamina = 110f, VarJumpTime = 0.2f, ClimbSpeed = 45f;
 
         public Vector2 Speed;
         public StateMachine StateMachine;
@@ -55,7 +55,7 @@ namespace Celeste
             Depth = 0;
             Add(StateMachine = new StateMachine(23));
             StateMachine.SetCallbacks(StNormal, NormalUpdate);
-            StateMachine.SetCallbacks(StClimb, NormalUpdate);
+            StateMachine.SetCallbacks(StClimb, ClimbUpdate);
             StateMachine.SetCallbacks(StDash, DashUpdate, DashCoroutine, DashBegin, DashEnd);
             StateMachine.SetCallbacks(StDummy, DummyUpdate);
             for (int s = 0; s < 23; s++)
@@ -135,7 +135,19 @@ namespace Celeste
                 Input.Dash.ConsumePress();
                 return StDash;
             }
+            if (Input.Grab.Check && Holding == null && CollideCheck<Solid>(Position + Vector2.UnitX * (int)Facing)) return StClimb;
             return StateMachine.State;
+        }
+
+        /// <summary>Held to the wall it faces while Grab is held: up and down climb, jump and dash leave it; letting go or
+        /// losing the wall falls.</summary>
+        private int ClimbUpdate()
+        {
+            if (!Input.Grab.Check || !CollideCheck<Solid>(Position + Vector2.UnitX * (int)Facing)) return StNormal;
+            Speed = Vector2.UnitY * Input.MoveY.Value * ClimbSpeed;
+            if (Seen(Input.Jump, ref jumpFrame)) { Jump(); return StNormal; }
+            if (CanDash) { Input.Dash.ConsumePress(); return StDash; }
+            return StClimb;
         }
 
         public void Jump(bool particles = true, bool playSfx = true)
