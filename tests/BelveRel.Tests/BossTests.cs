@@ -123,7 +123,7 @@ namespace BelveRel.Tests
         // cutscene's loader and a shadow line.
         private static readonly (int, int, int, int) Wall = (3, 0, 3, 20);
         private const string FinalFight = "<entity name=\"BelveRel/HKRadianceBoss\" id=\"1\" x=\"48\" y=\"150\" activationFlag=\"\" hitsPhase1=\"1\" hitsPhase2=\"1\"/>" +
-            "<entity name=\"BelveRel/HKRadianceFinalCutsceneLoader\" id=\"2\" x=\"200\" y=\"100\" countHits=\"3\" flagStart=\"final_start\" flagHit=\"final_hit\" flagFinalHit=\"radiance_dead\"/>" +
+            "<entity name=\"BelveRel/HKRadianceFinalCutsceneLoader\" id=\"2\" x=\"200\" y=\"100\" playerDX=\"-40\" countHits=\"3\" flagStart=\"final_start\" flagHit=\"final_hit\" flagFinalHit=\"radiance_dead\"/>" +
             "<entity name=\"BelveRel/HKShadowLineEffect\" id=\"3\" x=\"0\" y=\"0\" distanceBottom=\"8\"/>";
 
         [Fact]
@@ -134,13 +134,13 @@ namespace BelveRel.Tests
             Assert.Contains("[flag] set radiance_phase2", host.Lines);
             Assert.Contains("[cutscene] start HKRadiance_FinalCutscene", host.Lines);
             Assert.DoesNotContain(host.Runner.Level.Entities, e => e.GetType().Name == "HKRadianceBeam");
-            // The host's camera follows the pinned player to (0,4); the camera attacher eases it toward (24,170),
-            // halfway between the boss and the player's place 48 px left of it, 20 px lower.
+            // The host's camera follows the pinned player to (0,4); the camera attacher eases it toward (28,170),
+            // halfway between the boss and the player's place 40 px left of it, 20 px lower.
             var camera = host.Runner.Level.Camera;
             host.Run("390");
             Assert.True(camera.Y > 12f && camera.X > 1f, camera.Position.ToString());
             var player = host.Runner.Level.Tracker.GetEntity<Player>();
-            Assert.True(Vector2.Distance(new Vector2(0f, 150f), player.Center) < 2f, player.Center.ToString());
+            Assert.True(Vector2.Distance(new Vector2(8f, 150f), player.Center) < 2f, player.Center.ToString());
             Assert.Equal(214f, Get<float>(Find(host, "HKShadowLineEffect"), "border_dest"));
             Assert.Contains("[flag] set final_start", host.Lines);
             host.Run("1 SwingButton\n30\n1 SwingButton\n30");

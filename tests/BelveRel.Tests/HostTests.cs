@@ -1,3 +1,4 @@
+using System.Linq;
 using Celeste;
 using Xunit;
 
@@ -34,6 +35,16 @@ namespace BelveRel.Tests
             }
             using (var host = new Host().Start(Host.Room("a-00", wall, weapon(""))))
                 Assert.Equal(168f, Player(host.Run("2\n1 at=150,120\n40 grab right")).Y);
+        }
+
+        [Fact]
+        public void ARoomSideWithoutANeighbourHoldsThePlayerInAndOneWithANeighbourLeadsThere()
+        {
+            using var host = new Host().Start(Host.Room("a-00") + Host.Room("b-00", x: 320));
+            Assert.Equal(4f, Player(host.Run("60 left")).X);
+            host.Run("300 right");
+            Assert.DoesNotContain(host.Lines, l => l.StartsWith("[death]"));
+            Assert.Equal(new[] { "[room] a-00", "[room] b-00" }, host.Lines.Where(l => l.StartsWith("[room]")));
         }
     }
 }

@@ -119,6 +119,12 @@ namespace Celeste
         {
             base.Update();
             Player player = Tracker.GetEntity<Player>();
+            // A room side with no room beyond it holds the player in.
+            if (player != null && !player.Dead && !Transitioning)
+            {
+                if (player.Left < Bounds.Left && Session.MapData.GetAt(new Vector2(Bounds.Left - 1, player.CenterY)) == null) { player.Left = Bounds.Left; player.Speed.X = 0; }
+                if (player.Right > Bounds.Right && Session.MapData.GetAt(new Vector2(Bounds.Right, player.CenterY)) == null) { player.Right = Bounds.Right; player.Speed.X = 0; }
+            }
             if (player != null && !player.Dead && !Transitioning && !Session.LevelData.Bounds.Contains((int)player.Center.X, (int)player.Center.Y))
             {
                 LevelData next = Session.MapData.GetAt(player.Center);
