@@ -46,5 +46,16 @@ namespace BelveRel.Tests
             Assert.DoesNotContain(host.Lines, l => l.StartsWith("[death]"));
             Assert.Equal(new[] { "[room] a-00", "[room] b-00" }, host.Lines.Where(l => l.StartsWith("[room]")));
         }
+
+        [Fact]
+        public void ACelestrisFigureLandingOnThePlayerKillsItAndTheRoomRespawnsIt()
+        {
+            using var host = new Host().Start(Host.Room("a-00",
+                "<entity name='BelveRel/CelestrisGridEntity' id='1' x='144' y='24' width='32' height='144' gameType='DestroyLines' goal='4'/>" +
+                "<entity name='BelveRel/CelestrisFigureGenerator' id='2' x='160' y='24' figureSet='SquaresOnly' periodFall='0.05'/>"));
+            host.Run("1 at=160,168\n300");
+            int death = host.Lines.IndexOf("[death] Player (160,168) in a-00");
+            Assert.True(death >= 0 && death < host.Lines.IndexOf("[respawn] a-00 (16,160)"));
+        }
     }
 }

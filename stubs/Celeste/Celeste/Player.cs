@@ -212,6 +212,12 @@ namespace Celeste
             return body;
         }
 
+        /// <summary>Squished by a solid with no room to wiggle out: a death.</summary>
+        protected override void OnSquish(CollisionData data)
+        {
+            if (!TrySquishWiggle(data)) Die(Vector2.Zero);
+        }
+
         public bool RefillDash()
         {
             if (Dashes >= MaxDashes) return false;
