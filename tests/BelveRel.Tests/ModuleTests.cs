@@ -1,5 +1,7 @@
+using System.Collections;
 using System.Linq;
 using Celeste.Mod;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace BelveRel.Tests
@@ -19,15 +21,19 @@ namespace BelveRel.Tests
         }
 
         [Fact]
-        public void BackdropsAreMatchedWithoutRegardToCaseAndUnknownNamesAreLeftAlone()
+        public void BackdropsAreMatchedWithoutRegardToCaseUnknownNamesAreLeftAloneAndWindRectsDriftWithTheWind()
         {
-            using var host = new Host().Start(Host.Room("a-00"), "<backgrounds><backdrop name=\"BelveRel/FlamingRects\" rectsCount=\"5\"/>" +
+            using var host = new Host().Start(Host.Room("a-00", triggers: "<entity name=\"windTrigger\" id=\"5\" x=\"0\" y=\"0\" width=\"64\" height=\"184\" pattern=\"Right\"/>"),
+                "<backgrounds><backdrop name=\"BelveRel/FlamingRects\" rectsCount=\"5\"/>" +
                 "<backdrop name=\"belverel/windrects\" rectsCount=\"3\"/><backdrop name=\"Other/Thing\"/></backgrounds>" +
                 "<foregrounds><backdrop name=\"BELVEREL/CALMRECTS\"/></foregrounds>");
+            Vector2[] rects() => ((IEnumerable)Probe.Get(host.Runner.Backdrops[1], "list_rects")).Cast<object>().Select(r => (Vector2)Probe.Get(r, "position")).ToArray();
+            Vector2[] before = rects();
             host.Run("30");
             Assert.Equal(new[] { "FlamingRectsEffect", "WindRects", "CalmRects" },
                 host.Runner.Backdrops.Select(b => b.GetType().Name));
             Assert.Contains("[backdrop] no backdrop for Other/Thing", host.Lines);
+            Assert.All(before.Zip(rects()), p => Assert.True(p.Second.X > p.First.X && p.Second.Y == p.First.Y));
         }
 
         [Fact]

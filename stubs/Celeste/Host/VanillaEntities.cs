@@ -35,6 +35,7 @@ namespace Celeste.Mod.Host
             l["bird"] = (level, ld, offset, data) => new BirdNPC(data, offset);
             l["changeRespawnTrigger"] = (level, ld, offset, data) => new ChangeRespawnTrigger(data, offset);
             l["cameraOffsetTrigger"] = (level, ld, offset, data) => new CameraOffsetTrigger(data, offset);
+            l["windTrigger"] = (level, ld, offset, data) => new WindTrigger(data, offset);
         }
     }
 }
