@@ -19,7 +19,7 @@ namespace Celeste.Mod.CollabUtils2
 
 namespace Celeste.Mod.CollabUtils2.Entities
 {
-    /// <summary>A berry that follows the player like a strawberry does; maps place it as CollabUtils2/SilverBerry.</summary>
+    /// <summary>A berry that follows the player like a strawberry does once touched; maps place it as CollabUtils2/SilverBerry.</summary>
     [Celeste.Mod.Entities.CustomEntity("CollabUtils2/SilverBerry")]
     public class SilverBerry : Entity
     {
@@ -31,6 +31,7 @@ namespace Celeste.Mod.CollabUtils2.Entities
         {
             Collider = new Hitbox(14, 14, -7, -7);
             Add(Follower = new Follower());
+            Add(new Celeste.PlayerCollider(player => { if (!Follower.HasLeader) player.Leader.GainFollower(Follower); }));
         }
     }
 }
