@@ -45,7 +45,7 @@ namespace Celeste.Mod.Host
                 if (menu) runner.BuildMenu(false);
                 if (map != null)
                 {
-                    runner.StartLevel(map, room);
+                    if (!runner.StartLevel(map, room)) return 1;
                     var steps = input == null ? new List<InputScript.Step>() : InputScript.Parse(File.ReadAllLines(input));
                     runner.RunFrames(steps, frames);
                     runner.EndLevel();
@@ -168,14 +168,20 @@ namespace Celeste.Mod.Host
             if (Menu == null) BuildMenu(Level != null);
             TextMenu.Item found = Menu.Items.FirstOrDefault(i => string.Equals(i.Property, item, StringComparison.OrdinalIgnoreCase))
                 ?? Menu.Items.FirstOrDefault(i => string.Equals(i.Label, item, StringComparison.OrdinalIgnoreCase));
-            if (found == null) throw new ArgumentException("no menu item " + item);
-            found.SetValue(value);
-            HostLog.Print("menu", found.Label + ": " + found.ValueText);
+            if (found == null) HostLog.Print("menu", "no menu item " + item);
+            else if (!found.SetValue(value)) HostLog.Print("menu", "no value " + value + " for " + found.Label);
+            else HostLog.Print("menu", found.Label + ": " + found.ValueText);
         }
 
-        public void StartLevel(string mapPath, string room = null)
+        /// <summary>Starts the map in its first room or the one named; false (and a line) when there is no such room.</summary>
+        public bool StartLevel(string mapPath, string room = null)
         {
             MapData map = MapFile.Load(mapPath);
+            if (room != null && map.Get(room) == null)
+            {
+                HostLog.Print("host", "no room " + room + " in " + mapPath);
+                return false;
+            }
             if (Module.SessionType != null) Module._Session = (EverestModuleSession)Activator.CreateInstance(Module.SessionType, true);
             var session = new Session(map);
             if (room != null) session.Level = room;
@@ -186,6 +192,7 @@ namespace Celeste.Mod.Host
             LoadBackdrops(map, map.Background);
             LoadBackdrops(map, map.Foreground);
             Level.Begin();
+            return true;
         }
 
         private void LoadBackdrops(MapData map, BinaryPacker.Element parent)

@@ -21,8 +21,8 @@ namespace Celeste
             /// <summary>The settings property the item stands for, where the host knows it.</summary>
             public string Property;
             public abstract string ValueText { get; }
-            /// <summary>Moves the item to a value given as text (an index, a value name, true/false).</summary>
-            public abstract void SetValue(string value);
+            /// <summary>Moves the item to a value given as text (an index, a value name, true/false); false when it has no such value.</summary>
+            public abstract bool SetValue(string value);
         }
 
         public class Option<T> : Item
@@ -48,13 +48,14 @@ namespace Celeste
 
             public override string ValueText => Values.Count == 0 ? "" : Values[Index].Item1;
 
-            public override void SetValue(string value)
+            public override bool SetValue(string value)
             {
                 int found = Values.FindIndex(v => string.Equals(v.Item1, value, StringComparison.OrdinalIgnoreCase)
                     || string.Equals(Convert.ToString(v.Item2), value, StringComparison.OrdinalIgnoreCase));
-                if (found < 0) throw new ArgumentException("no value " + value + " for " + Label);
+                if (found < 0) return false;
                 Index = found;
                 OnValueChange?.Invoke(Values[Index].Item2);
+                return true;
             }
         }
 
@@ -99,7 +100,7 @@ namespace Celeste
             }
 
             public override string ValueText => binding.ToString();
-            public override void SetValue(string value) => throw new NotSupportedException("bindings are pressed by the input script");
+            public override bool SetValue(string value) => throw new NotSupportedException("bindings are pressed by the input script");
         }
     }
 }
