@@ -23,7 +23,7 @@ namespace Celeste.Mod.Host
 
         public static int Run(string[] args)
         {
-            string map = null, room = null, input = null, mod = null;
+            string map = null, room = null, input = null, mod = null, settings = null;
             int frames = -1;
             bool menu = false;
             for (int i = 0; i < args.Length; i++)
@@ -35,11 +35,12 @@ namespace Celeste.Mod.Host
                     case "--input": input = args[++i]; break;
                     case "--menu": menu = true; break;
                     case "--mod": mod = args[++i]; break;
+                    case "--settings": settings = args[++i]; break;
                     default: map = args[i]; break;
                 }
             }
             var runner = new HostRunner();
-            runner.LoadMod(mod ?? Path.Combine(AppContext.BaseDirectory, "BelveRel.dll"));
+            runner.LoadMod(mod ?? Path.Combine(AppContext.BaseDirectory, "BelveRel.dll"), settings);
             try
             {
                 if (menu) runner.BuildMenu(false);
@@ -59,8 +60,9 @@ namespace Celeste.Mod.Host
         }
 
         /// <summary>Loads the mod's DLL as the loader does: the other mods beside it, the module, its settings,
-        /// save data, Load(), and the registries of map entities and tracked types.</summary>
-        public void LoadMod(string path)
+        /// save data (the settings read from the settings file when one is given), Load(), and the registries of map
+        /// entities and tracked types.</summary>
+        public void LoadMod(string path, string settingsFile = null)
         {
             Current = this;
             path = Path.GetFullPath(path);
@@ -96,10 +98,30 @@ namespace Celeste.Mod.Host
                     if (p.GetValue(Module._Settings) == null)
                         p.SetValue(Module._Settings, d == null ? new ButtonBinding() : new ButtonBinding(d.Button, d.Key));
                 }
+            if (settingsFile != null && Module._Settings != null) ReadSettings(settingsFile);
             HostLog.Print("host", "Load " + moduleType.Name + " (" + Module.Metadata.Name + " " + Module.Metadata.VersionString + ")");
             Module.Load();
             Module.Initialize();
             Module.LoadContent(true);
+        }
+
+        /// <summary>Reads the settings file as the loader writes it, one `Name: value` line a setting (nested lines, such
+        /// as a binding's, are left out); a line naming no setting or giving a value it cannot take is printed and skipped.</summary>
+        private void ReadSettings(string file)
+        {
+            foreach (string line in File.ReadAllLines(file))
+            {
+                string[] kv = line.Split(':', 2);
+                if (kv.Length < 2 || kv[1].Trim().Length == 0 || char.IsWhiteSpace(line[0])) continue;
+                PropertyInfo p = Module.SettingsType.GetProperty(kv[0].Trim());
+                string text = kv[1].Trim();
+                object value = null;
+                if (p != null && p.CanWrite)
+                    try { value = p.PropertyType.IsEnum ? Enum.Parse(p.PropertyType, text, true) : Convert.ChangeType(text, p.PropertyType, CultureInfo.InvariantCulture); }
+                    catch (Exception e) when (e is ArgumentException || e is FormatException || e is InvalidCastException || e is OverflowException) { }
+                if (value == null) HostLog.Print("host", "settings: cannot set " + line.Trim());
+                else p.SetValue(Module._Settings, value);
+            }
         }
 
         public void UnloadMod()
