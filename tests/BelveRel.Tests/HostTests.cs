@@ -7,16 +7,16 @@ namespace BelveRel.Tests
     /// <summary>The game's plain behaviour that the mod's jobs stand on: jump height, climbing, room sides, squishing.</summary>
     public class HostTests
     {
-        private static Player Player(Host host) => host.Runner.Level.Tracker.GetEntity<Player>();
+        private static Player PlayerOf(Host host) => host.Runner.Level.Tracker.GetEntity<Player>();
 
         [Fact]
         public void AHeldJumpGetsOntoAOneTileLedgeAndATappedOneDoesNot()
         {
             const string ledge = "<entity name=\"dashBlock\" id=\"1\" x=\"80\" y=\"160\" width=\"240\" height=\"8\"/>";
             using (var host = new Host().Start(Host.Room("a-00", ledge)))
-                Assert.Equal(160f, Player(host.Run("50 right\n10 jump right\n40 right")).Y);
+                Assert.Equal(160f, PlayerOf(host.Run("50 right\n10 jump right\n40 right")).Y);
             using (var host = new Host().Start(Host.Room("a-00", ledge)))
-                Assert.Equal(168f, Player(host.Run("50 right\n1 jump right\n49 right")).Y);
+                Assert.Equal(168f, PlayerOf(host.Run("50 right\n1 jump right\n49 right")).Y);
         }
 
         [Fact]
@@ -26,22 +26,22 @@ namespace BelveRel.Tests
             string weapon(string disable) => "<entity name=\"Portal/WeaponSetTrigger\" id=\"5\" x=\"0\" y=\"0\" width=\"64\" height=\"184\" leftClick=\"PortalBlue\"" + disable + "/>";
             using (var host = new Host().Start(Host.Room("a-00", wall, weapon(" disableGrabbing=\"false\""))))
             {
-                Player player = Player(host.Run("2\n1 at=150,120\n20 grab right"));
+                Player player = PlayerOf(host.Run("2\n1 at=150,120\n20 grab right"));
                 float held = player.Y;
-                Assert.Equal((Celeste.Player.StClimb, 156f), (player.StateMachine.State, player.X));
-                Assert.Equal(held, Player(host.Run("20 grab")).Y);
-                Assert.True(Player(host.Run("20 grab up")).Y < held - 10);
-                Assert.Equal((Celeste.Player.StNormal, 168f), (Player(host.Run("60")).StateMachine.State, player.Y));
+                Assert.Equal((Player.StClimb, 156f), (player.StateMachine.State, player.X));
+                Assert.Equal(held, PlayerOf(host.Run("20 grab")).Y);
+                Assert.True(PlayerOf(host.Run("20 grab up")).Y < held - 10);
+                Assert.Equal((Player.StNormal, 168f), (PlayerOf(host.Run("60")).StateMachine.State, player.Y));
             }
             using (var host = new Host().Start(Host.Room("a-00", wall, weapon(""))))
-                Assert.Equal(168f, Player(host.Run("2\n1 at=150,120\n40 grab right")).Y);
+                Assert.Equal(168f, PlayerOf(host.Run("2\n1 at=150,120\n40 grab right")).Y);
         }
 
         [Fact]
         public void ARoomSideWithoutANeighbourHoldsThePlayerInAndOneWithANeighbourLeadsThere()
         {
             using var host = new Host().Start(Host.Room("a-00") + Host.Room("b-00", x: 320));
-            Assert.Equal(4f, Player(host.Run("60 left")).X);
+            Assert.Equal(4f, PlayerOf(host.Run("60 left")).X);
             host.Run("300 right");
             Assert.DoesNotContain(host.Lines, l => l.StartsWith("[death]"));
             Assert.Equal(new[] { "[room] a-00", "[room] b-00" }, host.Lines.Where(l => l.StartsWith("[room]")));

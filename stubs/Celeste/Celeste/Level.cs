@@ -1,5 +1,5 @@
-// Stand-in for the game's Level: one map, the current room's solids, entities and triggers, the player,
-// room changes, deaths and respawns, and cutscenes.
+// Stand-in for the game's Level: one map, the current room's solids, entities and triggers, the player
+// (held in by room sides with no room beyond), room changes, deaths and respawns, and cutscenes.
 using System;
 using System.Collections.Generic;
 using System.Linq;

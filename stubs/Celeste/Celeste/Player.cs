@@ -1,5 +1,6 @@
 // Stand-in for the game's Player: moves by input with plain gravity, run, jump, wall jump, climb and dash,
-// collides with solids, enters triggers, and runs the dash and death through the hooked methods.
+// collides with solids (dying when squished by one), enters triggers, and runs the dash and death through
+// the hooked methods.
 using System;
 using System.Collections;
 using System.Collections.Generic;

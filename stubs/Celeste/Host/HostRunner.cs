@@ -1,5 +1,5 @@
-// Stand-in for the game's start: loads the mod as the loader does, loads a map file, runs frames from an
-// input script, and prints the events and a final dump.
+// Stand-in for the game's start: loads the mod as the loader does (with its settings file when given), loads
+// a map file, runs frames from an input script, and prints the events and a final dump.
 using System;
 using System.Collections;
 using System.Collections.Generic;
