@@ -1,5 +1,6 @@
-// Stand-in for the game's Player: moves by input with plain gravity, run, jump, wall jump and dash,
-// collides with solids, enters triggers, and runs the dash and death through the hooked methods.
+// Stand-in for the game's Player: moves by input with plain gravity, run, jump, wall jump, climb and dash,
+// collides with solids (dying when squished by one), enters triggers, and runs the dash and death through
+// the hooked methods.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,7 +22,7 @@ namespace Celeste
             StStarFly = 19, StTempleFall = 20, StCassetteFly = 21, StAttract = 22;
 
         public const float MaxFall = 160f, Gravity = 900f, MaxRun = 90f, RunAccel = 1000f, JumpSpeed = -105f,
-            WallJumpHSpeed = 130f, DashSpeed = 240f, DashTime = 0.15f, ClimbMaxStamina = 110f;
+            WallJumpHSpeed = 130f, DashSpeed = 240f, DashTime = 0.15f, ClimbMaxStamina = 110f, VarJumpTime = 0.2f, ClimbSpeed = 45f;
 
         public Vector2 Speed;
         public StateMachine StateMachine;
@@ -44,6 +45,8 @@ namespace Celeste
         public PlayerSpriteMode DefaultSpriteMode;
         private Vector2 lastAim = Vector2.UnitX;
         private bool dashDone = true;
+        /// <summary>While it runs and Jump is held, the jump keeps its upward speed.</summary>
+        private float varJumpTimer;
         private readonly HashSet<Trigger> triggersInside = new HashSet<Trigger>();
 
         public Player(Vector2 position, PlayerSpriteMode spriteMode) : base(position)
@@ -53,7 +56,7 @@ namespace Celeste
             Depth = 0;
             Add(StateMachine = new StateMachine(23));
             StateMachine.SetCallbacks(StNormal, NormalUpdate);
-            StateMachine.SetCallbacks(StClimb, NormalUpdate);
+            StateMachine.SetCallbacks(StClimb, ClimbUpdate);
             StateMachine.SetCallbacks(StDash, DashUpdate, DashCoroutine, DashBegin, DashEnd);
             StateMachine.SetCallbacks(StDummy, DummyUpdate);
             for (int s = 0; s < 23; s++)
@@ -120,6 +123,8 @@ namespace Celeste
             Speed.X = Calc.Approach(Speed.X, MaxRun * moveX, RunAccel * Engine.DeltaTime);
             bool onGround = OnGround();
             if (!onGround) Speed.Y = Calc.Approach(Speed.Y, MaxFall, Gravity * Engine.DeltaTime);
+            if (varJumpTimer > 0) varJumpTimer = Input.Jump.Check ? varJumpTimer - Engine.DeltaTime : 0;
+            if (varJumpTimer > 0) Speed.Y = Math.Min(Speed.Y, JumpSpeed);
             if (Seen(Input.Jump, ref jumpFrame))
             {
                 if (onGround) Jump();
@@ -131,13 +136,26 @@ namespace Celeste
                 Input.Dash.ConsumePress();
                 return StDash;
             }
+            if (Input.Grab.Check && Holding == null && CollideCheck<Solid>(Position + Vector2.UnitX * (int)Facing)) return StClimb;
             return StateMachine.State;
+        }
+
+        /// <summary>Held to the wall it faces while Grab is held: up and down climb, jump and dash leave it; letting go or
+        /// losing the wall falls.</summary>
+        private int ClimbUpdate()
+        {
+            if (!Input.Grab.Check || !CollideCheck<Solid>(Position + Vector2.UnitX * (int)Facing)) return StNormal;
+            Speed = Vector2.UnitY * Input.MoveY.Value * ClimbSpeed;
+            if (Seen(Input.Jump, ref jumpFrame)) { Jump(); return StNormal; }
+            if (CanDash) { Input.Dash.ConsumePress(); return StDash; }
+            return StClimb;
         }
 
         public void Jump(bool particles = true, bool playSfx = true)
         {
             Input.Jump.ConsumePress();
             Speed.Y = JumpSpeed;
+            varJumpTimer = VarJumpTime;
             Speed.X += 40 * Input.MoveX.Value;
         }
 
@@ -193,6 +211,12 @@ namespace Celeste
             Scene.Add(body);
             RemoveSelf();
             return body;
+        }
+
+        /// <summary>Squished by a solid with no room to wiggle out: a death.</summary>
+        protected override void OnSquish(CollisionData data)
+        {
+            if (!TrySquishWiggle(data)) Die(Vector2.Zero);
         }
 
         public bool RefillDash()
