@@ -26,7 +26,8 @@ namespace Celeste.Mod.Host
                 string line = raw.Split('#')[0].Trim();
                 if (line.Length == 0) continue;
                 // type=TEXT and menu=ITEM,VALUE take the rest of the line, spaces included.
-                int typed = new[] { line.IndexOf("type=", StringComparison.Ordinal), line.IndexOf("menu=", StringComparison.Ordinal) }.Where(i => i >= 0).DefaultIfEmpty(-1).Min();
+                int typed = line.IndexOf("type=", StringComparison.Ordinal);
+                if (typed < 0) typed = line.IndexOf("menu=", StringComparison.Ordinal);
                 string[] parts = (typed < 0 ? line : line.Substring(0, typed)).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                 var step = new Step { Frames = int.Parse(parts[0], CultureInfo.InvariantCulture), Names = parts.Skip(1).ToList() };
                 if (typed >= 0) step.Names.Add(line.Substring(typed));
