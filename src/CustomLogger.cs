@@ -32,7 +32,7 @@ namespace Celeste.Mod.BelveRel
             // Without a terminal instance, the message goes only to the Everest log.
             if (UbuntuTerminalUI.Instance != null)
             {
-                UbuntuTerminalUI.Instance.GotoNewLine(Color.Yellow, false, "[" + log1 + "] " + log2);
+                UbuntuTerminalUI.Instance.AddOutsideLine(Color.Yellow, "[" + log1 + "] " + log2);
             }
         }
 

@@ -466,7 +466,9 @@ class UbuntuTerminalInteractiveUI : UbuntuTerminalUI
                 {
                     // Command output is written before the new prompt line, so the prompt always
                     // ends up last.
+                    is_command_running = true;
                     ProcessCommand(cline.text);
+                    is_command_running = false;
                     GotoNewLine();
                     break;
                 }

@@ -49,6 +49,10 @@ namespace Celeste.Mod.BelveRel
         protected int width, height;
         protected string title;
         protected List<UbuntuTerminalLine> lines;
+        /// <summary>
+        /// Set while a typed command runs; output then follows the command's line.
+        /// </summary>
+        protected bool is_command_running;
 
         public UbuntuTerminalUI(Vector2 position, int width, int height, string title) : base(position)
         {
@@ -89,6 +93,21 @@ namespace Celeste.Mod.BelveRel
         {
             if (lines.Count > 0) Logger.Log("BelveRel/Terminal", Shown(GetCurrentLine));
             lines.Add(new UbuntuTerminalLine(color, is_user_input, text));
+        }
+
+        /// <summary>
+        /// Adds an output line that comes from outside a command (a log line): above the prompt line
+        /// being typed, which keeps its text and stays last. Otherwise as GotoNewLine.
+        /// </summary>
+        public void AddOutsideLine(Color color, string text)
+        {
+            if (is_command_running || GetCurrentLine == null || !GetCurrentLine.is_user_input)
+            {
+                GotoNewLine(color, false, text);
+                return;
+            }
+            Logger.Log("BelveRel/Terminal", text);
+            lines.Insert(lines.Count - 1, new UbuntuTerminalLine(color, false, text));
         }
 
         /// <summary>

@@ -82,14 +82,18 @@ namespace BelveRel.Tests
         [Fact]
         public void DebugCommandsEditSaveDataAndLogLinesGoIntoTheOpenTerminal()
         {
-            using var host = Start("<entity name=\"strawberry\" id=\"2\" x=\"200\" y=\"100\" moon=\"true\"/>");
+            using var host = Start("<entity name=\"strawberry\" id=\"2\" x=\"200\" y=\"100\" moon=\"true\"/>" +
+                "<entity name=\"Portal/PushButtonTimer\" id=\"3\" x=\"20\" y=\"160\" signalSend=\"pt\" period=\"1.5\"/>");
             SaveData.Instance.TotalStrawberries = 5;
             object save = host.Runner.Module._SaveData;
             save.GetType().GetProperty("CelestrisMoonberryRecord").SetValue(save, 7);
-            host.Run(Open + "1 type=debug 3\\n\n1 type=debug 2\\n\n1 type=debug 4\\n\n1 type=debug 5\\n\n1 type=debug 1\\n\n1");
+            // The timer button's "off" signal is logged while "debug 3" is half typed, outside any command.
+            host.Run("1 talk\n5\n" + Open + "1 type=debug 2\\n\n1 type=debug 4\\n\n1 type=debug 5\\n\n1 type=debug 1\\n\n1 type=debug\n40\n1 type= 3\\n\n1");
             Assert.Equal(3, SaveData.Instance.TotalStrawberries);
             Assert.Equal(0, save.GetType().GetProperty("CelestrisMoonberryRecord").GetValue(save));
-            Assert.Contains(T + "[Celeste.Strawberry -- FieldInfo] type=System.Boolean;  Name=collected;   value=False;", host.Lines);
+            var shown = host.Lines.Where(l => l.StartsWith(T)).ToList();
+            Assert.True(shown.IndexOf(P + "debug 5") < shown.IndexOf(T + "[Celeste.Strawberry -- FieldInfo] type=System.Boolean;  Name=collected;   value=False;"));
+            Assert.Equal(new[] { P + "debug 1", T + "[PortalController] signal \"pt\" (off) reached 0", P + "debug 3" }, shown.TakeLast(3));
         }
 
         [Fact]
