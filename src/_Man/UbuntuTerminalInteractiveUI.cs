@@ -350,7 +350,9 @@ class UbuntuTerminalInteractiveUI : UbuntuTerminalUI
                             Dictionary<string, object> list_argv = new Dictionary<string, object>();
                             list_argv.Add("w", (int)entity.Width);
                             list_argv.Add("h", (int)entity.Height);
-                            level.Add(ConversionController.CreateEntity(to, entity.Center, list_argv, user));
+                            Entity replacement = ConversionController.CreateEntity(to, entity.Center, list_argv, user);
+                            replacement.Center = entity.Center;
+                            level.Add(replacement);
                             entity.RemoveSelf();
                         }
                     }

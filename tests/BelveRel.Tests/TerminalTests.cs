@@ -63,7 +63,7 @@ namespace BelveRel.Tests
             Assert.Contains(T + "Param x is not a number.", shown);
             Assert.Contains(T + "Error: not enough arguments.", shown);
             Assert.Contains(T + "Error: list what? Use \"list levels\" or \"list objtypes\".", shown);
-            Assert.Equal(new[] { "[removed] Refill (240,100)", "[added] CrushBlock (280,62)", "[removed] Booster (280,60)" },
+            Assert.Equal(new[] { "[removed] Refill (240,100)", "[added] CrushBlock (270,52)", "[removed] Booster (280,60)" },
                 shown.Where(l => l.StartsWith("[removed]") || l.StartsWith("[added] C")));
         }
 
