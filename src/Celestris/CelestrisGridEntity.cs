@@ -109,14 +109,14 @@ internal class CelestrisGridEntity : Entity
 
     /// <summary>
     /// Places a landed figure's block. A block that lands above the top or on a taken cell cannot
-    /// be placed: it breaks and the game is over.
+    /// be placed: it breaks, counting toward no goal, and the game is over.
     /// </summary>
     public void AddBlock(TetrisFigure figure, TetrisBlock block)
     {
         int cx = block.GetCX, cy = block.GetCY;
         if (!isCellFree(cx, cy))
         {
-            block.ActualDestroy();
+            block.ActualDestroy(is_count_goal: false);
             GameController.Gameover();
             return;
         }

@@ -18,6 +18,7 @@ namespace Celeste.Mod.BelveRel.Celestris
         protected bool is_fixed;
         protected bool is_require_destroy;
         protected bool is_destroyed;
+        protected bool is_count_goal = true;
         protected int lifes;
         protected int max_lifes;
 
@@ -146,14 +147,14 @@ namespace Celeste.Mod.BelveRel.Celestris
             this.is_destroyed = true;
 
             // Blocks that started with more than 10 lives do not count toward the destroy-blocks
-            // goals.
-            if ( this.max_lifes <= 10 )
+            // goals, nor does a block broken because it could not be placed.
+            if ( this.max_lifes <= 10 && this.is_count_goal )
             {
                 if (GameController.GoalType() == GoalEnum.DestroyBlocks || GameController.GoalType() == GoalEnum.FinalBattlePhase1)
                     GameController.AddGoalCurrent( 1f, true );
             }
 
-            if ( this.is_require_destroy && GameController.GoalType() == GoalEnum.DestroyBlocksRequired )
+            if ( this.is_require_destroy && this.is_count_goal && GameController.GoalType() == GoalEnum.DestroyBlocksRequired )
                 GameController.AddGoalCurrent( 1f, true );
 
             // sound
@@ -181,10 +182,11 @@ namespace Celeste.Mod.BelveRel.Celestris
             RemoveSelf();
         }
 
-        public void ActualDestroy()
+        public void ActualDestroy( bool is_count_goal = true )
         {
             // Clears lives so this single call always removes the block.
             this.lifes = 0;
+            this.is_count_goal = is_count_goal;
             Destroy();
         }
 

@@ -68,12 +68,15 @@ namespace BelveRel.Tests
         [Fact]
         public void ABlockedSpawnATimeLimitAndTheCarActionEndInGameOver()
         {
-            // Upright bars in one column: the third has no room left.
-            using (var host = Start(Grid + "/>" + Squares.Replace("/>", " firstFigures='I,I,I'/>")))
-            {
-                host.Run("200");
-                Assert.InRange(host.Lines.IndexOf("[added] GameoverTile (0,0)"), 1, host.Lines.IndexOf(Died));
-            }
+            // Upright bars in one column: the third has no room left. In the final battle's phase 1 (six columns) its
+            // broken blocks count toward no goal, so the game over comes alone.
+            foreach (string grid in new[] { Grid + "/>", Grid.Replace("x='144'", "x='112'").Replace("'32'", "'96'") + "gameType='FinalBattle' goalEvent='SpecialCutscene_FinalBattle' goal='1'/>" })
+                using (var host = Start(grid + Squares.Replace("/>", " firstFigures='I,I,I'/>")))
+                {
+                    host.Run("200");
+                    Assert.InRange(host.Lines.IndexOf("[added] GameoverTile (0,0)"), 1, host.Lines.IndexOf(Died));
+                    Assert.DoesNotContain("[cutscene] start CS_Celestris_FinalBattlePhase2", host.Lines);
+                }
             using (var host = Start(Grid + "timeLimit='1'/>"))
             {
                 host.Run("120");

@@ -208,16 +208,17 @@ namespace BelveRel.Tests
         [Fact]
         public void FinalBattlePhaseOneTurnsBlocksToLightningAndItsFinishStartsPhaseTwoAgainstTheTurrets()
         {
-            using var host = Start(Grid("gameType='FinalBattle' goalEvent='SpecialCutscene_FinalBattle' goal='2'") + Figures("0.2") + Box +
+            // The figures fall slowly enough that the stack does not top out (a game over) before the battle ends.
+            using var host = Start(Grid("gameType='FinalBattle' goalEvent='SpecialCutscene_FinalBattle' goal='2'") + Figures("0.4") + Box +
                 B("EyeTurret", 40, 20, "tag='a'") + B("EyeTurret", 280, 20, "tag='b' pattern='Ring'") + B("EyeAlien", 60, 20, "tag='a'"), Cutscene("CS_Celestris_FinalBattle"));
             host.Run("1 at=20,160\n" + Confirms(3) + "150");
             Saw(host, "[cutscene] start CS_Celestris_FinalBattlePhase1");
             Assert.True(Count(host, "[added] Lightning") >= 1);
             Assert.True(Count(host, "[added] AlienShotGrav") >= 2);
             Assert.True(Count(host, "[added] AlienShotSlowdownActivate") >= 24);
-            // Figures that lock onto the player break: each broken block counts toward the phase's goal.
-            for (int i = 0; i < 40 && !host.Lines.Contains("[cutscene] start CS_Celestris_FinalBattlePhase2"); i++) host.Run("1 at=160,160\n29");
-            host.Run(Confirms(2));
+            // Two landed blocks break, as a shot breaks them: each counts toward the phase's goal.
+            foreach (Entity block in All(host, "TetrisBlockFigure").Where(b => (bool)Get(b, "isFixed")).Take(2)) block.GetType().GetMethod("Destroy").Invoke(block, null);
+            host.Run(Confirms(2) + "30");
             Saw(host, "[flag] set CS_Celestris_FlagPhase2");
             var turrets = All(host, "EyeTurret");
             Assert.All(turrets, t => Assert.True((bool)Get(t, "isActive")));
