@@ -44,8 +44,15 @@ namespace Celeste.Mod.BelveRel
             dyn = new DynData<BadelineOldsite>(this);
             // Overrides the base chaser's follow delay through its private field.
             dyn.Set("followBehindTime", this.follow_time);
-            // The game stays paused until the chaser actually starts following; Update resumes it.
+            // The game stays paused until the chaser actually starts following; Update resumes it,
+            // or Removed if she leaves before that.
             GameController.SetGameState(GameStateEnum.Paused);
+        }
+
+        public override void Removed(Scene scene)
+        {
+            base.Removed(scene);
+            if (!is_following) GameController.SetGameState(GameStateEnum.Normal);
         }
 
         public override void Update()

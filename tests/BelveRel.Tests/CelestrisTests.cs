@@ -90,6 +90,16 @@ namespace BelveRel.Tests
         }
 
         [Fact]
+        public void AChaserRemovedBeforeSheFollowsGivesTheGameBack()
+        {
+            // The player stands in the spawn trigger, then is put outside it before moving, so the chaser never follows.
+            using var host = Start(Grid + "goal='100'/>" + Squares, E("BadelineChaserSpawnTrigger", "x='0' y='100' width='30' height='84'"));
+            host.Run("5\n1 at=100,160\n300");
+            Assert.Contains("[removed] BadelineChaserAngwy (16,184)", host.Lines);
+            Assert.Equal(7, host.Lines.Count(l => l.StartsWith("[removed] TetrisFigure")));
+        }
+
+        [Fact]
         public void TheDisplaysShowTheLiveValuesAndTheNextFigure()
         {
             using var host = Start(Grid + "gameType='Points' goal='1000'/>" + Squares.Replace("/>", " firstFigures='I'/>") +
