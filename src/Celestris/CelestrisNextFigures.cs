@@ -90,11 +90,15 @@ namespace Celeste.Mod.BelveRel.Celestris
             for (int i = 0; i < stack_figures.Length; i++) { 
                 NextFigureComponent current = stack_figures[i];
                 if (current != null) {                       
+                    // Left and Up step back by the piece's own size before it, so each piece after
+                    // the first goes one step further and ends a cell before the one it follows.
+                    if (i > 0 && dx < 0)
+                        pos.X -= 8 * (current.GetWidth + 1);
+                    if (i > 0 && dy < 0)
+                        pos.Y -= 8 * (current.GetHeight + 1);
                     // On a vertical queue each piece is shifted left by 4 px per cell beyond the
                     // first, which centres it: a 3-wide piece moves 4 - 12 = -8 px.
                     current.SetPosition(pos + new Vector2(dx == 0 ? (4 - 4 * current.GetWidth) : 0, 0), i);
-                    // Only positive directions advance the offset, so Left and Up place all pieces
-                    // at the origin just as Right and Down would start.
                     if (dx > 0)
                         pos.X += 8 * (current.GetWidth + 1);
                     if (dy > 0) 

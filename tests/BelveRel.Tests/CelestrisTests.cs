@@ -102,16 +102,26 @@ namespace BelveRel.Tests
         [Fact]
         public void TheDisplaysShowTheLiveValuesAndTheNextFigure()
         {
-            using var host = Start(Grid + "gameType='Points' goal='1000'/>" + Squares.Replace("/>", " firstFigures='I'/>") +
+            using (var host = Start(Grid + "gameType='Points' goal='1000'/>" + Squares.Replace("/>", " firstFigures='I'/>") +
                 E("CelestrisNextFigures", "x='240' y='24' countFigures='2' direction='Down'") + E("CelestrisParamLabel", "x='240' y='100' tag='Points'") +
                 E("CelestrisParamLabel", "x='240' y='120' tag='Goal'") + E("CelestrisParamLabel", "x='240' y='140' tag='Speed'") +
                 E("CelestrisMatrixPanel", "x='16' y='16' width='64' height='32' tag='Points' text='PTS' rowType='twoRows'") +
-                E("CelestrisFieldVisualizer", "x='16' y='80' width='48' height='72' pix='4'") + E("CelestrisCautionVisualizer", "x='0' y='0'"));
-            host.Run("60");
-            var labels = All(host, "CelestrisParamLabel").ToList();
-            // The bar lands (40), the square lands on it (40) and clears two rows (400).
-            Assert.Equal(new[] { "480", "480 / 1000", "300.0", "" }, labels.Select(l => (string)Get(l, "text")));
-            Assert.Equal(new[] { "Points", "Score points", "Speed", "Next" }, labels.Select(l => (string)Get(l, "label")));
+                E("CelestrisFieldVisualizer", "x='16' y='80' width='48' height='72' pix='4'") + E("CelestrisCautionVisualizer", "x='0' y='0'")))
+            {
+                host.Run("60");
+                var labels = All(host, "CelestrisParamLabel").ToList();
+                // The bar lands (40), the square lands on it (40) and clears two rows (400).
+                Assert.Equal(new[] { "480", "480 / 1000", "300.0", "" }, labels.Select(l => (string)Get(l, "text")));
+                Assert.Equal(new[] { "Points", "Score points", "Speed", "Next" }, labels.Select(l => (string)Get(l, "label")));
+            }
+            // An Up queue of a square, an upright bar and a square (once the first square falls): each piece stands one
+            // cell above the one before it.
+            using (var host = Start(Grid + "/>" + Squares.Replace("/>", " firstFigures='O,O,I,O'/>") + E("CelestrisNextFigures", "x='240' y='100' countFigures='3' direction='Up'")))
+            {
+                host.Run("1");
+                Assert.Equal(new[] { 0f, -40f, -64f }, ((object[])Get(Find(host, "CelestrisNextFigures"), "stack_figures"))
+                    .Select(c => ((TileGrid)Get(c, "tilegrid")).Position.Y + 8 * (int)Get(c, "top")));
+            }
         }
 
         [Fact]
