@@ -153,9 +153,10 @@ namespace Celeste.Mod.BelveRel {
 							level.Remove(mass_pixels[i,j]);
 					}
 				}
-				yield return null;
-				if (dance_time >= finish_time)
+				// The frame stamped with the last time has been drawn, so the video ends.
+				if (snapshot.time_seconds >= finish_time)
 					yield break;
+				yield return null;
 			}
 		}
 

@@ -239,7 +239,12 @@ namespace BelveRel.Tests
             host.Run("3");
             Assert.Contains("[added] Lightning (40,32)", host.Lines);
             Assert.Contains("[removed] Lightning (0,8)", host.Lines);
-            host.Run("1 at=44,40\n2");
+            // The last frame (1500 ms) is drawn, then the video ends.
+            Thread.Sleep(1000);
+            host.Run("3");
+            Assert.Contains("[added] Lightning (72,32)", host.Lines);
+            Assert.Empty(Find(host, "BadAppleController").Components.OfType<Coroutine>());
+            host.Run("1 at=68,40\n2");
             Assert.Contains(host.Lines, l => l.StartsWith("[death] Player"));
         }
 
