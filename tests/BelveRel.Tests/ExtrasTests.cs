@@ -91,8 +91,12 @@ namespace BelveRel.Tests
             Assert.Contains("[log] Verbose PortalController: signal \"go\" (on) reached 1", host.Lines);
             // The generator's bomb fell onto a live cell, exploded and was replaced by a new one.
             Assert.True(host.Lines.Count(l => l == "[added] GameOfLifeBomb (150,40)") >= 2);
+            // The glider's cells are killed; the generator's next glider brings them back.
             var field = Field(gol);
-            foreach (var (dx, dy) in new[] { (0, -1), (1, 0), (-1, 1), (0, 1), (1, 1) }) Assert.True(field[4 + dx, 4 + dy]);
+            var glider = new[] { (0, -1), (1, 0), (-1, 1), (0, 1), (1, 1) };
+            foreach (var (dx, dy) in glider) gol.GetType().GetMethod("RemoveCell", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(gol, new object[] { 4 + dx, 4 + dy });
+            host.Run("31");
+            foreach (var (dx, dy) in glider) Assert.True(field[4 + dx, 4 + dy]);
             var live = Enumerable.Range(0, 240).First(n => field[n % 20, n / 20]);
             host.Run($"1 at={80 + live % 20 * 5 + 2},{60 + live / 20 * 5 + 7}\n2");
             Assert.Contains(host.Lines, l => l.StartsWith("[death] Player"));
@@ -152,22 +156,28 @@ namespace BelveRel.Tests
         [Fact]
         public void TheDanceStartsAtTheTriggerAndAMissedMoveKills()
         {
-            Celeste.Audio.SetMusic(null);
-            using var host = new Host().Start(Host.Room("a-00",
-                E("BelveRel/DanceControllerEntity", 1, 0, 0) + E("BelveRel/CurlyBraceDanceDummy", 2, 200, 168),
-                E("BelveRel/DanceStartTrigger", 9, 0, 0, "width='64' height='184'")));
-            // Curly dances down at 13.3 s; the player answers down within the window at 14.8 s.
-            host.Run("880");
-            Assert.True(host.Runner.Level.PauseLock);
-            Assert.Equal("event:/curly/FloweringNight", Celeste.Audio.CurrentMusic);
-            Assert.Contains("[added] DanceLabel (", string.Join("\n", host.Lines));
-            host.Run("10\n1 down\n30");
-            Assert.Equal(2, host.Lines.Count(l => l == "[audio] event:/curly/curly_down"));
-            Assert.DoesNotContain(host.Lines, l => l.StartsWith("[death]"));
-            // The next move (up) is left unanswered.
-            host.Run("160");
-            Assert.Contains(host.Lines, l => l.StartsWith("[death] Player"));
-            Assert.False(host.Runner.Level.PauseLock);
+            // The next move (up) is answered with a wrong direction, a miss at once, or left unanswered, a miss once its
+            // window has passed.
+            foreach (string answer in new[] { "left", "" })
+            {
+                Celeste.Audio.SetMusic(null);
+                using var host = new Host().Start(Host.Room("a-00",
+                    E("BelveRel/DanceControllerEntity", 1, 0, 0) + E("BelveRel/CurlyBraceDanceDummy", 2, 200, 168),
+                    E("BelveRel/DanceStartTrigger", 9, 0, 0, "width='64' height='184'")));
+                // Curly dances down at 13.3 s; the player answers down within the window at 14.8 s.
+                host.Run("880");
+                Assert.True(host.Runner.Level.PauseLock);
+                Assert.Equal("event:/curly/FloweringNight", Celeste.Audio.CurrentMusic);
+                Assert.Contains("[added] DanceLabel (", string.Join("\n", host.Lines));
+                host.Run("10\n1 down\n30");
+                Assert.Equal(2, host.Lines.Count(l => l == "[audio] event:/curly/curly_down"));
+                Assert.DoesNotContain(host.Lines, l => l.StartsWith("[death]"));
+                var presses = (System.Collections.IList)Get(Find(host, "DanceControllerEntity"), "list_presses");
+                for (int i = 0; i < 300 && presses.Count == 0; i++) host.Run("1");
+                host.Run(answer == "" ? "30" : $"1 {answer}\n1");
+                Assert.Contains(host.Lines, l => l.StartsWith("[death] Player"));
+                Assert.False(host.Runner.Level.PauseLock);
+            }
         }
 
         [Fact]
