@@ -209,20 +209,19 @@ namespace BelveRel.Tests
         public void FinalBattlePhaseOneTurnsBlocksToLightningAndItsFinishStartsPhaseTwoAgainstTheTurrets()
         {
             // The figures fall slowly enough that the stack does not top out (a game over) before the battle ends.
-            using var host = Start(Grid("gameType='FinalBattle' goalEvent='SpecialCutscene_FinalBattle' goal='2'") + Figures("0.4") + Box +
+            using var host = Start(Grid("gameType='FinalBattle' goalEvent='SpecialCutscene_FinalBattle' goal='2'") + Figures("0.4") + Box + B("DashRefillBlockDestroy", 70, 156) +
                 B("EyeTurret", 40, 20, "tag='a'") + B("EyeTurret", 280, 20, "tag='b' pattern='Ring'") + B("EyeAlien", 60, 20, "tag='a'"), Cutscene("CS_Celestris_FinalBattle"));
             host.Run("1 at=20,160\n" + Confirms(3) + "150");
             Saw(host, "[cutscene] start CS_Celestris_FinalBattlePhase1");
             Assert.True(Count(host, "[added] Lightning") >= 1);
             Assert.True(Count(host, "[added] AlienShotGrav") >= 2);
             Assert.True(Count(host, "[added] AlienShotSlowdownActivate") >= 24);
-            // Two landed blocks break, as a shot breaks them: each counts toward the phase's goal.
-            foreach (Entity block in All(host, "TetrisBlockFigure").Where(b => (bool)Get(b, "isFixed")).Take(2)) block.GetType().GetMethod("Destroy").Invoke(block, null);
-            host.Run(Confirms(2) + "30");
+            // Two landed blocks broken by the refill's breaking dashes count toward the phase's goal.
+            host.Run("1 at=50,160\n1 at=136,168\n1 right dash\n15\n1 at=70,160\n1 at=152,168\n1 up dash\n15\n1 at=20,160\n" + Confirms(2) + "30");
             Saw(host, "[flag] set CS_Celestris_FlagPhase2");
             var turrets = All(host, "EyeTurret");
             Assert.All(turrets, t => Assert.True((bool)Get(t, "isActive")));
-            host.Run("120\n" + BreakBox);
+            host.Run(BreakBox);
             Assert.False((bool)Get(turrets[0], "isActive"));
             Assert.Equal("Spiral", Get(turrets[1], "pattern"));
             Saw(host, "[removed] EyeAlien (60,20)", "[cutscene] start CS_Celestris_FinalBattleFinishB");
