@@ -44,7 +44,7 @@ namespace Celeste.Mod.BelveRel
             base.Added(scene);
 
             // The hook is static and shared by all instances; the flag keeps it from being added
-            // twice. Removing any one instance unhooks it for all.
+            // twice. Removing the last instance in the scene unhooks it.
             if (!isDashCoroutineLoaded) //Можно было и в конструктор засунуть, конечно
             {
                 On.Celeste.Player.DashCoroutine += onDashCoroutine;
@@ -56,7 +56,7 @@ namespace Celeste.Mod.BelveRel
         {
             base.Removed(scene);
 
-            if (isDashCoroutineLoaded)
+            if (isDashCoroutineLoaded && scene.Entities.FindFirst<AdditionalPlayer>() == null)
             {
                 On.Celeste.Player.DashCoroutine -= onDashCoroutine;
                 isDashCoroutineLoaded = false;
@@ -64,7 +64,7 @@ namespace Celeste.Mod.BelveRel
         }
 
 
-        private IEnumerator onDashCoroutine(On.Celeste.Player.orig_DashCoroutine orig, Player self)
+        private static IEnumerator onDashCoroutine(On.Celeste.Player.orig_DashCoroutine orig, Player self)
         {
             IEnumerator vanillaCoroutine = orig(self);
             //Здесь обрабатываем, только если self имеет тип AdditionalPlayer, иначе просто вернём корутину без изменений
