@@ -44,6 +44,13 @@ namespace Celeste.Mod.BelveRel
             base.Removed(scene);
             // Unlocks the player however the sight leaves the scene.
             Methods.PlayerLock(player, false);
+            (scene as Level)?.Session.SetFlag("celestrisDontCheckPlayer", false);
+        }
+
+        public override void SceneEnd(Scene scene)
+        {
+            base.SceneEnd(scene);
+            (scene as Level)?.Session.SetFlag("celestrisDontCheckPlayer", false);
         }
 
         public void AddLifetime(float time_seconds)
