@@ -251,8 +251,16 @@ namespace Celeste.Mod.BelveRel
                             state = 0;
                             // Restarting at 240 + height puts the square fully below the bottom
                             // edge; X is kept, so each square drifts sideways across cycles and is
-                            // never wrapped horizontally.
+                            // wrapped horizontally here once it has left the screen.
                             position.Y = 240 + height;
+                            if (position.X < -width / 2)
+                            {
+                                position.X += 320 + width;
+                            }
+                            if (position.X > 320 + width / 2)
+                            {
+                                position.X -= 320 + width;
+                            }
                             koef_opacity = 1f;
                         }
                         return;
