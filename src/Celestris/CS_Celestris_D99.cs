@@ -92,6 +92,8 @@ namespace Celeste.Mod.BelveRel.Celestris
             List<EyeTurret> turretList = level.Entities.FindAll<EyeTurret>();
             for (int i = 0; i < turretList.Count; i++) { turretList[i].Activate(true); }
 
+            if (sound_phone != null) sound_phone.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
+
             Methods.PlayerLock(player, false);
             //what happens after the cutscene ends.
         }
