@@ -81,6 +81,12 @@ internal class CS_Celestris_SuicideRoom_Start : CutsceneEntity
             for (int i = 0; i < turrets.Count; i++)
                 turrets[i].Activate(true);
 
+            foreach (CelestrisFigureGenerator cfg in level.Entities.FindAll<CelestrisFigureGenerator>())
+                cfg.Active = true;
+
+            foreach (TetrisFigure fig in level.Entities.FindAll<TetrisFigure>())
+                fig.Active = true;
+
             player.PlayerLock(false);
             GameController.SetGameState(GameStateEnum.Normal);
             level.Session.SetFlag("CC_Celestris_SuicidalDialog");
