@@ -44,6 +44,7 @@ namespace Celeste.Mod.BelveRel.Celestris
             text = data.Attr("text", "").PadLeft(6, ' ').ToUpper();
             tag = data.Attr("tag", "Goal");
             current_letter = ' ';
+            current_letter_id = -1;
             signal = new SignalGetComponent(data);
             is_active = signal.isEmpty;
             Depth = data.Int("depth", 0);
@@ -63,9 +64,9 @@ namespace Celeste.Mod.BelveRel.Celestris
                         switch (spin_type)
                         {
                             case "Alphabet":
-                                // Pre-increment starts at index 0 once GotoNextLetter has reset
-                                // the id to -1. A target letter outside the set would step past
-                                // the end of the string.
+                                // Pre-increment starts at index 0, as the id is -1 at the start
+                                // and after GotoNextLetter. A target letter outside the set would
+                                // step past the end of the string.
                                 current_letter = MASS_LETTERS_POSSIBLE[(++current_letter_id)];
                                 // Spaces accept any letter at once; other slots spin until the
                                 // target letter comes up.
