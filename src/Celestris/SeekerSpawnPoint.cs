@@ -87,6 +87,7 @@ namespace Celeste.Mod.BelveRel.Celestris
 					}
 					seeker = null;
 					is_seeker_created = false;
+					is_show_aim = false;
 					scale_aim = 1;
 					delay = 3.6f;
 				}
