@@ -28,7 +28,7 @@ namespace Celeste.Mod.BelveRel.Celestris
 			is_active = true;
 
             // At this point is_collected is still false, so the normal sprites are built first.
-            // They are rebuilt only when OnBerryCollect runs.
+            // They are rebuilt once the saved collected state is known, and when OnBerryCollect runs.
             InitializeSprites();
 
             // The berry room defaults to the target room. The collected check runs only when a
@@ -42,6 +42,10 @@ namespace Celeste.Mod.BelveRel.Celestris
             if (berry_room_id != "" && berry_id > 0)
             {
                 is_collected = SaveData.Instance.CheckStrawberry(new EntityID(berry_room_id, berry_id));
+                if (is_collected)
+                {
+                    InitializeSprites();
+                }
             }
             if (data.Bool("gradient"))
 			{
