@@ -199,8 +199,7 @@ namespace Celeste.Mod.BelveRel.Celestris
         public bool isRequireDestroy
         {
             get { return this.is_require_destroy; }
-            // The setter ignores its value and always stores false.
-            set { this.is_require_destroy = false; }
+            set { this.is_require_destroy = value; }
         }
 
         public bool isDestroyed
