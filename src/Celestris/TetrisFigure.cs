@@ -453,14 +453,14 @@ namespace Celeste.Mod.BelveRel.Celestris
                 list_points.Add(new_point);
 
                 // If a rotated block would leave the field, the whole figure is shifted back in;
-                // when several blocks overflow, the last block checked sets the shift. There is no
+                // when several blocks overflow, the largest overflow sets the shift. There is no
                 // check for the top, because rows above the field are allowed.
                 if (new_point.X < 0)
-                    mx = -new_point.X;
+                    mx = Math.Max(mx, -new_point.X);
                 if (new_point.X >= grid.GetFieldWidth)
-                    mx = (grid.GetFieldWidth - new_point.X) - 1;
+                    mx = Math.Min(mx, (grid.GetFieldWidth - new_point.X) - 1);
                 if (new_point.Y >= grid.GetFieldHeight)
-                    my = (grid.GetFieldHeight - new_point.Y) - 1;
+                    my = Math.Min(my, (grid.GetFieldHeight - new_point.Y) - 1);
             }
 
             bool flag = false;
