@@ -184,6 +184,7 @@ namespace Celeste.Mod.BelveRel
         public override void OnEnd(Level level)
         {
             if (sound_eruption != null) sound_eruption.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
+            if (boss.Scene != null) boss.RemoveSelf();
 
             player.StateMachine.Locked = false;
             player.StateMachine.State = 0;
