@@ -44,11 +44,13 @@ namespace Celeste.Mod.BelveRel
             // up to that interval.
             if (Scene.OnInterval(0.1f))
             {
+                // An updater enabled from start is left running until its flag has been set once.
+                if (session.GetFlag(flag)) is_enabled_from_start = false;
                 if (!is_enabled && session.GetFlag(flag))
                 {
                     Enable();
                 }
-                else if (is_enabled && !session.GetFlag(flag))
+                else if (is_enabled && !is_enabled_from_start && !session.GetFlag(flag))
                 {
                     Disable();
                 }
