@@ -22,7 +22,7 @@ namespace Celeste.Mod.BelveRel
             sprite = GFX.SpriteBank.Create(sprite_id);
             // Until the delay ends the sword creeps at 0.01 px/s along the final direction, so the
             // rotation already points the right way. A zero speed would give NaN here.
-            Speed = 0.01f * norspeed;
+            Speed = delay > 0 ? 0.01f * norspeed : speed;
             speed_new = speed;
             this.delay = delay;
             this.delay_resize = delay_resize;
@@ -68,7 +68,7 @@ namespace Celeste.Mod.BelveRel
             if (delay > 0)
             {
                 delay -= Engine.DeltaTime;
-                // With delay 0 the sword never switches to speed_new and keeps creeping.
+                // With delay 0 the sword already starts at speed_new from the constructor.
                 if (delay <= 0)
                 {
                     Speed = speed_new;
