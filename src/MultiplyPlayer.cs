@@ -232,6 +232,7 @@ namespace Celeste.Mod.BelveRel
 
         private bool is_active;
         private bool is_move_right_now;
+        private bool was_invincible;
 
         private bool is_show_arrow;
         private bool is_show_numbers;
@@ -273,9 +274,9 @@ namespace Celeste.Mod.BelveRel
         public override void Removed(Scene scene)
         {
             base.Removed(scene);
-            // Invincibility is cleared here because a switch coroutine turns it on. If the entity
+            // Invincibility is restored here because a switch coroutine turns it on. If the entity
             // goes away mid-flight, that flag would otherwise stay set.
-            SaveData.Instance.Assists.Invincible = false;
+            if (is_move_right_now) SaveData.Instance.Assists.Invincible = was_invincible;
             // The activation flag is cleared on removal, so the copies are not re-activated when
             // the room loads again.
             if (is_active && activate_on_flag != "") level.Session.SetFlag(activate_on_flag, false);
@@ -284,7 +285,7 @@ namespace Celeste.Mod.BelveRel
         public override void SceneEnd(Scene scene)
         {
             base.SceneEnd(scene);
-            SaveData.Instance.Assists.Invincible = false;
+            if (is_move_right_now) SaveData.Instance.Assists.Invincible = was_invincible;
         }
 
         public void Activate()
@@ -345,6 +346,7 @@ namespace Celeste.Mod.BelveRel
 
         private System.Collections.IEnumerator CoroutineReplacePlayer(float delay_default)
         {
+            was_invincible = SaveData.Instance.Assists.Invincible;
             SaveData.Instance.Assists.Invincible = true;
             player.Visible = false;
             player.Speed = Vector2.Zero;
@@ -415,7 +417,7 @@ namespace Celeste.Mod.BelveRel
             // A small upward speed is given on arrival.
             player.Speed = new Vector2(0f, -90f);
 
-            SaveData.Instance.Assists.Invincible = false;
+            SaveData.Instance.Assists.Invincible = was_invincible;
 
         }
 
@@ -425,6 +427,7 @@ namespace Celeste.Mod.BelveRel
         /// </summary>
         private System.Collections.IEnumerator CoroutineReplacePlayer_NotDebug(float delay_default)
         {
+            was_invincible = SaveData.Instance.Assists.Invincible;
             SaveData.Instance.Assists.Invincible = true;
             player.Visible = false;
             player.Speed = Vector2.Zero;
@@ -481,7 +484,7 @@ namespace Celeste.Mod.BelveRel
             
             player.Speed = new Vector2(0f, -90f);
 
-            SaveData.Instance.Assists.Invincible = false;
+            SaveData.Instance.Assists.Invincible = was_invincible;
 
         }
 
