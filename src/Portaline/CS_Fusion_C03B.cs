@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using Celeste;
 using Celeste.Mod;
 using Celeste.Mod.BelveRel;
@@ -13,6 +14,10 @@ namespace Celeste.Mod.BelveRel.Portaline
     internal class CS_Fusion_C03B : CutsceneEntity
     {
         private Player player;
+
+        private List<TetrisBlock> looseBlocks;
+
+        private int destroyedCount;
 
         public CS_Fusion_C03B(Player player) : base(true, false)
         {
@@ -54,20 +59,29 @@ namespace Celeste.Mod.BelveRel.Portaline
             // Fixed blocks are kept; only the others are destroyed, 0.03 seconds apart, so the
             // time grows with the block count.
             var positions = level.Entities.FindAll<TetrisBlock>().FindAll(t => !t.isFixed);
+            this.looseBlocks = positions;
             foreach (var block in positions)
             {
                 block.Destroy();
+                this.destroyedCount++;
                 yield return 0.03f;
             }
             base.EndCutscene(level, true);
         }
 
         /// <summary>
-        /// Left empty because this scene never locks the player and needs no cleanup.
+        /// This scene never locks the player; when skipped, the loose blocks not yet destroyed are destroyed here.
         /// </summary>
         public override void OnEnd(Level level)
         {
-
+            if (base.WasSkipped)
+            {
+                var blocks = this.looseBlocks ?? level.Entities.FindAll<TetrisBlock>().FindAll(t => !t.isFixed);
+                for (int i = this.destroyedCount; i < blocks.Count; i++)
+                {
+                    blocks[i].Destroy();
+                }
+            }
         }
     }
 }
