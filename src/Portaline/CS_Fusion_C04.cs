@@ -60,6 +60,10 @@ namespace Celeste.Mod.BelveRel.Portaline
 
         public override void OnEnd(Level level)
         {
+            if (this.WasSkipped)
+            {
+                Audio.SetMusic(this.music_old, true, true);
+            }
             Methods.PlayerLock(this.player, false);
         }
     }
