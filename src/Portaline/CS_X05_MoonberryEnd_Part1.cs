@@ -124,7 +124,11 @@ namespace Celeste.Mod.BelveRel.Portaline
             }
             else
             {
-                PortalStatisticController.ChallengeComplete("CC_PORTAL_CHALLENGE_X02");
+                // Granted only where the berry wait is over: no moon berry, or one gone or collected.
+                if (berry == null || !level.Contains(berry) || dynBerry.Get<bool>("collected"))
+                {
+                    PortalStatisticController.ChallengeComplete("CC_PORTAL_CHALLENGE_X02");
+                }
                 Methods.PlayerLock(player, false);
             }
         }
