@@ -106,7 +106,7 @@ namespace Celeste.Mod.BelveRel.Portaline
 
             // Puts the platform back if the scene dropped it while the cube is still alive, for
             // instance across a level transition while the cube is carried.
-            if (jumpthru != null && !level.Contains(jumpthru))
+            if (state != HoldableState.Dead && jumpthru != null && !level.Contains(jumpthru))
             {
                 level.Add(jumpthru);
             }
