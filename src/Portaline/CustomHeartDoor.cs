@@ -151,8 +151,9 @@ class CustomHeartDoor : Entity
                     heart_timer = 0;
                     // hearts_filled is below hearts_current here; if hearts_current exceeds
                     // requires, the index is still bounded because reaching requires opens the
-                    // door first.
-                    mass_sprites[hearts_filled].Open();
+                    // door first. A door requiring none has no marker to light.
+                    if (hearts_filled < mass_sprites.Length)
+                        mass_sprites[hearts_filled].Open();
                     Audio.Play("event:/game/09_core/frontdoor_heartfill");
 
                     // Setting is_opened now stops further filling and draining while the coroutine
