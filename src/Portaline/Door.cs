@@ -109,13 +109,13 @@ namespace Celeste.Mod.BelveRel.Portaline
                 trigger.CheckAction();
 
             
-            // A player caught inside the closing door is pushed 8 px toward whichever side their
+            // A player caught inside the closing door is pushed out toward whichever side their
             // center is on.
             Player player = level.Tracker.GetEntity<Player>();
             if (player != null && player.CollideCheck(this))
             {
-                if (is_horiz) player.Position.Y += (player.Center.Y < Center.Y ? -8 : 8);
-                else player.Position.X += (player.Center.X < Center.X ? -8 : 8);
+                if (is_horiz) { if (player.Center.Y < Center.Y) player.Bottom = Top; else player.Top = Bottom; }
+                else { if (player.Center.X < Center.X) player.Right = Left; else player.Left = Right; }
             }
             // Pellets inside the door are pushed out the same way, so they don't get stuck in the
             // now-solid door.
@@ -123,8 +123,8 @@ namespace Celeste.Mod.BelveRel.Portaline
             {
                 if (e.CollideCheck(this))
                 {
-                    if (is_horiz) e.Position.Y += (e.Center.Y < Center.Y ? -8 : 8);
-                    else e.Position.X += (e.Center.X < Center.X ? -8 : 8);
+                    if (is_horiz) { if (e.Center.Y < Center.Y) e.Bottom = Top; else e.Top = Bottom; }
+                    else { if (e.Center.X < Center.X) e.Right = Left; else e.Left = Right; }
                 }
             }
         }
