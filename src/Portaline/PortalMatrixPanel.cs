@@ -62,13 +62,13 @@ class PortalMatrixPanel : Entity
         spin_type = data.Attr("spinType", "Alphabet");
         spin_period = data.Float("spinPeriod", 0.06f);
 
-        // Text rows beyond count_rows, or longer than count_cols, are not trimmed here.
+        // Text rows beyond count_rows are dropped; rows longer than count_cols are not trimmed here.
         mass_rows = new string[count_rows];
         string[] rows = data.Attr("text", "COOL{n}PANEL").ToUpper().Split("{N}");
 
         // Each row is padded with spaces to count_cols; spaces are skipped while typing and never
         // drawn.
-        for (int i = 0; i < rows.Length; i++)
+        for (int i = 0; i < Math.Min(rows.Length, count_rows); i++)
         {
             mass_rows[i] = rows[i].PadRight(count_cols, ' ');
         }
