@@ -30,8 +30,10 @@ class PortalStatisticController
 
         area_sid = session.Area.SID;
 
-        // The camera and bird counts are not reset here, so they carry over from a previously
+        // The camera and bird counts are reset here, so they do not carry over from a previously
         // loaded area.
+        count_cameras = 0;
+        count_birds = 0;
         list_leasts = new();
         list_challenges = new();
         list_cameras = new();
