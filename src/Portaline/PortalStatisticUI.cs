@@ -184,7 +184,9 @@ internal class PortalStatisticUI : Entity
         {
             if (page != 0)
             {
-                GotoPage(0);
+                // A cutscene that took the player with Methods.PlayerLock (which also sets
+                // ForceCameraUpdate) keeps her; otherwise the page's own lock is released.
+                GotoPage(0, player == null || !player.ForceCameraUpdate);
             }
             return;
         }
