@@ -281,6 +281,8 @@ namespace Celeste.Mod.BelveRel.Portaline
         {
             loc_start = start;
             length = Vector2.Distance(loc_end, loc_start);
+            if (path_dest != 0)
+                path_dest = length;
             // Changing the track always puts the platform back at the start.
             SetPath(0);
         }
