@@ -97,7 +97,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             angle += angle_del * Engine.DeltaTime;
             if (Math.Abs(angle_del) > 10)
             {
-                angle_del -= Engine.DeltaTime * Math.Abs(angle_del);
+                angle_del -= Engine.DeltaTime * angle_del;
             }
 
             switch (turret_state)
@@ -123,7 +123,7 @@ namespace Celeste.Mod.BelveRel.Portaline
                     }
                     // Smooths the laser toward the player: each frame keeps 60 percent of the old
                     // offset and takes 40 percent of the new one.
-                    angle_pointer_del = 0.6f * angle_pointer_del + 0.4f * Methods.NormalizeAngle(angle + GetAngleToPlayer(player));
+                    angle_pointer_del = 0.6f * angle_pointer_del + 0.4f * Methods.NormalizeAngle(GetAngleToPlayer(player) - angle);
 
                     state_timer -= Engine.DeltaTime;
                     if (state_timer < 0)
@@ -154,7 +154,7 @@ namespace Celeste.Mod.BelveRel.Portaline
                         state_timer = bullet_delay;
                         if (is_auto_aim && CheckPlayerVisible(player))
                         {
-                            angle_pointer_del = Methods.NormalizeAngle(angle + GetAngleToPlayer(player));
+                            angle_pointer_del = Methods.NormalizeAngle(GetAngleToPlayer(player) - angle);
                         }
                         SoundController.PlaySound(SoundController.MASS_TURRET_SHOOT);
                         // Each bullet goes at 240 speed, spread from -0.4 to +0.4 times the bullet
