@@ -104,12 +104,12 @@ namespace Celeste.Mod.BelveRel
         }
 
         /// <summary>
-        /// Setting a shorter text while text_length is past its end makes Substring throw in
-        /// Render.
+        /// Setting a shorter text clamps text_length to the new text's length so Render stays in
+        /// range.
         /// </summary>
         public string GetText{
             get{ return text; }
-            set{ text = value; }
+            set{ text = value; if(text_length > text.Length) text_length = text.Length; }
         }
     }
 }
