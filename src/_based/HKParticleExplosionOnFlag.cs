@@ -139,14 +139,14 @@ namespace Celeste.Mod.BelveRel._based
                 this.center = entity2.Center;
                 break;
 
-                // The scan includes this entity itself at distance 0, so the anchor ends up at
-                // this entity's own centre.
+                // The scan skips this entity itself, so the anchor is the centre of the nearest
+                // other entity.
                 case "Nearest Entity":
                 float min_distance = float.MaxValue;
                 foreach (var entity in this.level.Entities) 
                 {
                     {
-                        if (Vector2.Distance(entity.Center, this.Center) < min_distance) 
+                        if (entity != this && Vector2.Distance(entity.Center, this.Center) < min_distance) 
                         {
                             this.center = entity.Center;
                             min_distance = Vector2.Distance(entity.Center, this.Center);
