@@ -63,6 +63,12 @@ namespace BelveRel.Tests
                 host.Run("10\n1 at=164,70\n1 up dash\n10");
                 Assert.Equal(new[] { "144,24", "160,24", "160,40", "176,24" }, All(host, "TetrisBlockFigure").Select(b => $"{b.X},{b.Y}").OrderBy(p => p));
             }
+            // A five-long bar upright against the right wall turns by moving in by its whole overflow, two cells.
+            using (var host = Start(map.Replace("x='160'", "x='200'").Replace("'SquaresOnly'", "'Normal' firstFigures='PI'")))
+            {
+                host.Run("10\n1 at=200,88\n1 up dash\n10");
+                Assert.Equal(new[] { "128,24", "144,24", "160,24", "176,24", "192,24" }, All(host, "TetrisBlockFigure").Select(b => $"{b.X},{b.Y}").OrderBy(p => p));
+            }
         }
 
         [Fact]
@@ -121,6 +127,12 @@ namespace BelveRel.Tests
                 host.Run("1");
                 Assert.Equal(new[] { 0f, -40f, -64f }, ((object[])Get(Find(host, "CelestrisNextFigures"), "stack_figures"))
                     .Select(c => ((TileGrid)Get(c, "tilegrid")).Position.Y + 8 * (int)Get(c, "top")));
+            }
+            // An Alphabet spin spells a title that begins with A, the first glyph of its set.
+            using (var host = Start(Grid + "/>" + E("CelestrisMatrixPanel", "x='16' y='16' width='64' height='32' text='ARCADE'")))
+            {
+                host.Run("150");
+                Assert.Equal(6, Get(Find(host, "CelestrisMatrixPanel"), "count_letters"));
             }
         }
 
