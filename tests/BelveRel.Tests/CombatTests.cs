@@ -251,6 +251,15 @@ namespace BelveRel.Tests
                 host.Run("1 at=20,160\n" + Confirms(4));
                 Saw(host, "[textbox] CC_EVIDENCE02_CELESTRIS_DIALOGUE_SUICIDE_ROOM_KICKOUT", "[room] b-00");
             }
+            using (var host = Start(Grid() + Figures() + B("EyeTurret", 40, 20), Cutscene("CS_Celestris_SuicideRoom_Start")))
+            {
+                // One who found the twelve keys stays: after the entry dialogue the turrets wake and the pieces fall again.
+                ((List<string>)Saved(host, "CelestrisCompletionFlags")).Add("CC_Celestris_Found12Keys");
+                host.Run("1 at=20,160\n" + Confirms(2) + "120");
+                Saw(host, "[textbox] CC_EVIDENCE02_CELESTRIS_DIALOGUE_SUICIDE_ROOM_ENTER");
+                Assert.True((bool)Get(All(host, "EyeTurret").Single(), "isActive"));
+                Assert.True(Count(host, "[added] TetrisFigure") > 1);
+            }
         }
 
         [Fact]
@@ -263,6 +272,8 @@ namespace BelveRel.Tests
             Saw(host, "[cutscene] start CS_Celestris_FinalBattlePhase2", "[cutscene] start CS_Celestris_FinalBattleFinish", "[textbox] CC_EVIDENCE02_CELESTRIS_DIALOGUE_FINAL_PART3G", "[room] b-00");
             Assert.Equal(3, Count(host, "[added] BadelineDummy ("));
             Assert.DoesNotContain("FinalBattle_NoBaddyHelp", (IEnumerable<string>)Saved(host, "CelestrisCompletionFlags"));
+            // The player's own invincibility assist outlives the switch and the room.
+            Assert.True(SaveData.Instance.Assists.Invincible);
         }
     }
 }
