@@ -152,6 +152,13 @@ namespace BelveRel.Tests
         [Fact]
         public void StatisticPagesChallengeCompletionPopupAndChallengeWindow()
         {
+            // A cutscene that starts while a page is open and does not take the player leaves her free: she goes for the moon berry it waits for.
+            using (var waiting = new Host().Start(Walled(E("Portal/StatisticLoader", 7, 0, 0) + E("strawberry", 8, 200, 160, "moon=\"true\""),
+                E("BelveRel/CutsceneLoadTrigger", 9, 24, 120, "width=\"48\" height=\"48\" cutsceneName=\"Portal_X05_Moon_Part1\" flagOnly=\"go\" checkOnStay=\"true\""))))
+            {
+                waiting.Run("20\n1 StatisticPageChange\n5\n1 flag=go\n70\n100 right\n30");
+                Assert.Contains("[audio] event:/game/general/strawberry_get", waiting.Lines);
+            }
             using var host = new Host().Start(Walled(
                 E("Portal/StatisticLoader", 7, 0, 0) +
                 E("Portal/ChallengeWindow", 8, 40, 150, "enabled=\"true\" challengeID=\"CC_PORTAL_CHALLENGE_PEL\" description=\"CH_D\" goaltype=\"Nothing\" condition=\"Nothing\" goal=\"0\" textureCompleted=\"decals/x\" textureLocked=\"decals/y\" showOrder=\"1\"", "<values name=\"CH_PEL\"/>") +

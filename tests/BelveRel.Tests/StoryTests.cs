@@ -156,6 +156,13 @@ namespace BelveRel.Tests
                 Assert.Contains("[flag] set BelveRel_CustomHeartDoorOpened_3", host.Lines);
                 Assert.Equal(8f, ((Solid)Get(All(host, "CustomHeartDoor")[0], "solidTop")).Height);
             }
+            // A door left at the default requirement of none opens for the first collected item, with no marker to light.
+            using (var host = new Host())
+            {
+                Save<List<int>>(host, "PortalCollectedBirdIndexes").Add(1);
+                host.Start(door.Replace(" requires=\"2\"", "")).Run("150 right\n60");
+                Assert.Contains("[flag] set BelveRel_CustomHeartDoorOpened_3", host.Lines);
+            }
         }
 
         [Fact]
