@@ -101,7 +101,7 @@ namespace Celeste.Mod.BelveRel.Portaline {
             }
             angle_rotation += angle_rotation_del * Engine.DeltaTime;
             if (Math.Abs(angle_rotation_del) > 10) {
-                angle_rotation_del -= Engine.DeltaTime * Math.Abs(angle_rotation_del);
+                angle_rotation_del -= Engine.DeltaTime * angle_rotation_del;
             }
 
             angle_direction = angle_rotation + angle_direction_based;
