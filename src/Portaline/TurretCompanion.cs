@@ -120,7 +120,7 @@ namespace Celeste.Mod.BelveRel.Portaline {
             // Spin above 10 rad/s decays proportionally, about 63% per second; slower spin keeps
             // its speed until a collision changes it.
             if (Math.Abs(angle_rotation_del) > 10) {
-                angle_rotation_del -= Engine.DeltaTime * Math.Abs(angle_rotation_del);
+                angle_rotation_del -= Engine.DeltaTime * angle_rotation_del;
             }
 
             angle_direction = angle_rotation + angle_direction_based;
