@@ -180,6 +180,17 @@ namespace BelveRel.Tests
                 host.Run("90");
                 Assert.True(Has(host, "[added] TurretBullet") && !Has(host, "[death]") && !Has(host, "[added] LifeUI"));
             }
+            // Thrown left under a low ceiling, a turret settles tilted; its laser and bullets still go at the player.
+            string room = Host.Room("a-00", E("Turret", 100, 162, "left='false' scatterBullets='0'"));
+            int ceiling = room.IndexOf("<solids>") + 8 + 17 * 41;
+            using (var host = new Host().Start(room.Remove(ceiling, 40).Insert(ceiling, new string('1', 40))))
+            {
+                host.Run("80 grab right\n5 grab left\n40");
+                var turret = Find(host, "Turret");
+                Assert.True((float)Get(turret, "angle") < 3f && Get(turret, "turret_state").ToString() == "Normal");
+                host.Run($"1 at={(int)turret.X - 50},168\n60");
+                Assert.True(Has(host, "[death] Player"));
+            }
         }
 
         [Fact]
@@ -288,6 +299,12 @@ namespace BelveRel.Tests
         [Fact]
         public void DoorsCountActivationsFromCommaOrSemicolonListsAndMovingTriggersSendOff()
         {
+            // A player caught inside a closing fat door is put out on the side of their center and can walk away.
+            using (var caught = Start(E("Door", 100, 156, "fat='true' opened='true' signalsGet='d'"), T("SignalSendTrigger", 96, "signalSend='d'")))
+            {
+                caught.Run("5\n1 at=99,168\n5\n20 left");
+                Assert.True(!Open(Find(caught, "Door")) && Player(caught).X < 80);
+            }
             using var host = Start(E("Door", 300, 156, "signalsGet='a,b' activations='2'"),
                 T("SignalSendTrigger", 40, "signalSend='a'") +
                 T("SignalSendTrigger", 80, "signalSend='x;b'") +
