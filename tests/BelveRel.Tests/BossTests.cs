@@ -53,6 +53,17 @@ namespace BelveRel.Tests
         }
 
         [Fact]
+        public void ASkippedMarmuDieCutsceneStillRemovesTheBoss()
+        {
+            using var host = new Host().Start(Room(NearMarmu));
+            host.Run("10\n1 SwingButton\n14\n1 SwingButton\n14\n1 SwingButton\n20\n1 pause\n5");
+            Assert.Contains("[cutscene] end HKBossMarmu_DieCutscene (skipped)", host.Lines);
+            Assert.Contains("[removed] HKBossMarmu (39,145)", host.Lines);
+            host.Run("1 at=40,160\n30");
+            Assert.Equal(0, host.Runner.Level.Session.Deaths);
+        }
+
+        [Fact]
         public void MarmuWokenByItsFlagFiresTheTouchSwitchesItPassesAndDiesWhenAllHaveFired()
         {
             using var host = new Host().Start(Room("<entity name=\"BelveRel/HKBossMarmu\" id=\"1\" x=\"200\" y=\"100\" activateByPlayer=\"false\" flagStart=\"go\"/>" +

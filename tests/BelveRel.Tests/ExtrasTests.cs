@@ -236,6 +236,32 @@ namespace BelveRel.Tests
         }
 
         [Fact]
+        public void AMirroredExtraPlayerKeepsOneDashHookWhileAnotherComesAndGoes()
+        {
+            using var host = new Host().Start(Host.Room("a-00",
+                E("BelveRel/AdditionalPlayer", 1, 160, 168, "invertedHoriz='true'") + E("BelveRel/AdditionalPlayer", 2, 240, 168, "invertedHoriz='true'")));
+            var extras = All(host, "AdditionalPlayer");
+            var first = extras.First(e => e.X == 160);
+            host.Run("10");
+            extras.First(e => e.X == 240).RemoveSelf();
+            host.Run("5");
+            float x = first.X;
+            host.Run("1 right dash\n20");
+            Assert.True(x - first.X > 30);
+            // An extra player added later must not hook the dash a second time, which would undo the mirror.
+            var added = (Entity)Activator.CreateInstance(first.GetType(), new Celeste.EntityData { Position = new V(200, 160), Values = new Dictionary<string, object> { ["invertedHoriz"] = "true" } }, V.Zero);
+            host.Runner.Level.Add(added);
+            host.Run("30");
+            x = first.X;
+            host.Run("1 left dash\n20");
+            Assert.True(first.X - x > 30);
+            first.RemoveSelf();
+            added.RemoveSelf();
+            host.Run("1");
+            Assert.False((bool)first.GetType().GetField("isDashCoroutineLoaded").GetValue(null));
+        }
+
+        [Fact]
         public void BadApplePlaysItsFramesAsLethalCellsInTime()
         {
             using var host = new Host().Start(Host.Room("a-00", E("BelveRel/BadAppleController", 1, 0, 0, "fieldWidth='12' fieldHeight='6'")));
