@@ -35,12 +35,12 @@ namespace Celeste.Mod.BelveRel {
 
     class BossShot : BasedShot {
         private BulletBehaviourEnum behaviour;
-        protected BulletTypeEnum jt;
+        protected BulletTypeEnum bullet_type;
         private float hitbox_size;
 
         public BossShot(Vector2 position, Vector2 speed, BulletTypeEnum type, string walls_behaviour="", bool is_destroy_spinners=false) 
             : base(position, speed, Methods.GetColorFromBullet(type), walls_behaviour, is_destroy_spinners) {
-            jt = type;
+            bullet_type = type;
             // The size is both the wall hitbox side and the player circle radius. A 4 px shot
             // hurts within 4 px of its centre.
             hitbox_size = 4f;
@@ -135,21 +135,21 @@ namespace Celeste.Mod.BelveRel {
         protected override Sprite CreateSprite() {
             // A sprite named BelveRel_BossShot plus the type name must exist in the sprite bank for
             // every type fired.
-            Sprite result = GFX.SpriteBank.Create("BelveRel_BossShot" + jt.ToString());
-            if (jt == BulletTypeEnum.ArrowRed || jt == BulletTypeEnum.ArrowViolet || jt == BulletTypeEnum.ArrowBlue ||
-                jt == BulletTypeEnum.ArrowGreen || jt == BulletTypeEnum.ArrowYellow || jt == BulletTypeEnum.ArrowWhite) {
+            Sprite result = GFX.SpriteBank.Create("BelveRel_BossShot" + bullet_type.ToString());
+            if (bullet_type == BulletTypeEnum.ArrowRed || bullet_type == BulletTypeEnum.ArrowViolet || bullet_type == BulletTypeEnum.ArrowBlue ||
+                bullet_type == BulletTypeEnum.ArrowGreen || bullet_type == BulletTypeEnum.ArrowYellow || bullet_type == BulletTypeEnum.ArrowWhite) {
                 result.Scale.X *= 0.28f;
                 result.Scale.Y *= 0.475f;
                 // Set once at spawn so a non-rotating first frame still points the right way.
                 result.Rotation = Calc.Angle(Speed);
             }
-            if (jt == BulletTypeEnum.PointerBlue || jt == BulletTypeEnum.PointerGreen || jt == BulletTypeEnum.PointerRed || jt == BulletTypeEnum.PointerViolet) {
+            if (bullet_type == BulletTypeEnum.PointerBlue || bullet_type == BulletTypeEnum.PointerGreen || bullet_type == BulletTypeEnum.PointerRed || bullet_type == BulletTypeEnum.PointerViolet) {
                 result.Scale.X *= 0.75f;
                 result.Scale.Y *= 0.75f;
             }
-            if (jt == BulletTypeEnum.StarSmallRed || jt == BulletTypeEnum.StarSmallOrange || jt == BulletTypeEnum.StarSmallYellow ||
-                jt == BulletTypeEnum.StarSmallGreen || jt == BulletTypeEnum.StarSmallLightBlue || jt == BulletTypeEnum.StarSmallBlue ||
-                jt == BulletTypeEnum.StarSmallViolet || jt == BulletTypeEnum.StarSmallWhite) {
+            if (bullet_type == BulletTypeEnum.StarSmallRed || bullet_type == BulletTypeEnum.StarSmallOrange || bullet_type == BulletTypeEnum.StarSmallYellow ||
+                bullet_type == BulletTypeEnum.StarSmallGreen || bullet_type == BulletTypeEnum.StarSmallLightBlue || bullet_type == BulletTypeEnum.StarSmallBlue ||
+                bullet_type == BulletTypeEnum.StarSmallViolet || bullet_type == BulletTypeEnum.StarSmallWhite) {
                 result.Scale.X *= 0.7f;
                 result.Scale.Y *= 0.7f;
             }

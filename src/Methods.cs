@@ -120,9 +120,9 @@ namespace Celeste.Mod.BelveRel
             // no arguments returns the same public fields.
             foreach (FieldInfo field in type.GetFields())
             {
-                FieldInfo asd = type.GetField(field.Name, 
+                FieldInfo lookup = type.GetField(field.Name, 
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
-                CustomLogger.Log($"{type} -- FieldInfo", $"type={field.FieldType};  Name={field.Name};   value={asd.GetValue(obj)};");
+                CustomLogger.Log($"{type} -- FieldInfo", $"type={field.FieldType};  Name={field.Name};   value={lookup.GetValue(obj)};");
             }
         }
 
@@ -131,9 +131,9 @@ namespace Celeste.Mod.BelveRel
             BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
             foreach (FieldInfo field in type.GetFields(flags))
             {
-                FieldInfo asd = type.GetField(field.Name, 
+                FieldInfo lookup = type.GetField(field.Name, 
                     BindingFlags.NonPublic | BindingFlags.Instance);
-                CustomLogger.Log($"{type} -- FieldInfo", $"type={field.FieldType};  Name={field.Name};   value={asd.GetValue(obj)};");
+                CustomLogger.Log($"{type} -- FieldInfo", $"type={field.FieldType};  Name={field.Name};   value={lookup.GetValue(obj)};");
             }
         }
 

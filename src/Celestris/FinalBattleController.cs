@@ -16,7 +16,7 @@ internal class FinalBattleController {
     /// One grid cell of the final battle, tracking its block, its state and how many steps it sits
     /// from a bottom-corner start cell.
     /// </summary>
-    public class FBBIA {
+    public class FinalBattleCell {
         private TetrisBlock block;
         private Lightning lightning;
         private FinalBlockState state;
@@ -28,7 +28,7 @@ internal class FinalBattleController {
         /// Every new cell starts as a plain Block, so it only becomes Ready through CheckMap's
         /// spread.
         /// </summary>
-        public FBBIA(int x, int y, TetrisBlock block) {
+        public FinalBattleCell(int x, int y, TetrisBlock block) {
             this.x = x;
             this.y = y;
             this.block = block;
@@ -65,8 +65,8 @@ internal class FinalBattleController {
     static CelestrisGridEntity grid;
     static Level level;
 
-    static List<FBBIA> list_cells_check;
-    static FBBIA[,] map;
+    static List<FinalBattleCell> list_cells_check;
+    static FinalBattleCell[,] map;
 
     /// <summary>
     /// Drops every earlier cell and queued check, so a new battle starts from an empty map sized to
@@ -75,8 +75,8 @@ internal class FinalBattleController {
     public static void Initialize(CelestrisGridEntity grid, Level level) {
         FinalBattleController.grid  = grid;
         FinalBattleController.level = level;
-        list_cells_check            = new List<FBBIA>();
-        map                         = new FBBIA[grid.GetFieldWidth, grid.GetFieldHeight];
+        list_cells_check            = new List<FinalBattleCell>();
+        map                         = new FinalBattleCell[grid.GetFieldWidth, grid.GetFieldHeight];
     }
 
     public static void AddBlock(TetrisBlock block) {
@@ -84,7 +84,7 @@ internal class FinalBattleController {
         // Cells outside the field are ignored, and so are cells already filled, so only the first
         // block added to a cell is kept.
         if(x < 0 || y < 0 || x >= grid.GetFieldWidth || y >= grid.GetFieldHeight || map[x, y] != null) return;
-        map[x, y] = new FBBIA(x, y, block);
+        map[x, y] = new FinalBattleCell(x, y, block);
     }
 
     public static void CheckMap() {
@@ -96,7 +96,7 @@ internal class FinalBattleController {
         }
         // ignite near blocks
         for(int i = 0; i < list_cells_check.Count; i++) {
-            FBBIA cell = list_cells_check[i];
+            FinalBattleCell cell = list_cells_check[i];
 
             int x = cell.GetX, y = cell.GetY;
             for(int r = 0; r < 4; r++) {

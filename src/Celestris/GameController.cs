@@ -77,11 +77,11 @@ internal class GameController {
 
         event_finish = FinishEventEnum.GoToNextLevel;
         event_finish_cutscene = "";
-        var tmp1 = data.Attr("goalEvent", "");
+        var goal_event = data.Attr("goalEvent", "");
         // The rest of the string names the cutscene, so "SpecialCutscene_A12" gives "A12".
-        if(tmp1.StartsWith("SpecialCutscene_")) {
+        if(goal_event.StartsWith("SpecialCutscene_")) {
             event_finish = FinishEventEnum.SpecialCutscene;
-            event_finish_cutscene = tmp1.After("SpecialCutscene_");
+            event_finish_cutscene = goal_event.After("SpecialCutscene_");
         }
         else
             switch(data.Attr("goalEvent", "")) {

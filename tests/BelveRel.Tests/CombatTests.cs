@@ -148,7 +148,7 @@ namespace BelveRel.Tests
             host.Run("20 right\n80");
             Entity chaser = All(host, "BadelineChaserAngwy").Single();
             Assert.NotEmpty(All(host, "BossShot"));
-            Assert.All(All(host, "BossShot"), a => Assert.Equal("ArrowViolet", Get(a, "jt").ToString()));
+            Assert.All(All(host, "BossShot"), a => Assert.Equal("ArrowViolet", Get(a, "bullet_type").ToString()));
             int before = Count(host, "[added] BossShot");
             host.Run("1 at=210,160\n240");
             Assert.Equal("CCBurritoPathwayPhase02", Get(chaser, "pattern"));
