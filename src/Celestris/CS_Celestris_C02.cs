@@ -90,7 +90,7 @@ internal class CS_Celestris_C02_R1 : CutsceneEntity {
 
         // Each hop drags the terminal with the cursor because move_terminal defaults to true.
         for (int i = 0; i < 40; i++) {
-            yield return CoroutineCursorMove(new Vector2((float)Calc.Random.Next(100, 1800), (float)Calc.Random.Next(100, 900)), 20000f);
+            yield return CoroutineCursorMove(new Vector2(Calc.Random.Next(100, 1800), Calc.Random.Next(100, 900)), 20000f);
         }
         yield return CoroutineCursorMove(current_pos, 3600f, true);
 
@@ -171,7 +171,7 @@ internal class CS_Celestris_C02_R1 : CutsceneEntity {
         player.Visible = false;
         // Five bursts evenly spaced on a 4-pixel circle, one every 72 degrees.
         for (int i = 0; i < 5; i++) {
-            level.ParticlesBG.Emit(FinalBoss.P_Burst, player.Center + Calc.AngleToVector((float)i * ((float)Math.PI * 2f) / 5f, 4f), Color.Orange);
+            level.ParticlesBG.Emit(FinalBoss.P_Burst, player.Center + Calc.AngleToVector(i * ((float)Math.PI * 2f) / 5f, 4f), Color.Orange);
         }
         yield return 0.6f;
 
@@ -332,10 +332,10 @@ internal class CS_Celestris_C02_R1 : CutsceneEntity {
     /// times the palette length keeps the result non-negative while row minus column is at most 21.
     /// </summary>
     private void CreateBlock(Level level, int id) {
-        int num = id % 10;
-        int num2 = id / 10;
-        int index = (num - num2 + 3 * mass_colors.Length) % mass_colors.Length;
-        level.Add(new TetrisBlockFixed(CelestrisGridEntity.Instance, num, num2, mass_colors[index], true));
+        int cx = id % 10;
+        int cy = id / 10;
+        int index = (cx - cy + 3 * mass_colors.Length) % mass_colors.Length;
+        level.Add(new TetrisBlockFixed(CelestrisGridEntity.Instance, cx, cy, mass_colors[index], true));
     }
 
 }

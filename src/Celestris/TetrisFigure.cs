@@ -90,10 +90,10 @@ namespace Celeste.Mod.BelveRel.Celestris
         {
             base.Awake(scene);
             Level level = scene as Level;
-            player = (level as Scene).Tracker.GetEntity<Player>();
+            player = level.Tracker.GetEntity<Player>();
             if (grid == null)
             {
-                grid = (level as Scene).Entities.FindAll<CelestrisGridEntity>().FirstOrDefault();
+                grid = level.Entities.FindAll<CelestrisGridEntity>().FirstOrDefault();
             }
             if (grid == null)
             {
@@ -130,7 +130,7 @@ namespace Celeste.Mod.BelveRel.Celestris
                 int coord_y = proto.is_flip_vert ? 6 - coords.Y : coords.Y;
                 TetrisBlockFigure block = new TetrisBlockFigure(grid, this, visual, acolor, coord_x + ax, coord_y + ay, block_lifes, is_fixed);
                 list_blocks.Add(block);
-                (level as Scene).Add(block);
+                level.Add(block);
             }
 
             list_blocks = list_blocks.OrderByDescending(t => 1000 * t.GetCY + t.GetCX).ToList();
@@ -463,7 +463,7 @@ namespace Celeste.Mod.BelveRel.Celestris
                     my = Math.Min(my, (grid.GetFieldHeight - new_point.Y) - 1);
             }
 
-            bool flag = false;
+            bool is_blocked = false;
 
             bool is_check_blockcollisions = GameController.isCheckBlockCollisions();
 
@@ -481,11 +481,11 @@ namespace Celeste.Mod.BelveRel.Celestris
             {
                 if ((point.Y >= 0 && !grid.isCellFree(point.X + mx, point.Y + my)) || !grid.isInBoundsHoriz(point.X + mx) || (is_check_blockcollisions && list_figures.Exists(t => t.isOnCell(point.X + mx, point.Y + my))))
                 {
-                    flag = true;
+                    is_blocked = true;
                 }
             }
 
-            if (flag)
+            if (is_blocked)
             {
                 Audio.Play("event:/mitaro/error");
                 return;
@@ -493,8 +493,8 @@ namespace Celeste.Mod.BelveRel.Celestris
 
             // Invincibility is turned on while the blocks are moved, so the player cannot be
             // killed by blocks rebuilt around them; the saved value is put back afterwards.
-            bool originVulnerable = SaveData.Instance.Assists.Invincible;
-            if (!originVulnerable)
+            bool originInvincible = SaveData.Instance.Assists.Invincible;
+            if (!originInvincible)
             {
                 SaveData.Instance.Assists.Invincible = true;
             }
@@ -527,13 +527,13 @@ namespace Celeste.Mod.BelveRel.Celestris
 
 
 
-            if (!originVulnerable)
+            if (!originInvincible)
             {
                 SaveData.Instance.Assists.Invincible = false;
             }
 
             // Если игрок не дрыгался после поворота блоков клеток, выталкиваем его вверх на 1
-            Player player = (SceneAs<Level>() as Scene).Tracker.GetEntity<Player>();
+            Player player = SceneAs<Level>().Tracker.GetEntity<Player>();
 
             if (player != null)
             {
