@@ -92,7 +92,7 @@ namespace Celeste.Mod.BelveRel
                 float angle_speed = angle_main + (float)(Math.PI / 180) * (-scatter + Calc.NextFloat(Methods.GetRandomizer(), 2 * scatter));
                 // Random.Next excludes the upper bound, so speeds run from minSpeed to maxSpeed -
                 // 1; equal bounds give exactly minSpeed, and maxSpeed below minSpeed throws.
-                float speed = (float)Methods.GetRandomizer().Next(minSpeed, maxSpeed);
+                float speed = Methods.GetRandomizer().Next(minSpeed, maxSpeed);
                 list_rects.Add(new WillYouSnailBackgroundRectangle(
                     new Vector2(Methods.GetRandomizer().Next(10, 320 - 10), Methods.GetRandomizer().Next(10, 240 - 10)),
                     Calc.AngleToVector(angle_speed, speed),
@@ -178,7 +178,7 @@ namespace Celeste.Mod.BelveRel
             {
                 list_rects.Add(new WindRect(
                     new Vector2(Methods.GetRandomizer().Next(10, 320 - 10), Methods.GetRandomizer().Next(10, 240 - 10)),
-                    (float)Methods.GetRandomizer().Next(minSpeed, maxSpeed),
+                    Methods.GetRandomizer().Next(minSpeed, maxSpeed),
                     color,
                     Methods.GetRandomizer().Next(minWidth, maxWidth),
                     Methods.GetRandomizer().Next(minWidth, maxWidth)));

@@ -164,9 +164,9 @@ class HelpyShot : Actor
             }
 
             //Отражение от турелей и кубиков
-            foreach (IHoldable helpy_hold in level.Entities.FindAll<IHoldable>().FindAll(t => t.isCollidePellets && timer_reflect <= 0f && Vector2.Distance(((Entity)t).Center, Center) <= 16f))
+            foreach (IHoldable helpy_hold in level.Entities.FindAll<IHoldable>().FindAll(t => t.isCollidePellets && timer_reflect <= 0f && Vector2.Distance(t.Center, Center) <= 16f))
             {
-                Vector2 dif = ((Entity)helpy_hold).Center - Center;
+                Vector2 dif = helpy_hold.Center - Center;
 
                 float angle_between = Calc.Angle(dif) - Calc.Angle(Speed); //Угол между точкой игрока и пулькой
 

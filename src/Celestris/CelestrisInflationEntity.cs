@@ -137,7 +137,7 @@ internal class CelestrisInflationEntity : Entity
     static void onStrawberryCollect(On.Celeste.Strawberry.orig_OnCollect orig, Strawberry self)
     {
         orig(self);
-        if (((Scene)self.SceneAs<Level>()).Entities.FindFirst<CelestrisInflationEntity>() != null && GameController.GoalType() == GoalEnum.Points) {
+        if (self.SceneAs<Level>().Entities.FindFirst<CelestrisInflationEntity>() != null && GameController.GoalType() == GoalEnum.Points) {
             if (GameController.GetFinishEvent() == FinishEventEnum.RevealBerry || GameController.GetFinishEvent() == FinishEventEnum.CollectBerry) {
                 // Collecting the goal berry removes its goal value from the points.
                 GameController.AddPoints(-(int)GameController.GetGoalFinish());
@@ -148,7 +148,7 @@ internal class CelestrisInflationEntity : Entity
     static void onKeyCollect(On.Celeste.Key.orig_OnPlayer orig, Key self, Player player)
     {
         orig(self, player);
-        if (((Scene)self.SceneAs<Level>()).Entities.FindFirst<CelestrisInflationEntity>() != null && GameController.GoalType() == GoalEnum.Points) {
+        if (self.SceneAs<Level>().Entities.FindFirst<CelestrisInflationEntity>() != null && GameController.GoalType() == GoalEnum.Points) {
             if (GameController.GetFinishEvent() == FinishEventEnum.RevealKey || GameController.GetFinishEvent() == FinishEventEnum.CollectKey) {
                 GameController.AddPoints(-(int)GameController.GetGoalFinish());
                 // The completion flag is recorded only for the key goal.

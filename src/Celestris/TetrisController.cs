@@ -111,7 +111,7 @@ namespace Celeste.Mod.BelveRel.Celestris
 			Vector2 last_aim = Vector2.Normalize((Vector2)playerLastAim.GetValue(self));
 			foreach (var entity in level.Entities.FindAll<BadelineDummyAngwy>())
 			{
-				((BadelineDummyAngwy)entity).PlayerDash(last_aim);
+				entity.PlayerDash(last_aim);
 			}
 
 			// Read and consumed once by isCanMoveFigure, so one dash moves a figure at most one

@@ -62,7 +62,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             yield return Textbox.Say("CC_EVIDENCE02_FUSION_DIALOGUE_C03C", new Func<IEnumerator>[0]);
             // Default spawn is 32 pixels behind the player's facing and 24 up; an existing
             // BadelineDummy's center replaces it.
-            Vector2 pos_dummy = this.player.Center + new Vector2((float)(32 * ((this.player.Facing == Facings.Left) ? 1 : -1)), -24f);
+            Vector2 pos_dummy = this.player.Center + new Vector2(32 * ((this.player.Facing == Facings.Left) ? 1 : -1), -24f);
             BadelineDummy entity_dummy = level.Entities.FindFirst<BadelineDummy>();
             if (entity_dummy != null)
             {

@@ -80,7 +80,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             if (entity_connected != null)
             {
                 // Moves the entity every update, overriding any motion of its own.
-                parent.Position = (Vector2)(entity_connected.Position + vec_to_entity);
+                parent.Position = entity_connected.Position + vec_to_entity;
             }
         }
 

@@ -179,7 +179,7 @@ class ExplosiveLemon : Actor
 
         // Only holdables whose GetState is 0 are pushed.
         List<IHoldable> mass = level.Entities.FindAll<IHoldable>()
-                                             .FindAll(t => t.GetState == 0 && Vector2.Distance(Center, ((Entity)t).Center) <= radius);
+                                             .FindAll(t => t.GetState == 0 && Vector2.Distance(Center, t.Center) <= radius);
 
         foreach (IHoldable holdable in mass)
         {
@@ -187,7 +187,7 @@ class ExplosiveLemon : Actor
             if ((((list + ";").Contains(";cube;") && holdable is Cube) ||
                 (list.Contains("turret") && holdable is Turret) ||                                     //тоже самое с компанионом
                 (list.Contains("turret") && holdable is TurretCompanion) ||
-                list.Contains("cubeOnButton") && holdable is Cube && level.Entities.FindAll<Button>().Exists(t => t.GetCollider.Collide((holdable as Entity)!)))
+                list.Contains("cubeOnButton") && holdable is Cube && level.Entities.FindAll<Button>().Exists(t => t.GetCollider.Collide(holdable!)))
                 && trigger != null)
             {
                 count = trigger!.GetExplodePowerKoef;
@@ -196,8 +196,8 @@ class ExplosiveLemon : Actor
             // Slow holdables with two free pixels of headroom are lifted 2 pixels first so the
             // push is not absorbed by the floor they rest on.
             if (Math.Abs(holdable.GetSpeed.Length()) < 12 && Math.Abs(holdable.GetSpeed.Y) < 12 &&
-                    !level.CollideCheck<Solid>(((Entity)holdable).Position + new Vector2(0, -8)))
-                ((Entity)holdable).Position.Y -= 2;
+                    !level.CollideCheck<Solid>(holdable.Position + new Vector2(0, -8)))
+                holdable.Position.Y -= 2;
 
             if (holdable is Turret && !(holdable as Turret)!.isKindaDead)
                 (holdable as Turret)!.Explode(9);
@@ -205,7 +205,7 @@ class ExplosiveLemon : Actor
 
             // Push is power times the trigger factor along the line from the blast center; a
             // holdable exactly at the center gets a NaN direction.
-            holdable.GetSpeed += power * count * Vector2.Normalize(((Entity)holdable).Center - Center);
+            holdable.GetSpeed += power * count * Vector2.Normalize(holdable.Center - Center);
         }
 
         List<PelletShot> mass_pellets = level.Entities.FindAll<PelletShot>()

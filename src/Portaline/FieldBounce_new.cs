@@ -34,8 +34,8 @@ namespace Celeste.Mod.BelveRel.Portaline
 
             power = data.Float("power", 1);
 
-            Add(new PlayerCollider(new Action<Player>(onPlayer), new Hitbox((float)data.Width, (float)data.Height, 0f, 0f), null));
-            Add(new HoldableCollider(new Action<Holdable>(onHoldable), new Hitbox((float)data.Width, (float)data.Height, 0f, 0f)));
+            Add(new PlayerCollider(new Action<Player>(onPlayer), new Hitbox(data.Width, data.Height, 0f, 0f), null));
+            Add(new HoldableCollider(new Action<Holdable>(onHoldable), new Hitbox(data.Width, data.Height, 0f, 0f)));
         }
 
         private void onPlayer(Player player)

@@ -60,7 +60,7 @@ namespace Celeste.Mod.BelveRel.Portaline
 
             // The hitbox covers the whole placed area, not just the 4-pixel beam, so the player
             // dies anywhere inside it.
-            Add(new PlayerCollider(new Action<Player>(OnPlayer), new Hitbox((float)data.Width, (float)data.Height, 0f, 0f), null));
+            Add(new PlayerCollider(new Action<Player>(OnPlayer), new Hitbox(data.Width, data.Height, 0f, 0f), null));
         }
 
         private void OnPlayer(Player player)

@@ -74,9 +74,9 @@ namespace Celeste.Mod.BelveRel.Portaline
         /// </summary>
         public static LifeUI GetOrCreateInstance(Level level) 
         {
-            LifeUI ui = ((Scene)level).Entities.FindFirst<LifeUI>();
+            LifeUI ui = level.Entities.FindFirst<LifeUI>();
             if (ui == null) {
-                ((Scene)level).Add(ui = new LifeUI());
+                level.Add(ui = new LifeUI());
             }
             return ui;
         }

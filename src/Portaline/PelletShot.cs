@@ -83,7 +83,7 @@ namespace Celeste.Mod.BelveRel.Portaline
                     // Calc.NextFloat(random, 0.3f) is in [0, 0.3), so the next burst comes in
                     // under 0.03 s.
                     burst_period = 0.1f * Calc.NextFloat(Calc.Random, 0.3f);
-                    level.Displacement.AddBurst(base.Center, 0.4f, 4f, (float)Calc.Random.Next(24, 64), 0.5f, Ease.QuadOut, Ease.QuadOut);
+                    level.Displacement.AddBurst(base.Center, 0.4f, 4f, Calc.Random.Next(24, 64), 0.5f, Ease.QuadOut, Ease.QuadOut);
                 }
                 return;
             }

@@ -139,7 +139,7 @@ namespace Celeste.Mod.BelveRel.Portaline
                     img_light == "" ? "" : pre_dir + img_light,
                     img_dark == "" ? "" : pre_dir + img_dark,
                     is_key_button,
-                    (Action<Player>)(player => GetPressAction(player))
+                    player => GetPressAction(player)
                 ));
 
             // "#ignore" keeps the interaction but hides the prompt.

@@ -46,7 +46,7 @@ namespace Celeste.Mod.BelveRel.Portaline
         /// <summary>
         /// The width comes from the map data, and the height passed to the base is -1.
         /// </summary>
-        public TrackPlatform(EntityData data, Vector2 offset) : base(data.Position + offset, (int)data.Width, data.Attr("texture", ""), -1)
+        public TrackPlatform(EntityData data, Vector2 offset) : base(data.Position + offset, data.Width, data.Attr("texture", ""), -1)
         {
             loc_start = Position;
             // dx and dy are offsets from the start, so dx=64, dy=0 puts the end 64 pixels to the

@@ -76,6 +76,6 @@ internal class CurlyBraceDanceDummy : Entity
 
         // Label appears up to 30 px left or right, 36 above, drifting up with random sideways
         // speed.
-        level.Add(new DanceLabel(this.Position + new Vector2((float)Calc.Random.Next(-30, 30), -36), new Vector2((float)Calc.Random.Next(-45, 45), -60), Color.White, direction.ToString(), 0.1f));
+        level.Add(new DanceLabel(this.Position + new Vector2(Calc.Random.Next(-30, 30), -36), new Vector2(Calc.Random.Next(-45, 45), -60), Color.White, direction.ToString(), 0.1f));
     }
 }
