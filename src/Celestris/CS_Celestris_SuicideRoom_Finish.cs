@@ -28,8 +28,6 @@ internal class CS_Celestris_SuicideRoom_Finish : CutsceneEntity
 
     private IEnumerator Cutscene(Level level)
     {
-        CelestrisGridEntity gridEntity = CelestrisGridEntity.Instance;
-
         foreach (EyeTurret turret in level.Entities.FindAll<EyeTurret>())
         {
             turret.Deactivate();

@@ -58,19 +58,16 @@ internal class CS_A00_ChooseControls : CutsceneEntity {
             if (Input.MenuUp.Pressed) {
                 // Going up from the first entry wraps to the last; SetDialogueIndex writes the
                 // wrapped value back to index.
-                int num = index - 1;
-                index = num;
-                SetDialogueIndex(num < 0 ? mass_dialogues.Length - 1 : index);
+                index--;
+                SetDialogueIndex(index < 0 ? mass_dialogues.Length - 1 : index);
             }
             if (Input.MenuDown.Pressed) {
                 // Going down from the last entry wraps to the first.
-                int num = index + 1;
-                index = num;
-                SetDialogueIndex(num >= mass_dialogues.Length ? 0 : index);
+                index++;
+                SetDialogueIndex(index >= mass_dialogues.Length ? 0 : index);
             }
-            HelpCustomChooseDialogue[] array = mass_dialogues;
-            for (int i = 0; i < array.Length; i++) {
-                array[i].Update();
+            for (int i = 0; i < mass_dialogues.Length; i++) {
+                mass_dialogues[i].Update();
             }
             yield return null;
         }
@@ -112,7 +109,7 @@ internal class CS_A00_ChooseControls : CutsceneEntity {
             dialogue.Render(alpha_back);
         }
         MTexture button = Input.GuiButton(Input.Talk);
-        button.Draw(new Vector2(840f, 940f), new Vector2((float)(button.Width / 2), (float)(button.Height / 2)), Color.White);
+        button.Draw(new Vector2(840f, 940f), new Vector2(button.Width / 2, button.Height / 2), Color.White);
         ActiveFont.Draw(Dialog.Get("BELVEREL_PORTAL_HELPCHOOSECONTROLS_CHOOSE"), new Vector2(960f, 170f), new Vector2(0.5f, 0.5f), new Vector2(1.2f, 1.2f), Color.White);
         ActiveFont.Draw(Dialog.Get("BELVEREL_PORTAL_HELPCHOOSECONTROLS_CONFIRM"), new Vector2(1000f, 940f), new Vector2(0.5f, 0.5f), new Vector2(0.8f, 0.8f), Color.White);
     }

@@ -80,8 +80,8 @@ namespace Celeste.Mod.BelveRel.Portaline
             this.rect = new Rectangle((int)(data.Position.X + offset.X), (int)(data.Position.Y + offset.Y - check_dy), data.Width, data.Height + check_dy);
             // Starts at the middle of the width; max_dx leaves room for the 16-pixel body, e.g.
             // width 64 gives range 0 to 48.
-            this.dest_dx = (this.dx = (float)(data.Width / 2));
-            this.max_dx = (float)(data.Width - 16);
+            this.dest_dx = (this.dx = data.Width / 2);
+            this.max_dx = data.Width - 16;
             this.battery = 1f;
         }
 
@@ -100,9 +100,9 @@ namespace Celeste.Mod.BelveRel.Portaline
             // target.
             if (Math.Abs(this.dest_dx - this.dx) > 2f && this.battery > 0f)
             {
-                this.dx += this.speed_x * (float)Math.Sign(this.dest_dx - this.dx) * Engine.DeltaTime;
+                this.dx += this.speed_x * Math.Sign(this.dest_dx - this.dx) * Engine.DeltaTime;
                 // The offset is cut to a whole pixel so the solid stays on the pixel grid.
-                this.solid.X = this.Position.X + (float)((int)this.dx);
+                this.solid.X = this.Position.X + (int)this.dx;
                 // Battery may go slightly below zero on the last moving frame; the check above
                 // then stops movement.
                 this.battery -= this.battery_dec_speed * Engine.DeltaTime;
@@ -132,9 +132,8 @@ namespace Celeste.Mod.BelveRel.Portaline
             }
             // Ticks count down every frame, so a cube spawns once, 20 frames before zero, and only
             // if battery remains.
-            int ticks = this.ticks - 1;
-            this.ticks = ticks;
-            if (ticks == 20 && this.battery > 0f)
+            this.ticks--;
+            if (this.ticks == 20 && this.battery > 0f)
             {
                 this.level.Add(new Cube(this.Position + new Vector2(this.dx + 8f, -16f), new Vector2(0f, -150f), "Violet"));
             }
@@ -154,20 +153,20 @@ namespace Celeste.Mod.BelveRel.Portaline
             float battery_float = h * this.battery;
             int battery_int = (int)battery_float;
             float battery_part = battery_float - battery_int;
-            Draw.Rect(this.solid.Position + new Vector2((float)ay, (float)(dy - battery_int)), (float)w, (float)battery_int, this.color_battery);
+            Draw.Rect(this.solid.Position + new Vector2(ay, dy - battery_int), w, battery_int, this.color_battery);
             if (battery_part > 0f)
             {
-                Draw.Rect(this.solid.Position + new Vector2((float)ay, (float)(dy - battery_int - 1)), (float)w, 1f, this.color_battery * battery_part);
+                Draw.Rect(this.solid.Position + new Vector2(ay, dy - battery_int - 1), w, 1f, this.color_battery * battery_part);
             }
             if (this.is_battery_shining)
             {
-                Draw.Rect(this.solid.Position + new Vector2((float)ay, (float)(dy - battery_int)), (float)w, (float)battery_int, Color.White * (0.5f + 0.5f * (float)Math.Sin((double)this.battery_sin)));
+                Draw.Rect(this.solid.Position + new Vector2(ay, dy - battery_int), w, battery_int, Color.White * (0.5f + 0.5f * (float)Math.Sin(battery_sin)));
             }
             if (this.timer_calm < this.battery_period_charge)
             {
                 // The 15-pixel side bar shrinks as the rest timer nears the charge period.
                 int calm_int = (int)(15f * (1f - this.timer_calm / this.battery_period_charge));
-                Draw.Rect(this.solid.Position + new Vector2(1f, (float)(15 - calm_int)), 3f, (float)calm_int, this.color_border * 0.5f);
+                Draw.Rect(this.solid.Position + new Vector2(1f, 15 - calm_int), 3f, calm_int, this.color_border * 0.5f);
             }
             this.texture_battery.Draw(this.solid.Position, Vector2.Zero, Color.White);
         }
@@ -185,7 +184,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             this.is_battery_shining = false;
             // Converts a world X into a body offset relative to the left edge, then limits it to
             // the 0 to max_dx range.
-            this.dest_dx = v.X - (float)this.rect.X - 8f + 4f;
+            this.dest_dx = v.X - rect.X - 8f + 4f;
             if (this.dest_dx < 0f)
             {
                 this.dest_dx = 0f;
@@ -210,9 +209,9 @@ namespace Celeste.Mod.BelveRel.Portaline
             {
                 for (int dy = 0; dy <= 16; dy += 3)
                 {
-                    float speed = (float)Calc.Random.Next(120, 360);
-                    float angle = (float)Calc.Random.Next(240, 300) * 0.017453292f;
-                    this.level.Add(new BatteryDoorParticles(this.Position + new Vector2((float)dx + this.dx, (float)dy), Calc.AngleToVector(angle, speed), Methods.GetColorBetween(this.color_border, (Calc.Random.Next(0, 2) == 0) ? Color.Black : Color.White, Calc.NextFloat(Calc.Random, 0.4f)), 0.4f + 0.5f * Calc.NextFloat(Calc.Random), 0.3f + 3.6f * Calc.NextFloat(Calc.Random)));
+                    float speed = Calc.Random.Next(120, 360);
+                    float angle = Calc.Random.Next(240, 300) * Calc.DegToRad;
+                    this.level.Add(new BatteryDoorParticles(this.Position + new Vector2(dx + this.dx, dy), Calc.AngleToVector(angle, speed), Methods.GetColorBetween(this.color_border, (Calc.Random.Next(0, 2) == 0) ? Color.Black : Color.White, Calc.NextFloat(Calc.Random, 0.4f)), 0.4f + 0.5f * Calc.NextFloat(Calc.Random), 0.3f + 3.6f * Calc.NextFloat(Calc.Random)));
                 }
             }
             // An empty signal name means no signal is sent.
