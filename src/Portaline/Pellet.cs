@@ -81,7 +81,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             image.Origin = new Vector2(12f, 12f);
             pellet.img = image;
             base.Add(this.img);
-            this.shot_speed = (float)data.Int("shotSpeed", 160);
+            this.shot_speed = data.Int("shotSpeed", 160);
             this.shot_limit = data.Int("shotLimit", 0);
             this.shot_ttl = data.Float("period", 12f);
             this.shot_create_distance = 8;
@@ -161,7 +161,7 @@ namespace Celeste.Mod.BelveRel.Portaline
                             this.timer_shoot_after = 0f;
                             // Multiply shots get a very long lifetime so they are not removed by
                             // the period.
-                            this.level.Add(this.shot = new PelletShot(this, base.Center + this.direction * (float)this.shot_create_distance, this.direction * this.shot_speed, this.is_multiply ? 9999f : this.shot_ttl, this.color_light_shot, this.is_light_created, this.is_destroy_fixed_figures));
+                            this.level.Add(this.shot = new PelletShot(this, base.Center + this.direction * shot_create_distance, this.direction * this.shot_speed, this.is_multiply ? 9999f : this.shot_ttl, this.color_light_shot, this.is_light_created, this.is_destroy_fixed_figures));
                         }
                         break;
                     case PelletState.Shoot:
@@ -181,7 +181,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             }
             // Rotation runs in every state, slowing toward zero when idle and capping near 1.1
             // turns of pi per second while active.
-            this.angle_rotate += this.angle_rotate_speed * 3.1415927f * Engine.DeltaTime;
+            this.angle_rotate += this.angle_rotate_speed * MathHelper.Pi * Engine.DeltaTime;
         }
 
         public override void Render()
@@ -189,10 +189,10 @@ namespace Celeste.Mod.BelveRel.Portaline
             // Three blades 120 degrees apart swing across the perp axis to show the spin.
             for (int i = 0; i < 3; i++)
             {
-                float angle = this.angle_rotate + 2 * (float)i * 3.1415927f / 3f;
-                Vector2 a = base.Center + (float)(this.shot_create_distance - 18) * this.direction + 4f * (float)Math.Sin((double)angle) * this.perp;
-                Vector2 b = base.Center + (float)(this.shot_create_distance - 13) * this.direction + 11f * (float)Math.Sin((double)angle) * this.perp;
-                Vector2 c = base.Center + (float)(this.shot_create_distance - 2) * this.direction + 8f * (float)Math.Sin((double)angle) * this.perp;
+                float angle = this.angle_rotate + 2 * (float)i * MathHelper.Pi / 3f;
+                Vector2 a = base.Center + (this.shot_create_distance - 18) * this.direction + 4f * (float)Math.Sin((double)angle) * this.perp;
+                Vector2 b = base.Center + (this.shot_create_distance - 13) * this.direction + 11f * (float)Math.Sin((double)angle) * this.perp;
+                Vector2 c = base.Center + (this.shot_create_distance - 2) * this.direction + 8f * (float)Math.Sin((double)angle) * this.perp;
                 Draw.Line(a, b, this.color_lines, 1f);
                 Draw.Line(b, c, this.color_lines, 1f);
             }

@@ -237,7 +237,7 @@ internal class PortalStatisticUI : Entity
             // list scrolls smoothly rather than jumping. At 60 fps amount is about 0.117, which
             // closes roughly 12% of the remaining gap each frame. A frame time above 1/7 s would
             // make amount exceed 1 and overshoot.
-            page2_dy = (1f - amount) * page2_dy + amount * (float)(-160 * page2_row); 
+            page2_dy = (1f - amount) * page2_dy + amount * (-ROW_DY * page2_row); 
         }
 
         // Pages can only change while the player stands on safe ground, so the player is never

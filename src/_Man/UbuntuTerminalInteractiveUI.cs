@@ -61,7 +61,7 @@ class UbuntuTerminalInteractiveUI : UbuntuTerminalUI
                                 Math.Abs(md.X - width) <= 3 && md.Y >= 0 && md.Y < height ? "resizeHR" :
                                 Math.Abs(md.Y) <= 3 && md.X >= 0 && md.X < width ? "resizeVU" :
                                 Math.Abs(md.Y - height) <= 3 && md.X >= 0 && md.X < width ? "resizeVD" :
-                                md.X >= 0 && md.X <= width && md.Y >= 0 && md.Y < 54 ? "titleCaptured" :
+                                md.X >= 0 && md.X <= width && md.Y >= 0 && md.Y < TITLE_HEIGHT ? "titleCaptured" :
                                 "";
             }
 
