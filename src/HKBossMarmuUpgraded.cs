@@ -147,9 +147,8 @@ namespace Celeste.Mod.BelveRel
 
             if (state == 2)
             {
-                // Only the aggro state has gravity. It uses a fixed 120 here, so the "gravity"
-                // setting stored in grav is not applied in this line.
-                Speed.Y += 120f * Engine.DeltaTime;
+                // Only the aggro state has gravity, the map's "gravity" stored in grav.
+                Speed.Y += grav * Engine.DeltaTime;
 
                 texture_angle += texture_angle_del * Engine.DeltaTime;
                 texture_angle_del *= 0.99f;
@@ -274,7 +273,7 @@ namespace Celeste.Mod.BelveRel
 
             texture_angle_del += 8f;
 
-            if (--count_hits_calm <= 0)
+            if (state == 2 && --count_hits_calm <= 0)
             {
                 GoToCalmState();
             }
@@ -298,7 +297,7 @@ namespace Celeste.Mod.BelveRel
                 Speed.Y = 200 * Math.Sign(Speed.Y);
             }
 
-            if (--count_hits_calm <= 0)
+            if (state == 2 && --count_hits_calm <= 0)
             {
                 GoToCalmState();
             }
