@@ -104,6 +104,19 @@ namespace BelveRel.Tests
         }
 
         [Fact]
+        public void NightmareMarmuUnderALowCeilingStillAttacksAndFallsAtItsMapGravity()
+        {
+            // Two bosses in one place, alike but for their gravity, under a ceiling that their rise touches.
+            using var host = new Host().Start(Room("<entity name=\"BelveRel/NightmareKingMarmu\" id=\"1\" x=\"160\" y=\"60\" gravity=\"0\"/>" +
+                "<entity name=\"BelveRel/NightmareKingMarmu\" id=\"2\" x=\"160\" y=\"60\" gravity=\"1200\"/>", "", (0, 4, 39, 4)));
+            var bosses = All(host, "HKBossMarmuUpgraded");
+            for (int i = 0; i < 300 && Get<int>(bosses[0], "state") != 2; i++) host.Run("1");
+            host.Run("10");
+            Assert.Equal(2, Get<int>(bosses[1], "state"));
+            Assert.True(bosses[1].Y > bosses[0].Y + 2f, bosses[1].Y + " " + bosses[0].Y);
+        }
+
+        [Fact]
         public void RadianceIntroShowsTheBossThenItAttacksAndAfterADeathTheIntroIsSkipped()
         {
             // The loader comes before the boss in the map; it finds the boss once all are added. The intro leaves
