@@ -110,11 +110,10 @@ namespace Celeste.Mod.BelveRel
             {
                 Methods.PlayerDieWithChecks(player, new Vector2(0f, -1f));
             }
-            // Stops within 0.1 pixel; a speed step larger than the gap can overshoot and make it
-            // jitter around the target.
+            // Stops within 0.1 pixel; the last step is cut short so it lands on the target.
             if(Math.Abs(border_dest - border_y) > 0.1f)
             {
-                border_y += Engine.DeltaTime * border_speed * Math.Sign(border_dest - border_y);
+                border_y = Calc.Approach(border_y, border_dest, Engine.DeltaTime * border_speed);
             }
         }
         public override void Render()
@@ -189,7 +188,7 @@ namespace Celeste.Mod.BelveRel
             }
             public void Render()
             {
-                Draw.Rect(position - new Vector2(size) / 2f, size, size, color);
+                Draw.Rect(position - new Vector2(size) / 2f, size, size, color * alpha);
             }
         }
     }
