@@ -216,6 +216,17 @@ namespace BelveRel.Tests
         }
 
         [Fact]
+        public void TheShadowLineComesToRestOnItsTarget()
+        {
+            // 11 px up at 40 px/s: steps of 2/3 px don't land on it.
+            using var host = new Host().Start(Room("<entity name=\"BelveRel/HKShadowLineEffect\" id=\"1\" x=\"0\" y=\"0\"/>",
+                "<entity name=\"BelveRel/HKShadowLineMoveTrigger\" id=\"9\" x=\"8\" y=\"0\" width=\"16\" height=\"184\" dy=\"81\" speed=\"40\"/>"));
+            host.Run("60");
+            Assert.Equal(173f, Get<float>(Find(host, "HKShadowLineEffect"), "border_y"));
+            Assert.Equal(0, host.Runner.Level.Session.Deaths);
+        }
+
+        [Fact]
         public void TheShadowPlayerRisesWhenThePlayerClimbsNearAndTheFlagBurstsParticles()
         {
             using var host = new Host().Start(Room("<entity name=\"BelveRel/HKShadowPlayer\" id=\"1\" x=\"200\" y=\"100\"/>" +
