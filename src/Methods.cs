@@ -507,12 +507,11 @@ namespace Celeste.Mod.BelveRel
 
         /// <summary>
         /// Maps a hue in degrees to a fully saturated colour. For example, 90 gives second = 127,
-        /// so (128, 255, 0). A negative hue keeps its sign after %, matches no case and yields
-        /// black.
+        /// so (128, 255, 0). A negative hue wraps into 0-360 first, so -90 gives 270.
         /// </summary>
         public static Color GetColorHSV(float value)
         {
-            value %= 360;
+            value = (value % 360 + 360) % 360;
             int r, g, b;
             r = g = b = 0;
             int second = (int)(255 * (value%60) / 60);
