@@ -292,9 +292,9 @@ namespace Celeste.Mod.BelveRel
         {
             this.is_active = true;
 
-            // Empty entries are dropped before indexing. So ";;5,0" makes the first copy use the
-            // offsets 5,0, not the third.
-            var p = code_positions.Split(';', System.StringSplitOptions.RemoveEmptyEntries);
+            // Empty entries keep their place and give their copy the default spot. So ";;5,0"
+            // makes the third copy use the offsets 5,0.
+            var p = code_positions.Split(';');
 
             for (int i = 0; i < count_players; i++)
             {
