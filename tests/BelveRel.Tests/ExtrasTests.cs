@@ -236,6 +236,14 @@ namespace BelveRel.Tests
         }
 
         [Fact]
+        public void AnEmptySlotInTheCopiesPositionListKeepsItsPlaceWithTheDefaultSpot()
+        {
+            using var host = new Host().Start(Host.Room("a-00", E("BelveRel/MultiplyPlayer", 1, 100, 160, "countPlayers='3' positionList='5,0;;-5,0'")));
+            var copies = ((Array)Get(Find(host, "MultiplyPlayer"), "mass_players")).Cast<object>().Select(c => (V)Get(c, "pos"));
+            Assert.Equal(new[] { new V(105, 168), new V(100, 168), new V(95, 168) }, copies);
+        }
+
+        [Fact]
         public void AMirroredExtraPlayerKeepsOneDashHookWhileAnotherComesAndGoes()
         {
             using var host = new Host().Start(Host.Room("a-00",
