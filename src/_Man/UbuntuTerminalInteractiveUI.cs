@@ -150,22 +150,22 @@ class UbuntuTerminalInteractiveUI : UbuntuTerminalUI
 
         #region Prepare params
         Dictionary<string, object> list_params = new Dictionary<string, object>();
+        string last_param_name = "";
         // A flag defaults to true; a following bare token replaces it as an int if it parses, else
         // a float, else a string. Bare tokens before any flag are dropped, and a repeated flag
-        // name throws in Dictionary.Add.
+        // takes the later value.
         for (int i = arg_count + 1; i < args1.Length; i++)
         {
             string value = args1[i];
 
             if (value.StartsWith("-"))
             {
-                list_params.Add(value.Substring(1), true);
+                list_params[last_param_name = value.Substring(1)] = true;
             }
             else
             {
                 if (list_params.Count > 0)
                 {
-                    string last_param_name = list_params.Last().Key;
                     object param_value = value;
 
                     if (int.TryParse(value, out int n))
@@ -289,13 +289,12 @@ class UbuntuTerminalInteractiveUI : UbuntuTerminalUI
                         EntityTypeEnum type = ConversionController.GetEntityType(args[0]);
 
                         // A cat without an explicit y snaps to the 8-pixel grid, then steps down
-                        // until it meets a solid and sits one tile above. For example y=37 becomes
-                        // 32, and if the first solid is at 64 the cat lands at 56.
+                        // until it meets a solid or the room's bottom and sits one tile above. For
+                        // example y=37 becomes 32, and if the first solid is at 64 the cat lands at 56.
                         if (type == EntityTypeEnum.Cat && !param_y)
                         {
                             pos.Y -= pos.Y % 8;
-                            // With no solid below, this loop never ends.
-                            while (!level.CollideCheck<Solid>(pos))
+                            while (!level.CollideCheck<Solid>(pos) && pos.Y < level_bound.Bottom)
                             {
                                 pos.Y += 8;
                             }
