@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Celeste;
 using Monocle;
 using Xunit;
@@ -65,6 +66,10 @@ namespace BelveRel.Tests
             Assert.Contains(T + "Error: list what? Use \"list levels\" or \"list objtypes\".", shown);
             Assert.Equal(new[] { "[removed] Refill (240,100)", "[added] CrushBlock (270,52)", "[removed] Booster (280,60)" },
                 shown.Where(l => l.StartsWith("[removed]") || l.StartsWith("[added] C")));
+            // A cat with no ground under it stops at the room's bottom; a repeated flag takes the later value.
+            Assert.True(Task.Run(() => host.Run("1 type=spawn cat -x 1000\\n\n1 type=spawn cube -x 10 -y 50 -x 20\\n\n1")).Wait(10000));
+            Assert.Contains("[added] PettableCat (1000,176)", host.Lines);
+            Assert.Contains("[added] Cube (20,50)", host.Lines);
         }
 
         [Fact]
