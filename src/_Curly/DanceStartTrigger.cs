@@ -29,9 +29,8 @@ namespace Celeste.Mod.BelveRel._Curly
                 // is already held stays outside practice.
                 if (practiceMode || silver.Follower.Leader == null)
                 {
-                    // Drops every follower of the leader, not just this berry, before the berry is
-                    // removed.
-                    silver.Follower.Leader?.LoseFollowers();
+                    // Only this berry leaves the leader before it is removed.
+                    silver.Follower.Leader?.LoseFollower(silver.Follower);
                     silver.RemoveSelf();
                 }
             }
