@@ -203,6 +203,16 @@ namespace BelveRel.Tests
         }
 
         [Fact]
+        public void PracticeLetsGoOfTheCarriedSilverBerryAloneAndThePlayerKeepsItsKey()
+        {
+            using var host = new Host().Start(Host.Room("a-00", E("CollabUtils2/SilverBerry", 1, 28, 164) + E("key", 2, 40, 164),
+                E("BelveRel/DanceStartTrigger", 9, 80, 0, "width='64' height='184'")));
+            host.Run("1 flag=curlyBraceDancePracticeMode\n60 right");
+            Assert.Contains(host.Lines, l => l.StartsWith("[removed] SilverBerry"));
+            Assert.Equal(new[] { "Key" }, ((Celeste.Player)Find(host, "Player")).Leader.Followers.Select(f => f.Entity.GetType().Name));
+        }
+
+        [Fact]
         public void ExtraPlayersMirrorTheInputSwitchBetweenCopiesAndBadelineFollows()
         {
             using var host = new Host().Start(Host.Room("a-00",
