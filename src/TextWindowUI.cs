@@ -83,7 +83,7 @@ namespace Celeste.Mod.BelveRel
             {
                 Draw.Rect(position_center, width, height, color_background * alpha);
 
-                this.texture_background.Draw(position_center, Vector2.Zero, color_texture,
+                this.texture_background.Draw(position_center, Vector2.Zero, color_texture * alpha,
                     new Vector2(1f * width / this.texture_background.Width, 1f * height / this.texture_background.Height));
 
                 Draw.HollowRect(position_center, width, height, Color.Black * alpha);
