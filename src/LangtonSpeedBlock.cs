@@ -34,7 +34,7 @@ namespace Celeste.Mod.BelveRel {
         }
 
         protected virtual DashCollisionResults onDashCollide(Player player, Vector2 dir) {
-            if (lang != null) {
+            if (lang != null && list_speeds.Count > 0) {
                 Audio.Play("event:/portal/Button Arm");
                 int cur_speed = lang.GetSpeed;
                 // Counts entries at or below the current speed. Increasing, that count is the
@@ -44,8 +44,7 @@ namespace Celeste.Mod.BelveRel {
                 // When decreasing, an exact match steps back two to skip itself. Speed 10 gives
                 // 2-2=0, so the new speed is 5.
                 if ( !is_increase) index -= list_speeds.Exists(t => t == cur_speed) ? 2 : 1;
-                // Clamps at both ends, so the list's ends stay fixed. An empty list leaves index
-                // -1 and the lookup throws.
+                // Clamps at both ends, so the list's ends stay fixed.
                 if (index < 0) index = 0;
                 else if (index >= list_speeds.Count) index = list_speeds.Count - 1;
                 lang.SetSpeed(list_speeds[index]);
