@@ -135,7 +135,8 @@ namespace BelveRel.Tests
                 E("BelveRel/LangtonDirectionBlock", 2, 48, 144, "width='16' height='24' colorIndex='3'") +
                 E("BelveRel/LangtonDirectionBlock", 3, 100, 144, "width='16' height='24' colorIndex='0'") +
                 E("BelveRel/LangtonLengthBlock", 4, 48, 104, "width='16' height='16'") +
-                E("BelveRel/LangtonSpeedBlock", 5, 0, 128, "width='8' height='40' listSpeeds='5;10,30'")));
+                E("BelveRel/LangtonSpeedBlock", 5, 0, 128, "width='8' height='40' listSpeeds='5;10,30'") +
+                E("BelveRel/LangtonSpeedBlock", 6, 312, 128, "width='8' height='40'")));
             var ant = Find(host, "LangtonAnt");
             // The direction wraps from 7 to 0; the length 5 becomes 0 and disables every direction block.
             host.Run("10\n1 right dash\n20\n1 at=40,120\n1 up right dash\n20");
@@ -151,6 +152,11 @@ namespace BelveRel.Tests
                 host.Run("1 at=16,168\n1 left dash\n20");
                 Assert.Equal(speed, (int)Get(ant, "speed"));
             }
+            // A block with no speeds in its list is a plain block.
+            int arms = host.Lines.Count(l => l == "[audio] event:/portal/Button Arm");
+            host.Run("1 at=300,168\n1 right dash\n20");
+            Assert.Equal(5, (int)Get(ant, "speed"));
+            Assert.Equal(arms, host.Lines.Count(l => l == "[audio] event:/portal/Button Arm"));
         }
 
         [Fact]
