@@ -23,6 +23,7 @@ namespace Celeste.Mod.BelveRel.Portaline
         private bool is_restore_portal_on_deactivate;
         private Vector2 previous_portal_location;
         private DirectionEnum previous_portal_direction;
+        private bool is_previous_portal;
 
         public PortalGenerator(EntityData data, Vector2 offset) : base(data.Position + offset)
         {
@@ -43,11 +44,12 @@ namespace Celeste.Mod.BelveRel.Portaline
 
         public void Activate(bool is_activate)
         {
-            // Remembers the current portal's position and direction before it is overwritten. If
-            // there is no portal, the previous values stay as they were, which starts as zero.
+            // Remembers the current portal's position and direction before it is overwritten, and
+            // whether there was one at all.
             if (is_activate&&is_restore_portal_on_deactivate)
             {
                 PortalCustom maybe_current_portal = PortalController.GetPortal(!is_orange_portal);
+                is_previous_portal = maybe_current_portal != null;
                 if(maybe_current_portal != null&&is_restore_portal_on_deactivate)
                 {
                     previous_portal_location = maybe_current_portal.GetCreationCenter;
@@ -62,11 +64,15 @@ namespace Celeste.Mod.BelveRel.Portaline
                     PortalController.GetDirectionFromString(direction),
                     !is_orange_portal);
             }
-            else
+            else if (is_previous_portal)
             {
                 PortalController.CreatePortal(level, null, previous_portal_location,
                     previous_portal_direction,
                     !is_orange_portal);
+            }
+            else
+            {
+                PortalController.GetPortal(!is_orange_portal)?.Destroy();
             }
             
 
