@@ -141,12 +141,14 @@ namespace BelveRel.Tests
             Assert.Contains("[log] Verbose PortalController: signal \"ab\" (on) reached 0", host.Lines);
             host.Run("1");
             Assert.Contains("[added] PortalCustom (200,80)", host.Lines);
-            // Off: a plain receiver toggles; the restoring generator puts back where its colour's portal was before (none: the origin).
+            // Off: a plain receiver toggles; the restoring generator puts back where its colour's portal was before (none: it leaves none).
             Call(host, "PortalController", "SendSignal", host.Runner.Level, "c;x", false);
             host.Run("1");
             Assert.False((bool)Get(Find(host, "SignalLine"), "is_activated"));
             Assert.Contains("[log] Verbose PortalController: signal \"c;x\" (off) reached 2", host.Lines);
             Assert.Contains("[removed] PortalCustom (200,80)", host.Lines);
+            Assert.DoesNotContain("[added] PortalCustom (0,0)", host.Lines);
+            Assert.Equal(new[] { true }, All(host, "PortalCustom").Select(p => (bool)Get(p, "isBlue")));
         }
 
         [Fact]
