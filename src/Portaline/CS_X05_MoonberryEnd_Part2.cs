@@ -33,6 +33,12 @@ namespace Celeste.Mod.BelveRel.Portaline
 
             Methods.PlayerLock(player, true);
 
+            // Platforms are removed on every arrival, not only the first, skipped or not.
+            foreach (MovingPlatform platform in level.Entities.FindAll<MovingPlatform>())
+            {
+                platform.RemoveSelf();
+            }
+
             Add(new Coroutine(Cutscene(level)));
         }
 
@@ -55,12 +61,6 @@ namespace Celeste.Mod.BelveRel.Portaline
             if (show_dialogues)
             {
                 Audio.SetMusic(null);
-            }
-
-            // Platforms are removed on every arrival, not only the first.
-            foreach (MovingPlatform platform in level.Entities.FindAll<MovingPlatform>())
-            {
-                platform.RemoveSelf();
             }
 
             if (show_dialogues)
