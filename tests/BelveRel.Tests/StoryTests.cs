@@ -53,13 +53,16 @@ namespace BelveRel.Tests
         [Fact]
         public void SeenOrSkippedCutscenesRunOnlyTheirBeginAndEndAndUnmetTriggersStay()
         {
-            using (var host = new Host().Start(Host.Room("a-00", triggers: Cs(1, 40, "Portal_A13_Start") + Cs(2, 60, "Nope") +
+            using (var host = new Host().Start(Host.Room("a-00", E("Portal/MovingPlatform", 5, 200, 100, "width=\"32\" height=\"8\""), Cs(1, 40, "Portal_A13_Start") + Cs(2, 60, "Nope") +
                 Cs(3, 80, "Fusion_B03", "flagOnly=\"f\"") + Cs(4, 100, "Portal_X05_Moon_Part2"))))
             {
                 host.Run("1 flag=Portal_A13_Start\n100 right\n10");
                 Assert.DoesNotContain(host.Lines, l => l.StartsWith("[cutscene]") || l.StartsWith("[textbox]"));
                 Assert.Contains(Signal("R13_start"), host.Lines);
                 Assert.Equal(3, All(host, "CutsceneLoadTrigger").Count);
+                // A later arrival at x-05's end, the scene seen, still clears the moving platforms.
+                host.Run("1 flag=Portal_X05_Moon_Part1\n1 flag=Portal_X05_Moon_Part2\n1 at=100,160\n2");
+                Assert.Empty(All(host, "MovingPlatform"));
             }
             using (var host = new Host().Start(Host.Room("a-00", E("BelveRel/MultiplyPlayer", 1, 200, 140, "positionList=\"0,0;60,0\""),
                 Cs(2, 40, "Fusion_A01") + Cs(3, 100, "Fusion_C03"))))
