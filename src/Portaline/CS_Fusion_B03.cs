@@ -58,8 +58,9 @@ namespace Celeste.Mod.BelveRel.Portaline
             {
                 this.dummy.Vanish();
             }
-            // Set on every end, skipped or not, so later logic can rely on the flag after this
+            // Set on every end, skipped or not, so later logic can rely on the flags after this
             // scene.
+            level.Session.SetFlag("b03_maddyskin", true);
             level.Session.SetFlag("b03_baddyprotect", true);
             Methods.PlayerLock(this.player, false);
         }
