@@ -60,9 +60,10 @@ namespace BelveRel.Tests
                 Assert.DoesNotContain(host.Lines, l => l.StartsWith("[cutscene]") || l.StartsWith("[textbox]"));
                 Assert.Contains(Signal("R13_start"), host.Lines);
                 Assert.Equal(3, All(host, "CutsceneLoadTrigger").Count);
-                // A later arrival at x-05's end, the scene seen, still clears the moving platforms.
-                host.Run("1 flag=Portal_X05_Moon_Part1\n1 flag=Portal_X05_Moon_Part2\n1 at=100,160\n2");
+                // A later arrival at x-05's end, the scene seen, still clears the moving platforms; a seen B03 sets both its flags.
+                host.Run("1 flag=Portal_X05_Moon_Part1\n1 flag=Portal_X05_Moon_Part2\n1 at=100,160\n2\n1 flag=Fusion_B03\n1 flag=f\n1 at=80,160\n2");
                 Assert.Empty(All(host, "MovingPlatform"));
+                Assert.True(host.Runner.Level.Session.GetFlag("b03_maddyskin") && host.Runner.Level.Session.GetFlag("b03_baddyprotect"));
             }
             using (var host = new Host().Start(Host.Room("a-00", E("BelveRel/MultiplyPlayer", 1, 200, 140, "positionList=\"0,0;60,0\""),
                 Cs(2, 40, "Fusion_A01") + Cs(3, 100, "Fusion_C03"))))
