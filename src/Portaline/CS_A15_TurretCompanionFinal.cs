@@ -33,6 +33,9 @@ internal class CS_A15_TurretCompanionFinal : CutsceneEntity {
         EndCutscene(level);
     }
     public override void OnEnd(Level level) {
+        if (turret.Scene != null) {
+            turret.RemoveSelf();
+        }
         if (!wasHappyEnding) {
             PortalController.SendSignal(level, "R15_turret_final");
             // Only timers on the R15_fire2 signal get the 0.2 second limit.
