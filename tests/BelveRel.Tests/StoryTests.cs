@@ -74,6 +74,13 @@ namespace BelveRel.Tests
                 Assert.Contains(Signal("a01_pellets"), host.Lines);
                 Assert.Equal(200f, P(host).CenterX);
             }
+            // Skipped before the companion turret is taken away, the final scene still removes it.
+            using (var host = new Host().Start(Host.Room("a-00", E("Portal/TurretCompanion", 1, 200, 160), E("Portal/TurretCompanionFinalTrigger", 9, 180, 120, "width=\"48\" height=\"48\""))))
+            {
+                host.Run("5\n1 pause\n10");
+                Assert.Contains("[cutscene] end CS_A15_TurretCompanionFinal (skipped)", host.Lines);
+                Assert.Empty(All(host, "TurretCompanion"));
+            }
         }
 
         [Fact]
