@@ -70,6 +70,7 @@ class BirdCatchTrigger : Trigger
                 {
                     item.Activate();
                 }
+                is_bird_catched = true;
                 level.Session.SetFlag("belverelCatchBird" + id.ToString("0000"), true);
 
                 if (!BelveRelModule.Instance.SaveData.PortalCollectedBirdIndexes.Contains(id))
@@ -82,9 +83,6 @@ class BirdCatchTrigger : Trigger
                 }
             }
         }
-        // Set even when the flag check failed, so a trigger entered before its flag is set never
-        // catches on a later entry.
-        is_bird_catched = true;
     }
     public override void OnStay(Player player)
     {
