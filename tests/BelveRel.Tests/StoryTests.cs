@@ -121,13 +121,18 @@ namespace BelveRel.Tests
             string box = "width=\"8\" height=\"32\" birdIndex=";
             host.Start(Host.Room("a-00", E("Portal/BirdSign", 1, 30, 120, "birdIndex=\"1\"") + E("Portal/BirdSign", 2, 40, 120, "birdIndex=\"2\"") +
                 E("Portal/BirdSignFinal", 3, 50, 120, "birdIndex=\"1\""), E("Portal/BirdCatchTrigger", 10, 60, 140, box + "\"1\"") +
-                E("Portal/BirdCawTrigger", 11, 100, 140, box + "\"2\"") + E("Portal/BirdCawTrigger", 12, 110, 140, box + "\"3\""))).Run("120 right\n10");
+                E("Portal/BirdCawTrigger", 11, 100, 140, box + "\"2\"") + E("Portal/BirdCawTrigger", 12, 110, 140, box + "\"3\"") +
+                E("Portal/BirdCatchTrigger", 13, 150, 140, box + "\"4\" flagOnly=\"b4\""))).Run("120 right\n10");
             Assert.Contains("[flag] set belverelCatchBird0001", host.Lines);
             Assert.Contains("[audio] event:/game/general/bird_startle", host.Lines);
             Assert.Equal(new[] { 3, 1 }, Save<List<int>>(host, "PortalCollectedBirdIndexes"));
             Assert.Equal(new[] { true, false }, All(host, "BirdSign").Select(s => (bool)Get(s, "is_bird_catched")));
             Assert.True((bool)Get(All(host, "BirdSignFinal")[0], "is_activated"));
             Assert.Single(host.Lines, "[audio] event:/game/general/bird_squawk");
+            // Walked through before its flag, a catch trigger still catches once the flag is set.
+            Assert.DoesNotContain("[flag] set belverelCatchBird0004", host.Lines);
+            host.Run("1 flag=b4\n1 at=130,160\n30 right");
+            Assert.Contains("[flag] set belverelCatchBird0004", host.Lines);
         }
 
         [Fact]
