@@ -12,15 +12,16 @@ namespace Celeste.Mod.BelveRel.Portaline
         Level level;
         string flag;
         float delay;
+        float delay_start;
         bool is_activated;
         bool is_exploded;
 
         public ConfettiExplodeOnFlag(EntityData data, Microsoft.Xna.Framework.Vector2 offset) : base(data.Position + offset)
         {
             flag = data.Attr("flag");
-            // Delay counts down only after activation. It is not reset on re-arm, so later bursts
-            // follow immediately.
-            delay = data.Float("delay", 0f);
+            // Delay counts down only after activation. Re-arming restores it, so every burst
+            // waits the same.
+            delay = delay_start = data.Float("delay", 0f);
         }
 
         public override void Added(Scene scene)
@@ -60,6 +61,7 @@ namespace Celeste.Mod.BelveRel.Portaline
                     {
                         is_activated = false;
                         is_exploded = false;
+                        delay = delay_start;
                     }
                 }
             }
