@@ -200,7 +200,7 @@ namespace BelveRel.Tests
         public void TheSmallTriggersDoTheirOneThing()
         {
             using var host = new Host().Start(Host.Room("a-00", E("Portal/Cube", 4, 250, 160) + E("BelveRel/HideNPConFlag", 5, 250, 150, "flag=\"hide\"") +
-                E("BelveRel/ConfettiExplodeOnFlag", 6, 150, 100, "flag=\"party\"") + E("BelveRel/ClearKeyInfoOnDeath", 7, 10, 10) + E("strawberry", 8, 136, 110),
+                E("BelveRel/ConfettiExplodeOnFlag", 6, 150, 100, "flag=\"party\" delay=\"0.1\"") + E("BelveRel/ClearKeyInfoOnDeath", 7, 10, 10) + E("strawberry", 8, 136, 110),
                 T("BelveRel/MusicFlagTrigger", 10, 60, "music=\"event:/music/test\" resetOnLeave=\"true\"") + T("BelveRel/SoundTrigger", 11, 80, "sound=\"event:/test/sound\"") +
                 T("BelveRel/SetCounterTrigger", 12, 90, "counter=\"c1\" value=\"7\"") + T("BelveRel/CelestrisCompletionFlagTrigger", 13, 100, "flag=\"done1\"") +
                 E("Portal/StrawberryCollectTrigger", 14, 120, 0, "width=\"32\" height=\"184\" checkOnGround=\"false\"")) + Host.Room("a-01", x: 320));
@@ -217,6 +217,12 @@ namespace BelveRel.Tests
             Assert.Equal(new[] { "done1" }, Save<List<string>>(host, "CelestrisCompletionFlags"));
             foreach (string line in new[] { "[audio] event:/music/test", "[audio] event:/test/sound", "[added] ConfettiRenderer (150,88)" })
                 Assert.Contains(line, host.Lines);
+            // Cleared and set again, the flag re-arms the confetti, which waits its delay again.
+            host.Runner.Level.Session.SetFlag("party", false);
+            host.Run("1\n1 flag=party\n3");
+            Assert.Single(host.Lines, "[added] ConfettiRenderer (150,88)");
+            host.Run("5");
+            Assert.Equal(2, host.Lines.Count(l => l == "[added] ConfettiRenderer (150,88)"));
             host.Runner.Level.Session.Keys.Add(new EntityID("a-00", 99));
             host.Run("200 right\n10");
             Assert.Equal("a-01", host.Runner.Level.Session.Level);
