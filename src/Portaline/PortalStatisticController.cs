@@ -84,8 +84,8 @@ class PortalStatisticController
                     ));
         }
 
-        // Sorts by showOrder as the attribute stands, a string, so "10" sorts before "2".
-        list_challenges = list_challenges.OrderBy(t => t.GetShowOrder).ToList();
+        // Sorts by showOrder as a number, so "2" sorts before "10"; one that is no number sorts first.
+        list_challenges = list_challenges.OrderBy(t => int.TryParse(t.GetShowOrder, out int order) ? order : int.MinValue).ToList();
     }
 
 
