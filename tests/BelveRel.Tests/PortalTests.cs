@@ -164,11 +164,15 @@ namespace BelveRel.Tests
             using var host = new Host().Start(Walled(
                 E("Portal/StatisticLoader", 7, 0, 0) +
                 E("Portal/ChallengeWindow", 8, 40, 150, "enabled=\"true\" challengeID=\"CC_PORTAL_CHALLENGE_PEL\" description=\"CH_D\" goaltype=\"Nothing\" condition=\"Nothing\" goal=\"0\" textureCompleted=\"decals/x\" textureLocked=\"decals/y\" showOrder=\"1\"", "<values name=\"CH_PEL\"/>") +
-                E("Portal/Pellet", 3, 60, 100, "direction=\"Left\"") + E("Portal/PelletGet", 4, 200, 100, "direction=\"Left\"")));
+                E("Portal/Pellet", 3, 60, 100, "direction=\"Left\"") + E("Portal/PelletGet", 4, 200, 100, "direction=\"Left\"") +
+                E("Portal/ChallengeWindow", 5, 250, 150, "enabled=\"true\" challengeID=\"C10\" showOrder=\"10\"") + E("Portal/ChallengeWindow", 6, 280, 150, "enabled=\"true\" challengeID=\"C2\" showOrder=\"2\"")));
             host.Run("120");
             var ui = Find(host, "PortalStatisticUI");
             var window = Find(host, "ChallengeWindowUI");
             Assert.Equal("????????", Get(window, "name"));
+            // The challenges page lists them by showOrder as numbers: 10 after 2.
+            Assert.Equal(new object[] { "CC_PORTAL_CHALLENGE_PEL", "C2", "C10" },
+                ((System.Collections.IList)Call(host, "PortalStatisticController", "GetChallengesAll")).Cast<object>().Select(c => Get(c, "GetID")));
             Assert.Contains("[dump] BelveRelSaveData.PortalCompletedChallenges = [CC_PORTAL_CHALLENGE_PEL]", EndLines(host));
             Assert.Contains("[added] ChallengePopupUI (0,0)", host.Lines);
             Assert.Equal(1, Get(ui, "completed_challenges"));
