@@ -36,8 +36,12 @@ internal class PortalControllerAimEntity : PortalAimEntity
 	public override void Removed(Scene scene)
 	{
 		base.Removed(scene);
-		// Turned off on removal so the slow motion cannot outlive the entity.
+		// Turned off on removal so neither the slow motion nor the player lock taken while aiming
+		// can outlive the entity.
 		timeRateModifier.Enabled = false;
+		if (is_move_blocked){
+			Methods.PlayerLock(player, false);
+		}
 	}
 	public override void Update(){
 		// 前置判断
