@@ -51,6 +51,9 @@ namespace BelveRel.Tests
                 Assert.Contains("[added] PortalCustom (40,20)", host.Lines);
                 host.Run("1 at=150,168\n1 PortalColorSwitch\n1\n5 PortalShot up\n1\n40");
                 Assert.Equal(new[] { true, false }, All(host, "PortalCustom").Select(p => (bool)Get(p, "isBlue")));
+                // Switching the controls in the menu while aiming on the ground leaves her free.
+                host.Run("10 PortalShot\n1 PortalShot menu=PortalControls,Mouse\n2");
+                Assert.False(((Celeste.Player)Find(host, "Player")).StateMachine.Locked);
             }
             using (var host = new Host().Start(Walled(triggers: Weapon.Replace("PortalBlue", "Lemon"))))
             {
