@@ -17,8 +17,7 @@ internal class PortalMouseAimEntity : PortalAimEntity
 	}
 	public override void Update(){
 		// 前置判断
-		if (player == null){
-			// Unlike the gamepad aim, this stays alive while the player is dead.
+		if (player == null || player.Dead){
 			RemoveSelf(); return;
 		}
 		if (timer_color > 0){
