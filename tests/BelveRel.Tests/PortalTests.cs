@@ -39,6 +39,11 @@ namespace BelveRel.Tests
             Assert.Contains("[added] PortalCustom (300,160)", host.Lines);
             Assert.Equal(new[] { true, false }, All(host, "PortalCustom").Select(p => (bool)Get(p, "isBlue")));
             Assert.Equal(2, Session(host, "PortalsCountRoom"));
+            // Clicks while she is dead fire nothing.
+            ((Celeste.Player)Find(host, "Player")).Die(Vector2.Zero);
+            int dead = host.Lines.Count;
+            host.Run("1 lclick\n1\n1 rclick\n5");
+            Assert.DoesNotContain(host.Lines.Skip(dead), l => l.StartsWith("[added] PortalBullet"));
         }
 
         [Fact]
