@@ -30,8 +30,7 @@ internal class HelpCustomChooseDialogue
         this.y = y;
         this.max_dx = max_dx;
         this.is_choosen = is_choosen;
-        // Starts at 0.7 when not chosen, but SetChoosen(false) dims to 0.5.
-        alpha = is_choosen ? 1f : 0.7f;
+        alpha = is_choosen ? 1f : 0.5f;
     }
     public void SetChoosen(bool value)
     {
@@ -53,8 +52,7 @@ internal class HelpCustomChooseDialogue
     }
     public void Render(float alpha_back = 1f)
     {
-        // alpha_back scales the border's size here but its colour in the other two draws.
-        texture_border.Draw(new Vector2(x + dx, y), Vector2.Zero, Color.White * alpha, 0.7f * alpha_back);
+        texture_border.Draw(new Vector2(x + dx, y), Vector2.Zero, Color.White * alpha * alpha_back, 0.7f);
         // Face and text sit at fixed offsets from the sliding origin: (80, 80) and (340, 110).
         texture_face.Draw(new Vector2(x + dx + 80f, y + 80f), Vector2.Zero, Color.White * alpha * alpha_back, 0.8f);
         ActiveFont.Draw(text, new Vector2(x + dx + 340f, y + 110f), Vector2.Zero, Vector2.One, Color.White * alpha * alpha_back);
