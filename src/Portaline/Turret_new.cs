@@ -247,7 +247,7 @@ namespace Celeste.Mod.BelveRel.Portaline {
         public override bool Die() {
             bool die = base.Die();
             if (die) {
-                PortalStatisticController.ChallengesAddValue(level.Session, "DestroyedTurrets", 1);
+                if (turret_state != TurretState.AfterDeactivating) { PortalStatisticController.ChallengesAddValue(level.Session, "DestroyedTurrets", 1); }
                 Audio.Play("event:/portal/turrets/voice/turret_fizzler_1");
             }
             return die;
@@ -267,9 +267,7 @@ namespace Celeste.Mod.BelveRel.Portaline {
             if (delta.Length() > radius) { return false; }
 
             float angle_to_player = Calc.Angle(delta);
-            // Step direction comes from angle_shoot, not angle_direction, which the loop condition
-            // compares against.
-            for (int i = 0; Math.Abs(angle_direction - angle_to_player) >= 3.77 && i < 10; angle_to_player += Math.Sign(angle_shoot - angle_to_player) * 6.2832f, i++) ;
+            for (int i = 0; Math.Abs(angle_direction - angle_to_player) >= 3.77 && i < 10; angle_to_player += Math.Sign(angle_direction - angle_to_player) * 6.2832f, i++) ;
             if (angle_to_player < angle_direction - scatter || angle_to_player > angle_direction + scatter) { return false; }
             // Stored only when the player is inside the cone; outside it the last seen angle
             // stays.
