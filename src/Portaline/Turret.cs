@@ -217,7 +217,7 @@ namespace Celeste.Mod.BelveRel.Portaline
 
                     if (state_timer <= 0)
                     {
-                        // Counts the turret as destroyed; Die counts it too.
+                        // Counts the turret as destroyed; Die does not count it again.
                         PortalStatisticController.ChallengesAddValue(level.Session, "DestroyedTurrets", 1);
                         SoundController.PlaySound(SoundController.MASS_VOICE_TURRET_DISABLED);
                         SetState(TurretState.AfterDeactivating, 0.0f);
@@ -277,7 +277,7 @@ namespace Celeste.Mod.BelveRel.Portaline
             bool result = base.Die();
             if (result)
             {
-                PortalStatisticController.ChallengesAddValue(level.Session, "DestroyedTurrets", 1);
+                if (turret_state != TurretState.AfterDeactivating) PortalStatisticController.ChallengesAddValue(level.Session, "DestroyedTurrets", 1);
                 Audio.Play("event:/portal/turrets/voice/turret_fizzler_1");
             }
             return result;
