@@ -191,6 +191,12 @@ namespace BelveRel.Tests
                 host.Run($"1 at={(int)turret.X - 50},168\n60");
                 Assert.True(Has(host, "[death] Player"));
             }
+            // Spun round a full turn by a lemon, a turret whose shot angle is still the first one sees a player in its cone.
+            using (var host = Start(E("Turret_new", 69, 162, "radius='40'"), E("WeaponSetTrigger", 0, 0, "width='40' height='184' leftClick='Lemon'")))
+            {
+                host.Run("5\n1 PortalShot\n150\n1 at=230,168\n10");
+                Assert.True(Has(host, "[audio] event:/portal/turrets/alarm"));
+            }
         }
 
         [Fact]
@@ -201,6 +207,16 @@ namespace BelveRel.Tests
                 host.Run("90");
                 Assert.True(Has(host, "[audio] event:/portal/turrets/voice/turret_fizzler_1") && Has(host, "[removed] Turret "));
             }
+            // Knocked over, a turret is counted as it shuts down, and not again when a grill then fizzles it.
+            foreach (var t in new[] { "Turret", "Turret_new" })
+                using (var host = Start(E(t, 30, 162, "left='false'") + E("FieldAntiExpropriation_new", 0, 160, "width='320' height='8' signalsGet='z'") +
+                    E("ChallengeWindow", 280, 40, "enabled='true' challengeID='dt' goaltype='DestroyedTurrets'"),
+                    T("SignalSendTrigger", 0, "signalSend='z' coversScreen='true' flagOnly='f'")))
+                {
+                    host.Run("1 flag=PORTAL_START_CHALLENGE_dt\n8 grab right\n200\n1 flag=f\n40");
+                    Assert.True(Has(host, "[audio] event:/portal/turrets/voice/turret_disabled") && Has(host, "[audio] event:/portal/turrets/voice/turret_fizzler_1"));
+                    Assert.Equal(1, host.Runner.Level.Session.GetCounter("dt"));
+                }
             using (var host = Start(E("TurretCompanion", 100, 120) +
                 E("FieldAntiExpropriation_new", 90, 150, "width='20' height='8' active='true'")))
             {
