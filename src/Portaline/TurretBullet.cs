@@ -59,10 +59,9 @@ class TurretBullet : Entity {
             level.ParticlesFG.Emit(FinalBossShot.P_Trail, Center, Color.Red);
         }
 
-        // RemoveSelf does not stop this frame's Update, so the solid and cube checks below still
-        // run once after this.
         if (!level.IsInBounds(this) || list_destroy_triggers.Exists(t => t.CollidePoint(Center))) {
             RemoveSelf();
+            return;
         }
 
 
