@@ -180,6 +180,13 @@ namespace BelveRel.Tests
                 host.Run("90");
                 Assert.True(Has(host, "[added] TurretBullet") && !Has(host, "[death]") && !Has(host, "[added] LifeUI"));
             }
+            // A shot the trigger takes does not also crack the glass it is in.
+            using (var host = Start(E("Turret", 100, 162, "scatter='0.02' scatterBullets='0'") + E("FieldGlass", 90, 100, "width='8' height='68'"),
+                E("TurretShotDestroyTrigger", 80, 0, "width='40' height='184'")))
+            {
+                host.Run("150");
+                Assert.True(Has(host, "[removed] TurretBullet") && !Has(host, "[removed] FieldGlass"));
+            }
             // Thrown left under a low ceiling, a turret settles tilted; its laser and bullets still go at the player.
             string room = Host.Room("a-00", E("Turret", 100, 162, "left='false' scatterBullets='0'"));
             int ceiling = room.IndexOf("<solids>") + 8 + 17 * 41;
