@@ -35,10 +35,9 @@ namespace Celeste.Mod.BelveRel.Portaline
                 if (turret.CollideRect(rect))
                 {
                     turret.SetCheckBounds(false);
-                    // RemoveSelf is deferred, so if several turrets overlap in the same frame,
-                    // several cutscenes are added.
                     SceneAs<Level>().Add(new CS_A15_TurretCompanionFinal(turret, is_happy_ending));
                     RemoveSelf();
+                    break;
                 }
             }
         }
