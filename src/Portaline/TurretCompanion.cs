@@ -148,6 +148,7 @@ namespace Celeste.Mod.BelveRel.Portaline {
                     is_lost = true;
                     is_found = false;
                     timer_player_lost = 0;
+                    period_player_lost = 3.2f + Calc.NextFloat(Methods.GetRandomizer(), 1.6f);
 
                     if (!is_silent) {
                         SoundController.PlaySound(SoundController.MASS_VOICE_TURRET_COMPANION_PLAYERLOST);
@@ -163,8 +164,7 @@ namespace Celeste.Mod.BelveRel.Portaline {
                 }
                 if (is_lost && !is_found && !is_silent) {
                     timer_player_lost += Engine.DeltaTime;
-                    // period_player_lost starts at 0, so the first repeat line plays on the next
-                    // frame; later repeats come every 3.2 to 4.8 seconds.
+                    // Repeats come every 3.2 to 4.8 seconds.
                     if (timer_player_lost >= period_player_lost) {
                         timer_player_lost = 0;
                         period_player_lost = 3.2f + Calc.NextFloat(Methods.GetRandomizer(), 1.6f);
