@@ -236,6 +236,12 @@ namespace BelveRel.Tests
                 host.Run("5");
                 Assert.True(Has(host, "[cutscene] start CS_A15_TurretCompanionFinal") && Has(host, "[cutscene] start CS_A15_TurretCompanionSilent"));
             }
+            // A companion far from the player says one lost line; the next waits a full period.
+            using (var host = Start(E("TurretCompanion", 300, 160)))
+            {
+                host.Run("60");
+                Assert.Equal(1, Lines(host, "[audio]"));
+            }
             // Two companions in the final trigger at once start one scene.
             using (var host = Start(E("TurretCompanion", 100, 160) + E("TurretCompanion", 104, 160), E("TurretCompanionFinalTrigger", 90, 140, "width='20' height='28'")))
             {
