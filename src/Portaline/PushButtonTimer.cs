@@ -50,12 +50,10 @@ namespace Celeste.Mod.BelveRel.Portaline
                 {
                     if(is_show_time)
                     {
-                        // The base Deactivate plays the same sound, so it plays twice at timeout.
                         talk_component.SetText("X", false); //Нужно, чтобы сечение таймера исчезло
                     }
                     talk_component.GetUI.SetFixed(false);
 
-                    Audio.Play("event:/portal/Button Arm");
                     Deactivate();
                     return;
                 }
