@@ -107,6 +107,8 @@ namespace BelveRel.Tests
             Assert.Equal(new[] { "pt (on) reached 1", "pt (off) reached 1" }, Sent(host));
             // Ticks at 2.25, 1.5, 1 and 0.5 s left.
             Assert.Equal(4, Lines(host, "[audio] event:/portal/Button TickTock"));
+            // One arm sound on the press and one at the timeout.
+            Assert.Equal(2, Lines(host, "[audio] event:/portal/Button Arm"));
         }
 
         [Fact]
