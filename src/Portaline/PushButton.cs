@@ -40,10 +40,8 @@ namespace Celeste.Mod.BelveRel.Portaline
             }
             if (data.Bool("top", false))
             {
-                // Setting this replaces any horizontal flip, so top and not-left cannot both
-                // apply.
-                image_press.Effects = SpriteEffects.FlipVertically;
-                image_idle.Effects = SpriteEffects.FlipVertically;
+                image_press.Effects |= SpriteEffects.FlipVertically;
+                image_idle.Effects |= SpriteEffects.FlipVertically;
             }
         }
 
