@@ -18,8 +18,8 @@ namespace Celeste.Mod.BelveRel.Portaline
         public override void OnEnter(Player player)
         {
             is_active = true;
-            // The hook is global to all players until it is taken off, so OnLeave or Removed must
-            // pair with this.
+            // The hook is global to all players until it is taken off, so OnLeave, Removed or
+            // SceneEnd must pair with this.
             On.Celeste.Player.WallJumpCheck += onPlayerWallJumpCheck;
         }
 
@@ -34,6 +34,16 @@ namespace Celeste.Mod.BelveRel.Portaline
             base.Removed(scene);
             // Removed can come while the player is still inside, for example on a room change;
             // without this the hook would stay attached.
+            if (is_active)
+            {
+                On.Celeste.Player.WallJumpCheck -= onPlayerWallJumpCheck;
+                is_active = false;
+            }
+        }
+
+        public override void SceneEnd(Scene scene)
+        {
+            base.SceneEnd(scene);
             if (is_active)
             {
                 On.Celeste.Player.WallJumpCheck -= onPlayerWallJumpCheck;
