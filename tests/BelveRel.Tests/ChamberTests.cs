@@ -318,7 +318,8 @@ namespace BelveRel.Tests
         {
             string wall = Host.Room("a-00", triggers: E("BelveRel/WallJumpCancelTrigger", 0, 0, "width='80' height='184'"));
             wall = wall.Replace(new string('0', 40) + "\n", new string('0', 10) + "1" + new string('0', 29) + "\n").Replace("x=\"16\"", "x=\"70\"");
-            foreach (bool cancel in new[] { false, true })
+            // The last run shows the hook was given back when the level before ended with the player inside.
+            foreach (bool cancel in new[] { false, true, false })
                 using (var host = new Host().Start(cancel ? wall : wall.Replace("BelveRel/WallJumpCancelTrigger", "Nothing")))
                 {
                     host.Run("10 right\n1 right jump\n3 right\n1 right jump");
