@@ -56,7 +56,9 @@ class ExplosiveLemon : Actor
     {
         base.Update();
 
-        MoveH(speed.X * Engine.DeltaTime, onCollideWall);
+        // A wall hit has exploded the lemon, so it does not move on into the floor as well.
+        if (MoveH(speed.X * Engine.DeltaTime, onCollideWall))
+            return;
         MoveV(speed.Y * Engine.DeltaTime, onCollideWall);
 
         // Gravity of 200 px/s² is applied after the move, so it affects the next frame.
