@@ -289,6 +289,14 @@ namespace BelveRel.Tests
                 Assert.Contains("[audio] event:/mitaro/error", host.Lines);
                 Assert.Equal(new[] { "CrystalStaticSpinner" }, host.Lines.Where(l => l.StartsWith("[removed] C")).Select(l => l.Split(' ')[1]));
             }
+            // A lemon meeting a wall and the floor in one frame explodes once.
+            string corner = Host.Room("a-00", triggers: E("WeaponSetTrigger", 0, 0, "width='40' height='184' leftClick='Lemon'"));
+            int tile = corner.IndexOf("<solids>") + 8 + 20 * 41 + 9;
+            using (var host = new Host().Start(corner.Remove(tile, 1).Insert(tile, "1").Replace("x=\"16\"", "x=\"22\"")))
+            {
+                host.Run("5\n1 PortalShot\n40");
+                Assert.Equal(1, Lines(host, "[audio] event:/new_content/game/10_farewell/puffer_splode"));
+            }
             using (var host = Start(
                 E("BelveRel/HelpyRobot", 100, 60, "width='64' height='16' signalSendOnFinish='hf'") + E("BelveRel/HelpyShot", 200, 20, "helpyRobotTrace='true'") +
                 E("PushButtonSpecial", 20, 160, "command='fusion_genshot_right' talkType='#ignore'") +
