@@ -99,7 +99,7 @@ namespace Celeste.Mod.BelveRel.Portaline
                 if(shot != null)
                 {
                     Activate();
-                    shot.GetParent.ShotCatched();
+                    shot.GetParent?.ShotCatched();
                     // The shot is parked 3 pixels outward from the centre.
                     shot.Catch(Center - 3 * direction);
                 }
