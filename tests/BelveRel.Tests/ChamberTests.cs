@@ -312,6 +312,13 @@ namespace BelveRel.Tests
                 host.Run("90");
                 Assert.True(Has(host, "[death] Player"));
             }
+            // A Helpy pellet has no launcher to tell, and a catcher still takes it.
+            using (var host = new Host().Start(Host.Room("a-00", E("BelveRel/HelpyRobot", 100, 152, "width='64' height='16'") +
+                E("PelletGet", 188, 155, "direction='Left' signalSend='pg'")).Replace("x=\"16\"", "x=\"200\"")))
+            {
+                host.Run("30");
+                Assert.Equal(new[] { "pg (on) reached 0" }, Sent(host));
+            }
             using (var host = Start(E("BelveRel/HelpyRobot", 100, 152, "width='64' height='16'")))
             {
                 host.Run("30");
