@@ -187,8 +187,10 @@ namespace Celeste.Mod.BelveRel.Portaline
             foreach (PelletShotBarrier pelletShotBarrier in level.Tracker.GetEntities<PelletShotBarrier>())
             {
                 // Barriers are non-collidable solids, so they are tested by rectangle here. A
-                // vertical barrier flips X and a horizontal one flips Y.
-                if (base.CollideRect(pelletShotBarrier.GetRectangle))
+                // vertical barrier flips X and a horizontal one flips Y, only in a frame in which
+                // the pellet still moves toward the barrier's middle.
+                Rectangle r = pelletShotBarrier.GetRectangle;
+                if (base.CollideRect(r) && (pelletShotBarrier.isVertical ? (r.Center.X - Center.X) * Speed.X > 0 : (r.Center.Y - Center.Y) * Speed.Y > 0))
                 {
                     pelletShotBarrier.AddAlpha();
                     if (pelletShotBarrier.isVertical)
