@@ -255,6 +255,12 @@ namespace BelveRel.Tests
         [Fact]
         public void PelletsBounceBreakBlocksAndReachTheirCatcher()
         {
+            // A slow pellet turns back off a barrier once instead of sticking in it.
+            using (var slow = Start(E("Pellet", 40, 60, "direction='Left' shotSpeed='30' period='4'") + E("PelletShotBarrier", 100, 40, "width='8' height='40' vertical='true'")))
+            {
+                slow.Run("250");
+                Assert.True(Has(slow, "[removed] PelletShot (2"));
+            }
             using var host = Start(
                 E("Pellet", 40, 120, "direction='Left'") + E("PelletGet", 280, 120, "direction='Left' signalSend='p1'") +
                 E("Door", 200, 156, "signalsGet='p1'") + E("PelletDisplay", 30, 100) +
