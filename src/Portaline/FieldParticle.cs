@@ -65,12 +65,12 @@ namespace Celeste.Mod.BelveRel.Portaline
                 alpha_del -= Math.Sign(alpha_del) * ALPHA_DEL_DEL * Engine.DeltaTime;
 
                 // Snaps when the remaining change is under one frame's step, so alpha never
-                // overshoots; it is then forced to 1 and held for 0.1 to 0.4 s.
+                // overshoots; it then lands on its target and is held for 0.1 to 0.4 s.
                 if (Math.Abs(alpha_del) < ALPHA_DEL_DEL * Engine.DeltaTime)
                 {
                     alpha_delay = 0.1f + Calc.NextFloat(Calc.Random, 0.3f);
+                    alpha += alpha_del;
                     alpha_del = 0;
-                    alpha = 1;
                 }
             }
             else
