@@ -108,10 +108,10 @@ class PelletUpgraded : Pellet
         if (is_show_rect)
         {
             rect_timer += Engine.DeltaTime;
-            // Once rect_timer passes 0.02 it is never reset, so from then on the strip moves 6
-            // pixels every frame rather than every 0.02 s.
+            // The strip moves 6 pixels every 0.02 s.
             if (rect_timer >= 0.02f)
             {
+                rect_timer -= 0.02f;
                 rect_position += 6;
             }
         }
