@@ -75,8 +75,7 @@ namespace Celeste.Mod.BelveRel.Celestris
                                 return;
                             case "Random":
                                 current_letter = MASS_LETTERS_POSSIBLE[Methods.GetRandomizer().Next(0, MASS_LETTERS_POSSIBLE.Length)];
-                                // Random spin shows six glyphs per letter, but spin_counter is
-                                // never reset, so later letters settle after a single step.
+                                // Random spin shows six glyphs per letter.
                                 if (++spin_counter < 6) break;
                                 GotoNextLetter();
                                 return;
@@ -129,6 +128,7 @@ namespace Celeste.Mod.BelveRel.Celestris
                     current_letter = ' ';
                     break;
                 case "Random":
+                    spin_counter = 0;
                     current_letter = MASS_LETTERS_POSSIBLE[Methods.GetRandomizer().Next(0, MASS_LETTERS_POSSIBLE.Length)];
                     break;
                 case "Immediately":
