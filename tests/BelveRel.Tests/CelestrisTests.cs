@@ -134,6 +134,12 @@ namespace BelveRel.Tests
                 host.Run("150");
                 Assert.Equal(6, Get(Find(host, "CelestrisMatrixPanel"), "count_letters"));
             }
+            // A Random spin shows six glyphs, a step each 4 frames, for every letter: two letters stand after 60 frames.
+            using (var host = Start(Grid + "/>" + E("CelestrisMatrixPanel", "x='16' y='16' width='64' height='32' text='ARCADE' spinType='Random'")))
+            {
+                host.Run("60");
+                Assert.Equal(2, Get(Find(host, "CelestrisMatrixPanel"), "count_letters"));
+            }
         }
 
         [Fact]
