@@ -22,14 +22,14 @@ internal class CS_Celestris_D23 : CutsceneEntity {
         Add(new Coroutine(Cutscene(level)));
 
         entity_inflation = level.Entities.FindFirst<CelestrisInflationEntity>();
-        // Start points are frozen before they are read, so the count tallied below cannot change
-        // during the scene.
+        // Start points are read here, so a skipped scene pays them too, and then frozen, so the
+        // count tallied below cannot change during the scene.
+        count_points = entity_inflation.GetStartPoints;
         entity_inflation.DeactivateStartPoints();
     }
 
     private IEnumerator Cutscene(Level level) {
         GameController.SetGameState(GameStateEnum.Paused);
-        count_points = entity_inflation.GetStartPoints;
         while (!Methods.PlayerCanMove(player)) {
             yield return 0.1f;
         }
@@ -38,11 +38,10 @@ internal class CS_Celestris_D23 : CutsceneEntity {
         player.Facing = Facings.Right;
         yield return Textbox.Say("CC_EVIDENCE02_CELESTRIS_D23");
 
-        // Example: 60 points pays 25, 25, 25, or 75 in total, because the last step is not
-        // clamped.
+        // Example: 60 points pays 25, 25, 10: the last step pays what is left.
         while (count_points > 0) {
             Audio.Play("event:/ui/postgame/death_count");
-            GameController.AddPoints(25);
+            GameController.AddPoints(System.Math.Min(25, count_points));
             count_points -= 25;
             yield return 0.03f;
         }
