@@ -69,11 +69,11 @@ internal class CS_Celestris_C04 : CutsceneEntity {
 
         yield return Textbox.Say("CC_EVIDENCE02_CELESTRIS_C04B");
 
-        // Example: 50 points pays 20, 20, 20, or 60 in total. The last step can overshoot, and
-        // count_points then drops below zero.
+        // Example: 50 points pays 20, 20, 10: the last step pays what is left, and count_points
+        // then drops below zero.
         while (count_points > 0) {
             Audio.Play("event:/ui/postgame/death_count");
-            GameController.AddPoints(20);
+            GameController.AddPoints(System.Math.Min(20, count_points));
             count_points -= 20;
             yield return 0.03f;
         }
