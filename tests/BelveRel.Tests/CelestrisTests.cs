@@ -196,6 +196,18 @@ namespace BelveRel.Tests
         }
 
         [Fact]
+        public void TheTallyScenesPayExactlyTheStartPointsAndASkippedD23PaysThemToo()
+        {
+            // Steps of 25 and of 20; a retry, with the scene's flag set, skips D23.
+            foreach (var (name, points, script) in new[] { ("D23", 60, Confirms), ("D23", 60, "1 flag=CS_Celestris_D23\n5"), ("C04", 50, Confirms) })
+            {
+                using var host = Start(Grid + "/>" + E("CelestrisInflationEntity", $"x='200' y='40' gameStartPoints='{points}' pointsDecreasePerSecond='0'"), Trigger("CS_Celestris_" + name));
+                host.Run(script);
+                Assert.Contains($"[dump] BelveRelSession.CelestrisCurrentPoints = {points}", Dump(host));
+            }
+        }
+
+        [Fact]
         public void TheBatteryDoorFillsWithTheGoalAndBurstsWhileSeekersAndTheBreakSoundFollowTheMap()
         {
             using var host = Start(Grid + "goal='2' goalEvent='BatteryDoorOpen'/>" + Squares + E("BatteryDoor", "x='280' y='120' width='16' height='48'") +
