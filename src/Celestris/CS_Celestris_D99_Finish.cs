@@ -107,6 +107,12 @@ namespace Celeste.Mod.BelveRel.Celestris
 
         public override void OnEnd(Level level)
         {
+            // A scene skipped before the berry was moved still hands it to the player.
+            Strawberry strawberry = level.Entities.FindAll<Strawberry>().Find(t => { return t.Moon; });
+            if (strawberry != null && !strawberry.Follower.HasLeader)
+            {
+                player.Leader.GainFollower(strawberry.Follower);
+            }
             /// Bye bye.
             level.OnEndOfFrame += delegate
             {
