@@ -292,6 +292,16 @@ namespace BelveRel.Tests
         }
 
         [Fact]
+        public void AMoonberryFinishSkippedAtOnceStillCarriesTheMoonBerryIntoTheNextRoom()
+        {
+            using var host = new Host().Start(Host.Room("a-00", Grid + "goal='10' gameType='Points' goalEvent='SpecialCutscene_MoonberryBattle'/>" + Squares +
+                "<entity name='strawberry' id='6' x='60' y='100' moon='true'/>") + Host.Room("b-00d", x: 320));
+            host.Run("30\n1 pause\n60");
+            Assert.Contains("[cutscene] end CS_Celestris_D99_Finish (skipped)", host.Lines);
+            Assert.Single(host.Runner.Level.Session.Strawberries);
+        }
+
+        [Fact]
         public void AOneColumnEndlessGridKeepsItsPointsOutOfTheTotalsAndASkippedTutorialClearsItsArrows()
         {
             using (var host = Start(Grid.Replace("'32'", "'16'") + "gameType='Endless'/>" + E("CelestrisInflationEntity", "x='200' y='40' gameStartPoints='20'")))
