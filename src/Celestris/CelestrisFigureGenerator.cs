@@ -165,10 +165,10 @@ internal class CelestrisFigureGenerator : Entity
                 if (timer_create >= period_create)
                 {
                     timer_create = 0;
-                    // Spawn period shrinks by period_create_del each spawn; it can undershoot
-                    // periodCreateMin by up to one step, e.g. 1.2, 0.5, min 1.0 goes 1.2 to 0.7.
+                    // Spawn period shrinks by period_create_del each spawn and stops at
+                    // periodCreateMin, e.g. 1.2, 0.5, min 1.0 goes 1.2 to 1.0.
                     if (period_create_del > 0 && period_create > period_create_min)
-                        period_create -= period_create_del;
+                        period_create = Math.Max(period_create - period_create_del, period_create_min);
                     CreateFigure();
                 }
                 break;
