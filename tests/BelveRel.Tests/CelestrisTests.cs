@@ -187,6 +187,12 @@ namespace BelveRel.Tests
                 Assert.Equal("30.0", Get(All(host, "CelestrisParamLabel").Single(), "text"));
                 Assert.Contains("[dump] BelveRelSaveData.CelestrisCompletionFlags = [TwoLines]", Dump(host));
             }
+            // A timed generator's spawn period shrinks by its step down to its minimum, 1.2 to 1.0, and no further.
+            using (var host = Start(Grid + "goal='100'/>" + Squares.Replace("/>", " generateType='OnTimer' periodCreate='1.2' periodCreateDel='0.5' periodCreateMin='1'/>")))
+            {
+                host.Run("150");
+                Assert.Equal(1f, Get(Find(host, "CelestrisFigureGenerator"), "period_create"));
+            }
             using (var host = Start(Grid + "gameType='Points' goal='1000'/>" + E("CelestrisInflationEntity", "x='200' y='40' gameStartPoints='20'")))
             {
                 host.Run("200");
