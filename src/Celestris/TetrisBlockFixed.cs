@@ -115,8 +115,8 @@ namespace Celeste.Mod.BelveRel.Celestris
             if ( !this.is_indestructible )
             {
                 base.Destroy();
-                // Grid removal happens even while the block still has lives left.
-                if ( !this.is_separative && this.grid != null ) { this.grid.RemoveBlock( this ); this.grid.CreateTilegrid(); }
+                // The block leaves the grid once it is destroyed, separative or not.
+                if ( this.is_destroyed && this.grid != null ) { this.grid.RemoveBlock( this ); this.grid.CreateTilegrid(); }
             }
         }
 
@@ -131,9 +131,6 @@ namespace Celeste.Mod.BelveRel.Celestris
                 BelveRelModule.Instance.Session.CelestrisTotalBlocksDestroyedRefill += 1;
                 GameController.AddCountUsedRefills();
                 DashRefillBlockDestroy.DecreaseDashCount( 1 );
-                // Removed from the grid before Destroy, so a block with lives left also leaves the
-                // grid here.
-                if ( this.grid != null ) { this.grid.RemoveBlock( this ); this.grid.CreateTilegrid(); }
                 Destroy();
                 return DashCollisionResults.Ignore;
             }
