@@ -173,6 +173,19 @@ namespace BelveRel.Tests
         }
 
         [Fact]
+        public void AFixedBlockKeepsItsCellWhileItHasLivesAndFreesItOnceDestroyed()
+        {
+            // The left bottom cell: a breaking dash takes the block's one life, so the square lands on it and not in its cell,
+            // while a separative block broken by the nail lets the square land on the floor.
+            foreach (var (block, script, floor) in new[] { ("lifes='1' separative='false'", "1 at=130,168\n5\n1 right dash\n200", false), ("", "1 at=136,168\n5\n1 SwingButton\n200", true) })
+            {
+                using var host = Start(Grid + "/>" + E("TetrisBlockFixed", $"x='144' y='152' width='16' height='16' {block}") + E("DashRefillBlockDestroy", "x='120' y='150'") + Squares.Replace("0.05", "0.2"));
+                host.Run("2\n" + script);
+                Assert.Equal(floor, host.Lines.Contains("[removed] TetrisBlockFigure (144,152)"));
+            }
+        }
+
+        [Fact]
         public void LineCountsSpeedUpTheFallAndRevealTheBerryWhileInflationDebtEndsTheGame()
         {
             using (var host = Start(Grid + "goal='100'/>" + Squares + E("CelestrisDifficultyIncreaseEntity", "x='0' y='0' line0='2' speed0='30'") +
