@@ -155,6 +155,7 @@ namespace Celeste.Mod.BelveRel.Celestris
 			level.Session.SetFlag("CS_Fusion_Intro2_ArrowsTop", false);
 
 			GameController.SetGameState(GameStateEnum.Normal);
+			level.CameraLockMode = Level.CameraLockModes.None;
 			// Refills are forced visible and collidable even if skipped before the reveal loop.
 			foreach (DashRefillBlockDestroy entity in this.list_refills)
 			{
