@@ -336,6 +336,14 @@ namespace BelveRel.Tests
                 Assert.Equal("[flag] cleared CS_Fusion_Intro2_ArrowsBottom", host.Lines.Last(l => l.StartsWith("[flag]")));
                 Assert.Contains("[cutscene] end CS_Celestris_A05 (skipped)", host.Lines);
             }
+            // Skipped while the camera is held up on the arrows, it leaves the camera free.
+            using (var host = Start(Grid + "/>" + Squares + E("CelestrisNextFigures", "x='240' y='24'"), Trigger("CS_Celestris_A05")))
+            {
+                host.Run("60\n1 confirm\n60\n1 confirm\n60\n1 confirm\n120");
+                Assert.Equal("[flag] set CS_Fusion_Intro2_ArrowsTop", host.Lines.Last(l => l.StartsWith("[flag]")));
+                host.Run("1 pause\n60");
+                Assert.Equal(Celeste.Level.CameraLockModes.None, host.Runner.Level.CameraLockMode);
+            }
         }
     }
 }
