@@ -43,6 +43,11 @@ namespace Celeste.Mod.BelveRel {
             GameController.SetGameState(GameStateEnum.Paused);
         }
 
+        public override void Removed(Scene scene) {
+            base.Removed(scene);
+            if (!is_following) GameController.SetGameState(GameStateEnum.Normal);
+        }
+
 
         public override void Update() {
             base.Update();
