@@ -99,10 +99,19 @@ namespace BelveRel.Tests
         public void AChaserRemovedBeforeSheFollowsGivesTheGameBack()
         {
             // The player stands in the spawn trigger, then is put outside it before moving, so the chaser never follows.
-            using var host = Start(Grid + "goal='100'/>" + Squares, E("BadelineChaserSpawnTrigger", "x='0' y='100' width='30' height='84'"));
-            host.Run("5\n1 at=100,160\n300");
-            Assert.Contains("[removed] BadelineChaserAngwy (16,184)", host.Lines);
-            Assert.Equal(7, host.Lines.Count(l => l.StartsWith("[removed] TetrisFigure")));
+            using (var host = Start(Grid + "goal='100'/>" + Squares, E("BadelineChaserSpawnTrigger", "x='0' y='100' width='30' height='84'")))
+            {
+                host.Run("5\n1 at=100,160\n300");
+                Assert.Contains("[removed] BadelineChaserAngwy (16,184)", host.Lines);
+                Assert.Equal(7, host.Lines.Count(l => l.StartsWith("[removed] TetrisFigure")));
+            }
+            // So does the boss, spawned and removed at the terminal while the player stands at it.
+            using (var host = Start(Grid + "goal='100'/>" + Squares + E("UbuntuTerminal", "x='40' y='160' windowWidth='900' windowHeight='600'")))
+            {
+                host.Run("20 right\n10\n1 talk\n60\n1 type=spawn badelineboss -x 250 -y 100\\n\n5\n1 type=remove badelineboss\\n\n2 esc\n300");
+                Assert.Contains("[removed] BadelineChaserBoss (250,100)", host.Lines);
+                Assert.True(host.Lines.Count(l => l.StartsWith("[removed] TetrisFigure")) > 2);
+            }
         }
 
         [Fact]
