@@ -151,9 +151,7 @@ namespace Celeste.Mod.BelveRel
                     if (player != null)
                     {
                         Audio.Play("event:/mitaro/baddy_shot_standart");
-                        // The direction is measured from Position, while the shots start from
-                        // Center.
-                        Vector2 norm = Vector2.Normalize(player.Center - Position);
+                        Vector2 norm = Vector2.Normalize(player.Center - this.Center);
                         for (int j = 0; j < 4; j++)
                         {
                             level.Add(new BossShot(this.Center, 360*norm, BulletTypeEnum.PointerViolet));
