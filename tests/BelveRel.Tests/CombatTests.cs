@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Celeste;
+using Microsoft.Xna.Framework;
 using Monocle;
 using Xunit;
 
@@ -155,6 +156,19 @@ namespace BelveRel.Tests
             Assert.True(Count(host, "[added] BossShot") >= before + 8);
             host.Run("1 at=280,160\n2");
             Assert.Null(chaser.Scene);
+        }
+
+        [Fact]
+        public void TheAngryChasersSecondPatternAimsItsVolleysAtThePlayersCentre()
+        {
+            // The player runs two seconds and stops; the chaser, a second behind on the path, fires while still on her way.
+            using var host = Start("", B("BadelineChaserSpawnTrigger", 0, 100, "width='30' height='84' pattern='CCBurritoPathwayPhase02' followTime='1' removeOnLeave='false'"));
+            host.Run("120 right\n50");
+            Vector2 target = host.Runner.Level.Tracker.GetEntity<Player>().Center;
+            var shots = All(host, "BossShot").Where(s => Get(s, "bullet_type").ToString() == "PointerViolet").ToList();
+            Assert.NotEmpty(shots);
+            // Each shot's line passes through the player's centre.
+            Assert.All(shots, s => { Vector2 v = Vector2.Normalize((Vector2)Get(s, "Speed")), d = target - s.Position; Assert.InRange(d.X * v.Y - d.Y * v.X, -1f, 1f); });
         }
 
         [Fact]
