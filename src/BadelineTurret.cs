@@ -122,9 +122,8 @@ namespace Celeste.Mod.BelveRel
             }
 
             if (visuals && rect_alpha > 0.1f) {
-                // The flash fades over about one period. A cooldown of 0 makes this divide by
-                // zero.
-                rect_alpha -= 0.8f * Engine.DeltaTime / period;
+                // The flash fades over about one period, down to the 0.1 resting glow.
+                rect_alpha = Math.Max(0.1f, rect_alpha - 0.8f * Engine.DeltaTime / period);
             }
         }
 
