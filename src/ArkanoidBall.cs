@@ -110,7 +110,9 @@ namespace Celeste.Mod.BelveRel
             }
 
             foreach(BadelineShotBarrier entity in level.Entities.FindAll<BadelineShotBarrier>()){
-                if(CollideRect(entity.GetRectangle)){
+                // Only a frame in which the ball still moves toward the barrier's middle bounces.
+                Rectangle r = entity.GetRectangle;
+                if(CollideRect(r) && (entity.isVertical ? (r.Center.X - Center.X) * Speed.X > 0 : (r.Center.Y - Center.Y) * Speed.Y > 0)){
                     Audio.Play("event:/mitaro/arkanoid_block2");
                     level.ParticlesFG.Emit(FinalBossShot.P_Trail, Center, color_trail);
                     entity.AddAlpha(0.2f);
@@ -312,7 +314,8 @@ namespace Celeste.Mod.BelveRel
                         if(i >= speed_length_static && trace_length == 0) trace_length = i;
                     }else{
                         foreach(BadelineShotBarrier entity in level.Entities.FindAll<BadelineShotBarrier>()){
-                            if(entity.GetRectangle.Contains((int)position.X, (int)position.Y))
+                            Rectangle r = entity.GetRectangle;
+                            if(r.Contains((int)position.X, (int)position.Y) && (entity.isVertical ? (r.Center.X - position.X) * speed.X > 0 : (r.Center.Y - position.Y) * speed.Y > 0))
                             {
                                 if(entity.isVertical) {
                                     speed.X *= -1f;
