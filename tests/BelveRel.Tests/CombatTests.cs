@@ -108,6 +108,12 @@ namespace BelveRel.Tests
             ModType(host, "ArkanoidController").GetField("list_destroyed_blocks", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             host.Run("1 at=32,158\n20\n1 talk\n30 right\n100");
             Saw(host, "[audio] event:/mitaro/arkanoid_block2", "[removed] TempleCrackedBlock (24,160)");
+            // A free ball running right and a little down into the barrier's end bounces once, not on each frame inside it.
+            int before = Count(host, "[audio] event:/mitaro/arkanoid_block2");
+            All(host, "ArkanoidBall").ForEach(b => b.RemoveSelf());
+            host.Runner.Level.Add((Entity)Activator.CreateInstance(ModType(host, "ArkanoidBall"), new Vector2(10, 54), new Vector2(120, 30), false, 45f));
+            host.Run("40");
+            Assert.Equal(before + 1, Count(host, "[audio] event:/mitaro/arkanoid_block2"));
         }
 
         [Fact]
