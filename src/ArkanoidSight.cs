@@ -56,6 +56,7 @@ namespace Celeste.Mod.BelveRel
         public void AddLifetime(float time_seconds)
         {
             ttl += time_seconds;
+            alpha = 1;
         }
 
         public override void Update()
