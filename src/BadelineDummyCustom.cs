@@ -104,10 +104,10 @@ namespace Celeste.Mod.BelveRel {
                 // While no player is there (after a death) the copy would find no one either.
                 if (level.Tracker.GetEntity<Player>() == null) return;
                 is_appeared = false;
-                // The copy is built with the parent constructor, so map dx, dy, facing and depth
-                // go back to their defaults. A parent that has left is not handed on: the copy then
-                // takes the current player in Awake, instead of being replaced again every frame.
-                level.Add(new BadelineDummyCustom(level.Entities.Contains(parent) ? parent : null, Position, move_behaviour, radius, is_moving, is_silent, flag_appear));
+                // The copy keeps the map's dx, dy, facing and depth. A parent that has left is not
+                // handed on: the copy then takes the current player in Awake, instead of being
+                // replaced again every frame.
+                level.Add(new BadelineDummyCustom(level.Entities.Contains(parent) ? parent : null, Position, move_behaviour, radius, is_moving, is_silent, flag_appear) { dx = dx, dy = dy, facing = facing, Depth = Depth });
                 Vanish();
                 return;
             }
