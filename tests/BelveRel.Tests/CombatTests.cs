@@ -178,6 +178,18 @@ namespace BelveRel.Tests
         }
 
         [Fact]
+        public void TheBadelineCopyThatReplacesAMapBadelineAfterADeathKeepsTheMapsOffsetFacingAndDepth()
+        {
+            using var host = Start(B("BadelineDummyCustom", 40, 140, "dx='-40' dy='30' facing='left' depth='5'") + E("spikesUp", 64, 168, "width='8'"), invincible: false);
+            host.Run("60 right\n200");
+            Saw(host, "[audio] event:/char/badeline/disappear");
+            Player player = host.Runner.Level.Tracker.GetEntity<Player>();
+            // Both the map's new Badeline and the copy of the old one hover 40 px ahead of the player and 30 up, facing left.
+            Assert.All(All(host, "BadelineDummyCustom"), d => Assert.True(Vector2.Distance(d.Center, player.Center + new Vector2(40, -30)) < 4 &&
+                ((BadelineDummy)d).Sprite.Scale.X == -1 && d.Depth == 5));
+        }
+
+        [Fact]
         public void D98BossWaitsForThePlayerToMoveThenAttacks()
         {
             using var host = Start(Grid(), Cutscene("CS_Celestris_D98"));
