@@ -33,7 +33,7 @@ namespace Celeste.Mod.BelveRel.Celestris
 
             // The berry room defaults to the target room. The collected check runs only when a
             // room is set and berryID is positive.
-            string berry_room_id = data.Attr("berryRoom", data.Attr("roomID", ""));
+            berry_room_id = data.Attr("berryRoom", data.Attr("roomID", ""));
 			room_id = data.Attr("roomID", "");
 			point_respawn = new Vector2(data.Float("respawnX"), data.Float("respawnY"));
 			berry_id = data.Int("berryID", 0);
@@ -202,9 +202,8 @@ namespace Celeste.Mod.BelveRel.Celestris
 
 		public void OnBerryCollect(EntityID id)
 		{
-            // Only the berry ID number is compared, not the room, so a berry with the same ID in
-            // another room also counts.
-            if (!is_collected && berry_id == id.ID)
+            // The berry's room and ID number are compared together, as in the constructor.
+            if (!is_collected && berry_id == id.ID && berry_room_id == id.Level)
             {
                 is_collected = true;
                 InitializeSprites();
@@ -220,6 +219,7 @@ namespace Celeste.Mod.BelveRel.Celestris
 
 		Vector2 point_respawn;
 		string room_id;
+		string berry_room_id;
 		int berry_id;
 		bool is_collected;
         bool is_teleported;
