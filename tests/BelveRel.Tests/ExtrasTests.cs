@@ -352,11 +352,12 @@ namespace BelveRel.Tests
         [Fact]
         public void TheModuleTellsTheHubTalkersOfACollectedBerry()
         {
+            // The second talker's berry room is its target room, b-00: a berry with the same ID in a-00 is not its own.
             using var host = new Host().Start(Host.Room("a-00", E("strawberry", 5, 40, 160) +
-                E("BelveRel/TeleportTalker", 6, 200, 160, "berryID='5' roomID='b-00'")));
+                E("BelveRel/TeleportTalker", 6, 200, 160, "berryID='5' roomID='b-00' berryRoom='a-00'") + E("BelveRel/TeleportTalker", 7, 260, 160, "berryID='5' roomID='b-00'")));
             Assert.False((bool)Get(Find(host, "TeleportTalker"), "is_collected"));
             host.Run("40 right\n30");
-            Assert.True((bool)Get(Find(host, "TeleportTalker"), "is_collected"));
+            Assert.Equal(new object[] { true, false }, All(host, "TeleportTalker").Select(t => Get(t, "is_collected")));
         }
 
         [Fact]
