@@ -110,9 +110,7 @@ namespace Celeste.Mod.BelveRel
             }
 
             foreach(BadelineShotBarrier entity in level.Entities.FindAll<BadelineShotBarrier>()){
-                // Only a frame in which the ball still moves toward the barrier's middle bounces.
-                Rectangle r = entity.GetRectangle;
-                if(CollideRect(r) && (entity.isVertical ? (r.Center.X - Center.X) * Speed.X > 0 : (r.Center.Y - Center.Y) * Speed.Y > 0)){
+                if(CollideRect(entity.GetRectangle) && entity.IsApproached(Center, Speed)){
                     Audio.Play("event:/mitaro/arkanoid_block2");
                     level.ParticlesFG.Emit(FinalBossShot.P_Trail, Center, color_trail);
                     entity.AddAlpha(0.2f);
@@ -314,8 +312,7 @@ namespace Celeste.Mod.BelveRel
                         if(i >= speed_length_static && trace_length == 0) trace_length = i;
                     }else{
                         foreach(BadelineShotBarrier entity in level.Entities.FindAll<BadelineShotBarrier>()){
-                            Rectangle r = entity.GetRectangle;
-                            if(r.Contains((int)position.X, (int)position.Y) && (entity.isVertical ? (r.Center.X - position.X) * speed.X > 0 : (r.Center.Y - position.Y) * speed.Y > 0))
+                            if(entity.GetRectangle.Contains((int)position.X, (int)position.Y) && entity.IsApproached(position, speed))
                             {
                                 if(entity.isVertical) {
                                     speed.X *= -1f;

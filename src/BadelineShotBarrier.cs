@@ -51,5 +51,13 @@ namespace Celeste.Mod.BelveRel {
         {
             get { return rect; }
         }
+        /// <summary>
+        /// A body stays inside the barrier for several frames. Only a frame in which it still moves
+        /// toward the barrier's middle bounces it.
+        /// </summary>
+        public bool IsApproached(Vector2 point, Vector2 speed)
+        {
+            return is_vertical ? (rect.Center.X - point.X) * speed.X > 0 : (rect.Center.Y - point.Y) * speed.Y > 0;
+        }
     }
 }

@@ -98,11 +98,7 @@ namespace Celeste.Mod.BelveRel {
             }
 
             foreach (var b in level.Entities.FindAll<BadelineShotBarrier>()) {
-                // The shot stays inside the barrier for several frames. Only a frame in which it
-                // still moves toward the barrier's middle flips speed and adds glow.
-                var r = b.GetRectangle;
-                bool approaching = b.isVertical ? (r.Center.X - Center.X) * Speed.X > 0 : (r.Center.Y - Center.Y) * Speed.Y > 0;
-                if (CollideRect(r) && approaching) {
+                if (CollideRect(b.GetRectangle) && b.IsApproached(Center, Speed)) {
                     Audio.Play("event:/mitaro/arkanoid_block2");
                     level.ParticlesFG.Emit(FinalBossShot.P_Trail, Center, particle_color * alpha);
                     b.AddAlpha(0.2f);
