@@ -34,16 +34,17 @@ namespace Celeste.Mod.BelveRel.Portaline
             base.Removed(scene);
             // Removed can come while the player is still inside, for example on a room change;
             // without this the hook would stay attached.
-            if (is_active)
-            {
-                On.Celeste.Player.WallJumpCheck -= onPlayerWallJumpCheck;
-                is_active = false;
-            }
+            ReleaseHook();
         }
 
         public override void SceneEnd(Scene scene)
         {
             base.SceneEnd(scene);
+            ReleaseHook();
+        }
+
+        private void ReleaseHook()
+        {
             if (is_active)
             {
                 On.Celeste.Player.WallJumpCheck -= onPlayerWallJumpCheck;
