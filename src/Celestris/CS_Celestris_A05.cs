@@ -161,6 +161,12 @@ namespace Celeste.Mod.BelveRel.Celestris
 			{
 				entity.Visible = entity.Collidable = true;
 			}
+			// So are the next-figure panel and the labels.
+			this.next_figures.Visible = true;
+			foreach (CelestrisParamLabel entity in level.Entities.FindAll<CelestrisParamLabel>())
+			{
+				entity.Visible = true;
+			}
 			player.StateMachine.Locked = false;
 			player.StateMachine.State = Player.StNormal;
 		}
