@@ -388,8 +388,8 @@ namespace Celeste.Mod.BelveRel.Portaline {
 
                 Add(new DeathEffect(Color.Pink, null));
                 
-                // Only a death during the player-death grace time costs loyalty and plays the
-                // death line; timer_die is then cleared so it happens once.
+                // Only a death before the player-death grace time runs out, such as a squish,
+                // costs loyalty and plays the death line; the grace-time death itself is silent.
                 if (timer_die > 0) {
                     SoundController.PlaySound(SoundController.MASS_VOICE_TURRET_COMPANION_DIE);
                     PortalStatisticController.ChallengesAddValue(level.Session, "TurretCompanionLoyalty", -10);
