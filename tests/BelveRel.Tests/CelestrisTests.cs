@@ -330,7 +330,7 @@ namespace BelveRel.Tests
         }
 
         [Fact]
-        public void AOneColumnEndlessGridKeepsItsPointsOutOfTheTotalsAndASkippedTutorialClearsItsArrows()
+        public void AOneColumnEndlessGridKeepsItsPointsOutOfTheTotalsAndASkippedTutorialClearsItsArrowsAndShowsItsPanel()
         {
             using (var host = Start(Grid.Replace("'32'", "'16'") + "gameType='Endless'/>" + E("CelestrisInflationEntity", "x='200' y='40' gameStartPoints='20'")))
             {
@@ -341,9 +341,13 @@ namespace BelveRel.Tests
             {
                 host.Run("60\n1 confirm\n60\n1 confirm\n60");
                 Assert.Equal("[flag] set CS_Fusion_Intro2_ArrowsBottom", host.Lines.Last(l => l.StartsWith("[flag]")));
+                // A panel still hidden when the scene is skipped before its reveal is shown at the end.
+                Entity panel = host.Runner.Level.Entities.First(e => e.GetType().Name == "CelestrisNextFigures");
+                panel.Visible = false;
                 host.Run("1 pause\n60");
                 Assert.Equal("[flag] cleared CS_Fusion_Intro2_ArrowsBottom", host.Lines.Last(l => l.StartsWith("[flag]")));
                 Assert.Contains("[cutscene] end CS_Celestris_A05 (skipped)", host.Lines);
+                Assert.True(panel.Visible);
             }
             // Skipped while the camera is held up on the arrows, it leaves the camera free.
             using (var host = Start(Grid + "/>" + Squares + E("CelestrisNextFigures", "x='240' y='24'"), Trigger("CS_Celestris_A05")))
