@@ -342,7 +342,7 @@ namespace BelveRel.Tests
                 host.Run("60\n1 confirm\n60\n1 confirm\n60");
                 Assert.Equal("[flag] set CS_Fusion_Intro2_ArrowsBottom", host.Lines.Last(l => l.StartsWith("[flag]")));
                 // A panel still hidden when the scene is skipped before its reveal is shown at the end.
-                Entity panel = host.Runner.Level.Entities.First(e => e.GetType().Name == "CelestrisNextFigures");
+                Entity panel = Find(host, "CelestrisNextFigures");
                 panel.Visible = false;
                 host.Run("1 pause\n60");
                 Assert.Equal("[flag] cleared CS_Fusion_Intro2_ArrowsBottom", host.Lines.Last(l => l.StartsWith("[flag]")));
